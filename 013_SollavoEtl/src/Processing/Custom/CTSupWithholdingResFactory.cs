@@ -1,0 +1,53 @@
+using Sollavo.Etl.DataHelpers;
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.Linq;
+using Sollavo.Etl;
+
+
+namespace Sollavo.Etl.Processing.Custom
+{
+    /// <summary>
+    /// Resident-form version of CTSupWithholdingFactory with the same seven-row blocks per copy.
+    /// </summary>
+    [Export(typeof(ISlotFactory))]
+    [ExportMetadata("SessionTargetId", "MEF.CT", IsMultiple = true)]
+    [ExportMetadata("FactoryNameId", @"ReturnState/ReturnDataState/FormCT1040/TaxWithheld/SupplementalWithholdings", IsMultiple = true)]
+    public class CTSupWithholdingResFactory : CustomSlotFactoryBase
+    {
+        private readonly List<Tuple<int, IDataElement, DataSlot, int>> _supWithHoldingNodes = new List<Tuple<int, IDataElement, DataSlot, int>>();
+
+        public override DataSlot CreateSlot(DataSlot destSlot, Tuple<Binding, IDataElement> data, int sequence, ISlotFactory parentFactory = null)
+        {
+            DataSlot slot;
+            slot = parentFactory.CreateSlot(destSlot, data, sequence, null);
+            // The third segment holds the copy number; slots with fewer segments throw.
+            var copy = data.Item2.Slot.Segments.ToArray()[2];
+            if (destSlot.Id.Contains("SupplementalWithholdings"))
+            {
+                _supWithHoldingNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy.Copy));
+                return null;
+            }
+            return slot;
+        }
+
+        public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)
+        {
+            foreach (var node in _supWithHoldingNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
+            {
+                int originalIndex = node.Item1;
+                int copy = node.Item4;
+                // A copy of 0 throws DivideByZeroException. Example: group 4 in copy 1 gives index
+                // 4.
+                int index = originalIndex / copy;
+                // Copy 1 takes rows 0 to 6, copy 2 from 7; with index 4 in copy 1 the row is 4.
+                int copyIndex = 7 * (copy - 1) + index;
+                var baseSlot = ReplaceCopyOnSegment(node.Item3, "SupplementalWithholding", copyIndex);
+                builder.Add(new DataElement(baseSlot, ((object)node.Item2.Value).ToString(), node.Item2, node.Item2.Order));
+            }
+            // Cleared so a later run does not write the same rows again.
+            _supWithHoldingNodes.Clear();
+        }
+    }
+}

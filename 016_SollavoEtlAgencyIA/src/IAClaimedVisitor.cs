@@ -1,0 +1,353 @@
+using System;
+using System.ComponentModel.Composition;
+using System.Linq;
+using Sollavo.Etl.Model;
+using Sollavo.Etl.Taxes.Efiling.MeF.Model;
+
+namespace Sollavo.Etl.AgencyIA
+{
+    /// <summary>
+    /// Visitor for Handling blank Tags
+    /// </summary>
+    [Export( typeof( IValueNodeVisitor<MefValueNode> ) )]
+    [ExportMetadata( "VisitorFactoryName", "MEF.IA", IsMultiple = true )]
+    [ExportMetadata( "NodeLookupXPath", "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed", IsMultiple = true )]
+    [ExportMetadata( "NodeLookupXPath", "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed", IsMultiple = true )]
+    [ExportMetadata("NodeLookupXPath", "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed", IsMultiple = true)]
+    [ExportMetadata("NodeLookupXPath", "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed", IsMultiple = true)]
+    public class IAClaimedVisitor : IValueNodeVisitor<MefValueNode>
+    {
+        private const string spouseClaimedFormIA133Path = "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA133";
+        private const string spouseClaimedFormIA134Path = "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA134";
+        private const string spouseClaimedFormIA140Path = "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA140";
+        private const string spouseClaimedFormIA147Path = "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA147";
+        private const string spouseClaimedFormIA8801Path = "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA8801";
+        private const string spouseClaimedSchIA8827Path = "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/SchIA8827";
+        private const string spouseClaimedFormIA8827Path = "ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA8827";
+
+        private const string primaryClaimedFormIA133Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA133";
+        private const string primaryClaimedFormIA134Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA134";
+        private const string primaryClaimedFormIA140Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA140";
+        private const string primaryClaimedFormIA147Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA147";
+        private const string primaryClaimedFormIA8801Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA8801";
+        private const string primaryClaimedSchIA8827Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/SchIA8827";
+        private const string primaryClaimedFormIA8827Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA8827";
+
+        private const string spouseClaimedFormIA133PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA128";
+        private const string spouseClaimedFormIA134PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA128S";
+        private const string spouseClaimedFormIA147PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA135";
+        private const string spouseClaimedFormIA8801PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA137";
+        private const string spouseClaimedSchIA8827PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA138";
+        private const string spouseClaimedFormIA8864PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA8864";
+        private const string spouseClaimedFormIA177PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA177";
+
+        private const string primaryClaimedFormIA133PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA128";
+        private const string primaryClaimedFormIA134PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA128S";
+        private const string primaryClaimedFormIA147PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA135";
+        private const string primaryClaimedFormIA8801PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA137";
+        private const string primaryClaimedSchIA8827PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA138";
+        private const string primaryClaimedFormIA8864PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA8864";
+        private const string primaryClaimedFormIA177PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA177";
+
+        /// <summary>
+        /// This name is a fixed string. It does not change with the number of exported lookup
+        /// paths.
+        /// </summary>
+        public string Name
+		{
+			get { return "IAClaimedVisitor"; }
+		}
+
+        /// <summary>
+        /// Removes claimed-credit entries whose value is the empty string from both Claimed
+        /// sections, for the primary filer and the spouse. An entry with a null value is kept, and
+        /// so is one holding only whitespace. Only an exact "" after ToString() is removed.
+        /// </summary>
+        public void Visit( MefValueNode node )
+        {
+            // Each path is resolved from the visited node with DataSlot.Parse. A path that matches
+            // nothing yields an empty sequence, so its loop below does not run.
+            var spouseClaimedFormIA133 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA133Path));
+            var spouseClaimedFormIA134 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA134Path));
+            var spouseClaimedFormIA140 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA140Path));
+            var spouseClaimedFormIA147 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA147Path));
+            var spouseClaimedFormIA8801 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA8801Path));
+            var spouseClaimedSchIA8827 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedSchIA8827Path));
+            var spouseClaimedFormIA8827 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA8827Path));
+
+            var primaryClaimedFormIA133 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA133Path));
+            var primaryClaimedFormIA134 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA134Path));
+            var primaryClaimedFormIA140 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA140Path));
+            var primaryClaimedFormIA147 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA147Path));
+            var primaryClaimedFormIA8801 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8801Path));
+            var primaryClaimedSchIA8827 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedSchIA8827Path));
+            var primaryClaimedFormIA8827 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8827Path));
+
+            var spouseClaimedFormIA133PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA133PathPartII));
+            var spouseClaimedFormIA134PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA134PathPartII));
+            var spouseClaimedFormIA147PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA147PathPartII));
+            var spouseClaimedFormIA8801PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA8801PathPartII));
+            var spouseClaimedSchIA8827PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedSchIA8827PathPartII));
+            var spouseClaimedFormIA8864PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA8864PathPartII));
+            var spouseClaimedFormIA177PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA177PathPartII));
+
+            var primaryClaimedFormIA133PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA133PathPartII));
+            var primaryClaimedFormIA134PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA134PathPartII));
+            var primaryClaimedFormIA147PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA147PathPartII));
+            var primaryClaimedFormIA8801PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8801PathPartII));
+            var primaryClaimedSchIA8827PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedSchIA8827PathPartII));
+            var primaryClaimedFormIA8864PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8864PathPartII));
+            var primaryClaimedFormIA177PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA177PathPartII));
+
+            // These four resolve the Claimed containers themselves, unlike the constants above,
+            // which address their children. The removals below pair the i-th child entry with the
+            // i-th container from these sequences.
+            var NodesPrimary1 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/"));
+            var NodesSpouse1 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/"));
+
+            // The Part II containers sit under RefundableCredits/FormIA148PartII, not
+            // TaxAndNonrefundableCredits/FormIA148PartI. Each child must be removed through the
+            // container of its own part.
+            var NodesPrimary2 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/"));
+            var NodesSpouse2 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/"));
+
+        // The loop runs from the last index down to 0. Removing an entry then never shifts an
+        // index that is still to be visited, in case the resolved sequence reflects removals. Each
+        // pass also calls ElementAt(i), which walks the sequence again.
+        for (int i = spouseClaimedFormIA133.Count() - 1; i >= 0; i--)
+            {
+                // The null check must come first. The && short-circuits, so ToString() is never
+                // called on a null value.
+                if (spouseClaimedFormIA133.ElementAt(i).Value != null && spouseClaimedFormIA133.ElementAt(i).Value.ToString() == "")
+                {
+                    // The entry is removed from the container at the same index i. The pairing is
+                    // only correct while each Claimed container holds at most one entry of this
+                    // name. With two Claimed nodes and one FormIA133, for example, index 0 of each
+                    // sequence must belong to the same container.
+                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA133.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedFormIA134.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA134.ElementAt(i).Value != null && spouseClaimedFormIA134.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA134.ElementAt(i));
+                }
+            }
+            for (int i = spouseClaimedFormIA140.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA140.ElementAt(i).Value != null &&  spouseClaimedFormIA140.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA140.ElementAt(i));
+                }
+            }
+            for (int i = spouseClaimedFormIA147.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA147.ElementAt(i).Value != null && spouseClaimedFormIA147.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA147.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedFormIA8801.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA8801.ElementAt(i).Value != null && spouseClaimedFormIA8801.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA8801.ElementAt(i));
+                }
+            }
+            for (int i = spouseClaimedSchIA8827.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedSchIA8827.ElementAt(i).Value != null && spouseClaimedSchIA8827.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedSchIA8827.ElementAt(i));
+                }
+            }
+            for (int i = spouseClaimedFormIA8827.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA8827.ElementAt(i).Value != null && spouseClaimedFormIA8827.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA8827.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA133.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA133.ElementAt(i).Value != null && primaryClaimedFormIA133.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA133.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA134.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA134.ElementAt(i).Value != null && primaryClaimedFormIA134.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA134.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA140.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA140.ElementAt(i).Value != null && primaryClaimedFormIA140.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA140.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA147.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA147.ElementAt(i).Value != null && primaryClaimedFormIA147.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA147.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA8801.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA8801.ElementAt(i).Value != null && primaryClaimedFormIA8801.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA8801.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedSchIA8827.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedSchIA8827.ElementAt(i).Value != null && primaryClaimedSchIA8827.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedSchIA8827.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA8827.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA8827.ElementAt(i).Value != null && primaryClaimedFormIA8827.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA8827.ElementAt(i));
+                }
+            }
+
+            // From here the refundable credits in FormIA148PartII are handled. The variable names
+            // follow the constant names, and each constant ends in the element shown in its own
+            // string. For example, spouseClaimedFormIA133PathPartII addresses FormIA128 and
+            // spouseClaimedSchIA8827PathPartII addresses FormIA138.
+            for (int i = spouseClaimedFormIA133PartII.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA133PartII.ElementAt(i).Value != null && spouseClaimedFormIA133PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    // Part II spouse entries are removed from NodesSpouse2. If NodesSpouse1 were
+                    // used here, the parent would be a container the child does not belong to.
+                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA133PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedFormIA134PartII.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA134PartII.ElementAt(i).Value != null && spouseClaimedFormIA134PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA134PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedFormIA147PartII.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA147PartII.ElementAt(i).Value != null && spouseClaimedFormIA147PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA147PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedFormIA8801PartII.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA8801PartII.ElementAt(i).Value != null && spouseClaimedFormIA8801PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA8801PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedSchIA8827PartII.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedSchIA8827PartII.ElementAt(i).Value != null && spouseClaimedSchIA8827PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedSchIA8827PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedFormIA8864PartII.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA8864PartII.ElementAt(i).Value != null && spouseClaimedFormIA8864PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA8864PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = spouseClaimedFormIA177PartII.Count() - 1; i >= 0; i--)
+            {
+                if (spouseClaimedFormIA177PartII.ElementAt(i).Value != null && spouseClaimedFormIA177PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA177PartII.ElementAt(i));
+                }
+            }
+
+            // The primary filer's Part II entries use NodesPrimary2 as the parent, with the same
+            // index pairing as above.
+            for (int i = primaryClaimedFormIA133PartII.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA133PartII.ElementAt(i).Value != null && primaryClaimedFormIA133PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA133PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA134PartII.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA134PartII.ElementAt(i).Value != null && primaryClaimedFormIA134PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA134PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA147PartII.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA147PartII.ElementAt(i).Value != null && primaryClaimedFormIA147PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA147PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA8801PartII.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA8801PartII.ElementAt(i).Value != null && primaryClaimedFormIA8801PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA8801PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedSchIA8827PartII.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedSchIA8827PartII.ElementAt(i).Value != null && primaryClaimedSchIA8827PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedSchIA8827PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA8864PartII.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA8864PartII.ElementAt(i).Value != null && primaryClaimedFormIA8864PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA8864PartII.ElementAt(i));
+                }
+            }
+
+            for (int i = primaryClaimedFormIA177PartII.Count() - 1; i >= 0; i--)
+            {
+                if (primaryClaimedFormIA177PartII.ElementAt(i).Value != null && primaryClaimedFormIA177PartII.ElementAt(i).Value.ToString() == "")
+                {
+                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA177PartII.ElementAt(i));
+                }
+            }
+
+        }
+    }
+}

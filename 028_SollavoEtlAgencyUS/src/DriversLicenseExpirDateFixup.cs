@@ -1,0 +1,51 @@
+using System.ComponentModel.Composition;
+using System.Linq;
+using Sollavo.Core.Diagnostics;
+using Sollavo.Etl.Model;
+using Sollavo.Etl.Taxes.Efiling.MeF.Model;
+using Sollavo.Etl.Taxes.Efiling.MeF.Schema;
+using System;
+
+namespace Sollavo.Etl.AgencyUS
+{
+    /// <summary>
+    /// Replace driver's expiration date.
+    /// </summary>
+    [Export(typeof(IValueNodeVisitor<MefValueNode>))]
+    [ExportMetadata("VisitorFactoryName", "MEF.ALL", IsMultiple = true)]
+    [ExportMetadata("NodeLookupXPath", "ReturnState/AuthenticationHeader/PrimDrvrLcnsOrStateIssdIdGrp/DrvrLcnsExprDt/ExprDt", IsMultiple = true)]
+    public class DriversLicenseExpirDateFixup : IValueNodeVisitor<MefValueNode>
+    {
+        private static readonly ILog Log = LogFactory.GetCurrentClassLogger();
+        private static readonly DataSlot Lookup = DataSlot.Parse("ReturnState/AuthenticationHeader/PrimDrvrLcnsOrStateIssdIdGrp/DrvrLcnsExprDt/ExprDt");
+
+        public string Name { get { return "DriversLicenseExpirDateFixup"; } }
+
+        /// <summary>
+        /// Rewrites every driver license expiry date as yyyy-MM-dd.
+        /// </summary>
+        public void Visit(MefValueNode node)
+        {
+            var nodes = ValueNodeResolver.Resolve<MefValueNode>(node, Lookup);
+            if (!nodes.Any())
+            {
+                return;
+            }
+            // Edit to ilnode and change date format
+            foreach (MefValueNode eachNode in nodes)
+            {
+                var resultNode = (ValueNode)eachNode;
+
+                DateTime expiryDate;
+                // The parse result is ignored; an unparsable or null value leaves
+                // DateTime.MinValue, which is written as 0001-01-01. Parsing follows the current
+                // culture.
+                DateTime.TryParse((string)resultNode.Value, out expiryDate);
+
+                resultNode.Value = expiryDate.ToString("yyyy-MM-dd");
+            }
+
+
+        }
+    }
+}
