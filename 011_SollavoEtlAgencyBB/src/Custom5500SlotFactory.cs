@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Sollavo.Etl.Processing;
-using Sollavo.Etl.Interfaces;
 using System;
 using System.ComponentModel.Composition;
 using Sollavo.Etl.Model;

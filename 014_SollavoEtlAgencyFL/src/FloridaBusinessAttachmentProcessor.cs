@@ -5,7 +5,6 @@ using Sollavo.Etl.Model;
 using Sollavo.Etl.Processing;
 using Sollavo.Etl.Storage;
 using Sollavo.Etl.Taxes.Efiling.MeF.Model.Processing;
-using Sollavo.Etl.Taxes.Efiling.MeF.Model.Visitors;
 using Sollavo.Etl.Taxes;
 
 namespace Sollavo.Etl.AgencyFL

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Sollavo.Etl.Linq;
 using Sollavo.Etl.Model;
 using Sollavo.Etl.Processing;
 

@@ -3,7 +3,6 @@ namespace Sollavo.Etl.AgencyUS
     using System;
     using Sollavo.Core;
     using Sollavo.Etl.Processing;
-    using Sollavo.Model;
     using System.ComponentModel.Composition;
     using System.Linq;
     using System.Collections.Generic;

@@ -1,8 +1,5 @@
-using Sollavo.Etl.AgencyWV.Visit;
-using Sollavo.Etl.AgencyWV.Visit.Extensions;
 using Sollavo.Etl.Model;
 using Sollavo.Etl.Taxes.Efiling.MeF.Model;
-using Sollavo.Etl.Taxes.Efiling.MeF.Model.Extensions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

@@ -84,9 +84,9 @@ namespace Sollavo.Etl.AgencyMA
                     LinePosition = current.NodeInfo.Root.LinePosition
                 };
 
-                // autoCreate makes the attribute if it is missing; an existing referenceDocumentId
+                // insertRepeatingNodeIfNotFound makes the attribute if it is missing; an existing referenceDocumentId
                 // is overwritten, so running the visitor again gives the same numbering.
-                var child = (MefValueNode) current.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), autoCreate: true);
+                var child = (MefValueNode) current.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), insertRepeatingNodeIfNotFound: true);
                 child.NodeInfo = refAttr;
                 child.IsAttribute = true;
                 child.Value = refAttr.FixedValue;
@@ -235,12 +235,12 @@ namespace Sollavo.Etl.AgencyMA
                 IsQualified = true
             };
 
-            // The attribute node is created on the return's root with autoCreate, so a second
+            // The attribute node is created on the return's root with insertRepeatingNodeIfNotFound, so a second
             // visit reuses the same child and overwrites its value.
             var child =
                 (MefValueNode)
                     firstTaxForm.Root.GetChild(new DataSlotSegment("schemaLocation", 1),
-                        autoCreate: true);
+                        insertRepeatingNodeIfNotFound: true);
 
             child.NodeInfo = schemaLocationAttribute;
             child.Value = schemaLocation;

@@ -1,4 +1,3 @@
-using Sollavo.Etl.DataHelpers;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
