@@ -22,7 +22,7 @@ namespace Sollavo.Etl.Processing
         /// <summary>
         /// A metadata value as strings: one value, or the several that IsMultiple collects.
         /// </summary>
-        internal static string[] Strings(IDictionary<string, object> metadata, string key)
+        private static string[] Strings(IDictionary<string, object> metadata, string key)
         {
             object value;
             if (!metadata.TryGetValue(key, out value) || value == null)

@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Sollavo.Etl.Example;
+
+namespace Sollavo.Etl.Tests
+{
+    /// <summary>
+    /// Runs a target through the example host on input lines, optionally with a schema from Data/.
+    /// </summary>
+    internal static class Pipeline
+    {
+        public static string Run(string target, params string[] lines)
+        {
+            return EtlHost.Run(target, string.Join("\n", lines));
+        }
+
+        public static XElement Xml(string target, params string[] lines)
+        {
+            return XElement.Parse(Run(target, lines));
+        }
+
+        public static XElement XmlWithSchema(string target, string schema, params string[] lines)
+        {
+            return XElement.Parse(EtlHost.Run(target, string.Join("\n", lines), Path.Combine(AppContext.BaseDirectory, "Data", schema)));
+        }
+    }
+}
