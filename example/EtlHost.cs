@@ -24,6 +24,16 @@ namespace Sollavo.Etl.Example
         /// </summary>
         public static string Run(string target, string input, string schemaPath = null)
         {
+            var root = Build(target, input, schemaPath);
+            return root == null ? string.Empty : ReturnXmlWriter.Write(root);
+        }
+
+        /// <summary>
+        /// Maps the input text for the target and returns the visited tree; null when nothing was
+        /// mapped.
+        /// </summary>
+        public static MefValueNode Build(string target, string input, string schemaPath = null)
+        {
             var container = Compose();
             var bindings = new List<Binding>();
             var source = new DictionaryDataElementSet();
@@ -43,7 +53,7 @@ namespace Sollavo.Etl.Example
             var root = builder.Build(schemaPath == null ? null : SchemaInfo.Load(schemaPath));
             if (root == null)
             {
-                return string.Empty;
+                return null;
             }
             var visitors = container.GetExports<IValueNodeVisitor<MefValueNode>, IVisitorMetadata>()
                 .Where(e => e.Metadata.VisitorFactoryName.Any(name => name == target || name == AllTargets));
@@ -54,7 +64,7 @@ namespace Sollavo.Etl.Example
                     visitor.Value.Visit(root);
                 }
             }
-            return ReturnXmlWriter.Write(root);
+            return root;
         }
 
         /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml.Linq;
 using Sollavo.Etl.Example;
+using Sollavo.Etl.Taxes.Efiling.MeF.Model;
 
 namespace Sollavo.Etl.Tests
 {
@@ -13,6 +14,11 @@ namespace Sollavo.Etl.Tests
         public static string Run(string target, params string[] lines)
         {
             return EtlHost.Run(target, string.Join("\n", lines));
+        }
+
+        public static MefValueNode Tree(string target, params string[] lines)
+        {
+            return EtlHost.Build(target, string.Join("\n", lines));
         }
 
         public static XElement Xml(string target, params string[] lines)
