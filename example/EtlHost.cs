@@ -103,8 +103,12 @@ namespace Sollavo.Etl.Example
                     }
                     var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                     var assignment = line.IndexOf('=');
-                    if (words[0] == "map" && words.Length == 3 && !line.Contains("["))
+                    if (words[0] == "map")
                     {
+                        if (words.Length != 3 || line.Contains("["))
+                        {
+                            throw new EtlException("a binding is 'map SOURCE DESTINATION', with paths without numbers");
+                        }
                         bindings.Add(new Binding(DataSlot.Parse(words[1]), DataSlot.Parse(words[2]), null, null));
                     }
                     else if (assignment > 0)
