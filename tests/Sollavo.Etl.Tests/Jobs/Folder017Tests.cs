@@ -1,0 +1,31 @@
+using System.Linq;
+using Sollavo.Etl.Model;
+using Xunit;
+
+namespace Sollavo.Etl.Tests.Jobs
+{
+    public class Folder017Tests
+    {
+        private static readonly string[] Input =
+        {
+            "map I/1/D/N ReturnState/ReturnDataState/SchINDEP/ChildNumber",
+            "map I/1/D/F ReturnState/ReturnDataState/SchINDEP/ChildName/FirstName",
+            "I/1/D/N[1;1] = 1", "I/1/D/N[2;2] = 2", "I/1/D/F[1;1] = Ann", "I/1/D/F[2;2] = Bob"
+        };
+
+        [Fact]
+        public void DepFactoryPutsEachRowOnItsOwnCopy()
+        {
+            var tree = Pipeline.Tree("MEF.IN", Input);
+            Assert.Equal("2", tree.Resolve(DataSlot.Parse("ReturnState/ReturnDataState/SchINDEP/ChildNumber[2]")).Single().Value);
+            Assert.Equal("Bob", tree.Resolve(DataSlot.Parse("ReturnState/ReturnDataState/SchINDEP/ChildName[2]/FirstName")).Single().Value);
+        }
+
+        [Fact]
+        public void DepFixupSortsEachDependentsFieldsTogether()
+        {
+            var xml = Pipeline.Xml("MEF.IN.RNR", Input);
+            Assert.Equal("1Ann2Bob", string.Concat(xml.Descendants("SchINDEP").Single().Elements().Select(e => e.Value)));
+        }
+    }
+}

@@ -1,0 +1,35 @@
+using System.Linq;
+using Xunit;
+
+namespace Sollavo.Etl.Tests.Jobs
+{
+    public class Folder023Tests
+    {
+        private static readonly string[] Attachments =
+        {
+            "ETL/System/Attachment[1]/Type = PITCGList", "ETL/System/Attachment[1]/Description = Kids", "ETL/System/Attachment[1]/Location = 3",
+            "ETL/System/Attachment[2]/Type = PDF", "ETL/System/Attachment[2]/Description =", "ETL/System/Attachment[2]/Location = 4"
+        };
+
+        [Fact]
+        public void IndividualProcessorMapsEachSystemAttachmentOnce()
+        {
+            var xml = Pipeline.Xml("MEF.NM", Attachments);
+            Assert.Equal(new[] { "BinaryAttachment", "BinaryAttachment" }, xml.Elements().Select(e => e.Name.LocalName));
+            Assert.Equal(new[] { "PITCGList", "Kids", "3" }, xml.Elements().First().Elements().Select(e => e.Value));
+            Assert.Equal(new[] { "PDF", "", "4" }, xml.Elements().Last().Elements().Select(e => e.Value));
+        }
+
+        [Fact]
+        public void AttachmentVisitorLinksTheChildListToItsPITCGAttachment()
+        {
+            var xml = Pipeline.Xml("MEF.NM", Attachments.Concat(new[] {
+                "map N/P/W/A ReturnState/ReturnDataState/WksChildCare/PITCGAttachment", "N/P/W/A = list" }).ToArray());
+            var attachments = xml.Elements("BinaryAttachment").ToList();
+            Assert.Equal("PITCG3", (string)attachments[0].Attribute("documentId"));
+            Assert.Null(attachments[0].Element("documentId"));
+            Assert.Equal("4", attachments[1].Element("documentId").Value);
+            Assert.Equal("PITCG3", (string)xml.Descendants("PITCGAttachment").Single().Attribute("referenceDocumentId"));
+        }
+    }
+}
