@@ -33,14 +33,14 @@ namespace Sollavo.Etl.AgencyCA
 
 		public override void AddBindingsToPool()
 		{
-			// Metadata is set on source segment 2 and destination segment 1, which are the last
-			// segments of the paths parsed above.
+			// Metadata is set on source segment 2 (Attachment) and destination segment 2
+			// (CA-BinaryAttachment), the repeating segments of the paths parsed above.
 			SetupMetadata( (IHasMetadata)statetypeBinding.Source[ 2 ] );
-			SetupMetadata( (IHasMetadata)statetypeBinding.Destination[ 1 ] );
+			SetupMetadata( (IHasMetadata)statetypeBinding.Destination[ 2 ] );
 			SetupMetadata( (IHasMetadata)statedescBinding.Source[ 2 ] );
-			SetupMetadata( (IHasMetadata)statedescBinding.Destination[ 1 ] );
+			SetupMetadata( (IHasMetadata)statedescBinding.Destination[ 2 ] );
 			SetupMetadata( (IHasMetadata)statelocationBinding.Source[ 2 ] );
-			SetupMetadata( (IHasMetadata)statelocationBinding.Destination[ 1 ] );
+			SetupMetadata( (IHasMetadata)statelocationBinding.Destination[ 2 ] );
 
 			LocalStatePool.Add( statetypeBinding );
 			LocalStatePool.Add( statedescBinding );
