@@ -37,7 +37,7 @@ namespace Sollavo.Etl.AgencyCA
 				() => new List<Tuple<Binding, IDataElement, int, DataSlot>>());
 			var tuple = Tuple.Create(binding, element, sequence, returnSlot);
 			lookup.Add(tuple);
-			return returnSlot;
+			return null;
 		}
 
 		public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)

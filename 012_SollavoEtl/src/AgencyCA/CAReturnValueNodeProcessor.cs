@@ -52,15 +52,15 @@ namespace Sollavo.Etl.AgencyCA
 			// The filter keeps a count unless it already equals itself minus the header count,
 			// which only happens when that count is zero.
 			ValueNode[] childWithoutOrigional = childIdCnt
-				.Select((child) => new { child, caReturnDataDocumentCount = (int)child.Value })
-					.Where((c) => !(c.caReturnDataDocumentCount == (int)(c.child.Value) - headerDocIdCount))
+				.Select((child) => new { child, caReturnDataDocumentCount = Convert.ToInt32(child.Value) })
+					.Where((c) => !(c.caReturnDataDocumentCount == Convert.ToInt32(c.child.Value) - headerDocIdCount))
 						.Select((c) => c.child)
 							.ToArray();
 
 			// Example: a documentCnt of 5 with 1 header documentId becomes 4.
 			foreach( ValueNode child in childWithoutOrigional )
 			{
-				child.Value = (int)child.Value - headerDocIdCount;
+				child.Value = Convert.ToInt32(child.Value) - headerDocIdCount;
 			}
 		}
 	}
