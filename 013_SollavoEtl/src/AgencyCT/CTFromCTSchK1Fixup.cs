@@ -12,7 +12,7 @@ namespace Sollavo.Etl.AgencyCT
     /// </summary>
     [Export (typeof (IValueNodeVisitor<MefValueNode>))]
     [ExportMetadata("VisitorFactoryName", "MEF.CT.NONRES", IsMultiple = true)]
-    [ExportMetadata("VisitorFactoryName", "MEF.CT.PARTYEAR", IsMultiple = true)]
+    [ExportMetadata("VisitorFactoryName", "MEF.CT.PART", IsMultiple = true)]
     [ExportMetadata("NodeLookupXPath", @"ReturnState/ReturnDataState/FormCT1040NRPY/TaxWithheld/SupplementalWithholdings/SupplementalWithholding", IsMultiple = true)]
     public class CTFromCTSchK1Fixup : IValueNodeVisitor<MefValueNode>
     {
