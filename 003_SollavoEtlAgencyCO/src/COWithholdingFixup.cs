@@ -12,7 +12,7 @@ namespace Sollavo.Etl.AgencyCO
 
     /// <summary>
     /// Moves each IRS-prefixed child out of its WithholdingForms node into a new WithholdingForms
-    /// node of its own, numbered after the last existing copy.
+    /// node of its own, numbered after the highest existing copy.
     /// </summary>
     [Export(typeof(IValueNodeVisitor<MefValueNode>))]
     [ExportMetadata("VisitorFactoryName", "MEF.CO", IsMultiple = true)]
@@ -85,7 +85,7 @@ namespace Sollavo.Etl.AgencyCO
             // if the last node itself is dropped.
             MefValueNode last = nodes.Last();
             ValueNode lastParent = last.Parent;
-            int copy = last.Segment.Copy;
+            int copy = nodes.Max(n => n.Segment.Copy);
             string segId = last.Segment.Id;
 
             //  Clean up nodes that are now empty
@@ -101,7 +101,7 @@ namespace Sollavo.Etl.AgencyCO
             //  Actually add the imported forms
             foreach (MefValueNode form in importedForms)
             {
-                // New copies continue after the last existing one; if the last copy is 2, three
+                // New copies continue after the highest existing one; if that copy is 2, three
                 // imported forms get copies 3, 4 and 5.
                 copy++;
                 var withhold =
