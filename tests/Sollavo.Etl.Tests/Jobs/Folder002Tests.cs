@@ -1,0 +1,52 @@
+using System.Linq;
+using System.Xml.Linq;
+using Sollavo.Etl.Model;
+using Sollavo.Etl.Taxes.Efiling.MeF.Model;
+using Xunit;
+
+namespace Sollavo.Etl.Tests.Jobs
+{
+    public class Folder002Tests
+    {
+        private const string R = "ReturnState/ReturnDataState/";
+
+        private static object At(MefValueNode root, string slot)
+        {
+            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
+        }
+
+        [Fact]
+        public void FlowThroughEntitiesOfAllCopiesRunOnUnderOneForm4898()
+        {
+            var root = Pipeline.Tree("MEF.MIC.MI4891",
+                "map M/I/F4898/Name " + R + "Form4898/FlowThroughEntity/Name",
+                "M/I/F4898[1]/Name[1;1] = A",
+                "M/I/F4898[2]/Name[1;3] = B");
+            Assert.Equal("A", At(root, "Form4898[1]/FlowThroughEntity[1]/Name"));
+            Assert.Equal("B", At(root, "Form4898[1]/FlowThroughEntity[38]/Name"));
+        }
+
+        [Fact]
+        public void ShareholderOfficersOfAllCopiesRunOnUnderOneForm4894()
+        {
+            var root = Pipeline.Tree("MEF.MIC.MI4892",
+                "map M/I/F4894/Name " + R + "Form4894/ShareholderOfficer/Name",
+                "map M/I/F4894/Total " + R + "Form4894/Total",
+                "M/I/F4894[3]/Name[1;5] = C",
+                "M/I/F4894[2]/Total = 9");
+            Assert.Equal("C", At(root, "Form4894[1]/ShareholderOfficer[69]/Name"));
+            Assert.Equal("9", At(root, "Form4894[1]/Total"));
+        }
+
+        [Fact]
+        public void Form5121IsWrittenAfterTheOtherSupplementalForms()
+        {
+            var xml = Pipeline.Xml("MEF.MI",
+                "map M/F/F5121/A " + R + "Form5121/A",
+                "map M/F/F5118/A " + R + "Form5118/A",
+                "M/F/F5121/A = 1",
+                "M/F/F5118/A = 2");
+            Assert.Equal(new[] { "Form5118", "Form5121" }, xml.Element("ReturnDataState").Elements().Select(e => e.Name.LocalName));
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using System.Linq;
+using Sollavo.Etl.Model;
+using Sollavo.Etl.Taxes.Efiling.MeF.Model;
+using Xunit;
+
+namespace Sollavo.Etl.Tests.Jobs
+{
+    public class Folder008Tests
+    {
+        private const string R = "ReturnState/ReturnDataState/";
+
+        private static object At(MefValueNode root, string slot)
+        {
+            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
+        }
+
+        [Fact]
+        public void Form502BPagesShareOneCopyAndDependentsRunOnUnderCopyOne()
+        {
+            var root = Pipeline.Tree("MEF.MD",
+                "map M/D/MDB-1/Dep " + R + "Form502B/Dependent/Name",
+                "map M/D/MDB-2/Dep " + R + "Form502B/Dependent/Name",
+                "map M/D/MDB-1/Cnt " + R + "Form502B/Count",
+                "map M/D/MDB-2/Tot " + R + "Form502B/Total",
+                "map M/D/X/Tot " + R + "Form502B/Total",
+                "M/D/MDB-1[1]/Dep[1;1] = A",
+                "M/D/MDB-2[1]/Dep[2;2] = B",
+                "M/D/MDB-1[1]/Cnt = 2",
+                "M/D/MDB-2[1]/Tot = 3",
+                "M/D/X[2]/Tot = 9");
+            Assert.Equal("A", At(root, "Form502B[1]/Dependent[1]/Name"));
+            Assert.Equal("B", At(root, "Form502B[1]/Dependent[2]/Name"));
+            Assert.Equal("2", At(root, "Form502B[1]/Count"));
+            Assert.Equal("3", At(root, "Form502B[1]/Total"));
+            Assert.Equal("9", At(root, "Form502B[2]/Total"));
+        }
+
+        [Fact]
+        public void ScheduleBMembersOfEveryPageAndKindJoinOneSchedule()
+        {
+            var root = Pipeline.Tree("MEF.MDS",
+                "map M/D/F/MD510-4A/Name " + R + "Form510/ScheduleB/Member/Name",
+                "map M/D/F/MD510-4D/Name " + R + "Form510/ScheduleB/Member/CorpName",
+                "M/D/F/MD510-4A[1]/Name[2;2] = B",
+                "M/D/F/MD510-4A[2]/Name[1;17] = C",
+                "M/D/F/MD510-4D[1]/Name[1;3] = D");
+            Assert.Equal("B", At(root, "Form510/ScheduleB[1]/Member[2]/Name"));
+            Assert.Equal("C", At(root, "Form510/ScheduleB[1]/Member[17]/Name"));
+            Assert.Equal("D", At(root, "Form510/ScheduleB[1]/Member[3]/CorpName"));
+        }
+    }
+}
