@@ -7,7 +7,7 @@ namespace Sollavo.Etl
 {
     /// <summary>
     /// An immutable path of segments from the root to a data element. Two slots are equal when
-    /// their segment ids and copies are.
+    /// their segment ids and instance numbers are.
     /// </summary>
     public class DataSlot : IEquatable<DataSlot>
     {
@@ -94,8 +94,7 @@ namespace Sollavo.Etl
 
         public bool Equals(DataSlot other)
         {
-            return other != null && other._segments.Count == _segments.Count &&
-                   _segments.Zip(other._segments, (a, b) => a.Id == b.Id && a.Copy == b.Copy).All(same => same);
+            return other != null && ToString() == other.ToString();
         }
 
         public override bool Equals(object obj)
@@ -105,13 +104,7 @@ namespace Sollavo.Etl
 
         public override int GetHashCode()
         {
-            var hash = 17;
-            foreach (var segment in _segments)
-            {
-                hash = hash * 31 + segment.Id.GetHashCode();
-                hash = hash * 31 + segment.Copy;
-            }
-            return hash;
+            return ToString().GetHashCode();
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace Sollavo.Etl.Tests.Core
             Assert.Equal(6, slot.LastSegment.OriginalElementGroup);
             Assert.Equal(3, DataSlot.Parse("A/B[1;3]").LastSegment.OriginalElementGroup);
             Assert.Equal(DataSlot.Parse("R/Data/Form[2]"), slot.Parent);
-            Assert.NotEqual(DataSlot.Parse("R/Form[1]"), DataSlot.Parse("R/Form[2]"));
+            Assert.NotEqual(DataSlot.Parse("R/Form[1;1]"), DataSlot.Parse("R/Form[1;2]"));
             Assert.Throws<EtlException>(() => DataSlot.Parse("R/Form[x]"));
         }
 
