@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml.Linq;
 using Sollavo.Etl.Example;
+using Sollavo.Etl.Model;
 using Sollavo.Etl.Taxes.Efiling.MeF.Model;
 
 namespace Sollavo.Etl.Tests
@@ -19,6 +21,14 @@ namespace Sollavo.Etl.Tests
         public static MefValueNode Tree(string target, params string[] lines)
         {
             return EtlHost.Build(target, string.Join("\n", lines));
+        }
+
+        /// <summary>
+        /// The value of the one node at an absolute path.
+        /// </summary>
+        public static object At(MefValueNode root, string path)
+        {
+            return root.Resolve(DataSlot.Parse(path)).Single().Value;
         }
 
         public static XElement Xml(string target, params string[] lines)

@@ -10,11 +10,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
-        private static object At(MefValueNode root, string slot)
-        {
-            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
-        }
-
         [Fact]
         public void FlowThroughEntitiesOfAllCopiesRunOnUnderOneForm4898()
         {
@@ -22,8 +17,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map M/I/F4898/Name " + R + "Form4898/FlowThroughEntity/Name",
                 "M/I/F4898[1]/Name[1;1] = A",
                 "M/I/F4898[2]/Name[1;3] = B");
-            Assert.Equal("A", At(root, "Form4898[1]/FlowThroughEntity[1]/Name"));
-            Assert.Equal("B", At(root, "Form4898[1]/FlowThroughEntity[38]/Name"));
+            Assert.Equal("A", Pipeline.At(root, R + "Form4898[1]/FlowThroughEntity[1]/Name"));
+            Assert.Equal("B", Pipeline.At(root, R + "Form4898[1]/FlowThroughEntity[38]/Name"));
         }
 
         [Fact]
@@ -34,8 +29,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map M/I/F4894/Total " + R + "Form4894/Total",
                 "M/I/F4894[3]/Name[1;5] = C",
                 "M/I/F4894[2]/Total = 9");
-            Assert.Equal("C", At(root, "Form4894[1]/ShareholderOfficer[69]/Name"));
-            Assert.Equal("9", At(root, "Form4894[1]/Total"));
+            Assert.Equal("C", Pipeline.At(root, R + "Form4894[1]/ShareholderOfficer[69]/Name"));
+            Assert.Equal("9", Pipeline.At(root, R + "Form4894[1]/Total"));
         }
 
         [Fact]

@@ -10,11 +10,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
-        private static object At(MefValueNode root, string slot)
-        {
-            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
-        }
-
         private static string[] Forms(string prefix, params string[] lines)
         {
             var map = new[] { "map C/1/W/Tax " + R + "WithholdingForms/" + prefix + "/StateTax" };
@@ -28,8 +23,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map C/106/F/Name " + R + "FormCO106PartIII/ShareholderPartnerData/Name",
                 "C/106/F[1]/Name[2;2] = B",
                 "C/106/F[2]/Name[1;6] = C");
-            Assert.Equal("B", At(root, "FormCO106PartIII[1]/ShareholderPartnerData[2]/Name"));
-            Assert.Equal("C", At(root, "FormCO106PartIII[2]/ShareholderPartnerData[8]/Name"));
+            Assert.Equal("B", Pipeline.At(root, R + "FormCO106PartIII[1]/ShareholderPartnerData[2]/Name"));
+            Assert.Equal("C", Pipeline.At(root, R + "FormCO106PartIII[2]/ShareholderPartnerData[8]/Name"));
         }
 
         [Fact]
@@ -43,10 +38,10 @@ namespace Sollavo.Etl.Tests.Jobs
                 "C/1/COCR-2[1]/St = B",
                 "C/1/COCR-4[2]/St = C",
                 "C/1/COCR-2[2]/Tax = 5");
-            Assert.Equal("A", At(root, "FormCO104CR[1]/TaxPaidOtherStates[1]/State"));
-            Assert.Equal("B", At(root, "FormCO104CR[1]/TaxPaidOtherStates[2]/State"));
-            Assert.Equal("C", At(root, "FormCO104CR[2]/TaxPaidOtherStates[3]/State"));
-            Assert.Equal("5", At(root, "FormCO104CR[2]/TaxPaidOtherStates[2]/Tax"));
+            Assert.Equal("A", Pipeline.At(root, R + "FormCO104CR[1]/TaxPaidOtherStates[1]/State"));
+            Assert.Equal("B", Pipeline.At(root, R + "FormCO104CR[1]/TaxPaidOtherStates[2]/State"));
+            Assert.Equal("C", Pipeline.At(root, R + "FormCO104CR[2]/TaxPaidOtherStates[3]/State"));
+            Assert.Equal("5", Pipeline.At(root, R + "FormCO104CR[2]/TaxPaidOtherStates[2]/Tax"));
         }
 
         [Fact]
@@ -70,9 +65,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "C/1/G[2]/Amt[1;3] = 7",
                 "C/1/M[1]/Amt = 8",
                 "C/1/W[4]/Payer = P");
-            Assert.Equal("7", At(root, "WithholdingForms[2]/State1099G[1]/Amount"));
-            Assert.Equal("8", At(root, "WithholdingForms[3]/State1099Misc[1]/Amount"));
-            Assert.Equal("P", At(root, "WithholdingForms[5]/IRS1099R[4]/PayerName"));
+            Assert.Equal("7", Pipeline.At(root, R + "WithholdingForms[2]/State1099G[1]/Amount"));
+            Assert.Equal("8", Pipeline.At(root, R + "WithholdingForms[3]/State1099Misc[1]/Amount"));
+            Assert.Equal("P", Pipeline.At(root, R + "WithholdingForms[5]/IRS1099R[4]/PayerName"));
         }
 
         [Fact]

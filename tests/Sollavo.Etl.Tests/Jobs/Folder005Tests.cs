@@ -10,11 +10,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
-        private static object At(MefValueNode root, string slot)
-        {
-            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
-        }
-
         private static MefValueNode Rows(string target, string schedule, string row, string form)
         {
             return Pipeline.Tree(target,
@@ -31,8 +26,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "P/20S/PA20SDIR[1]/Name[2;2] = Bob",
                 "P/20S/PA20SDIR[2]/Name[1;3] = Cy",
                 "P/20S/PA20SDIR/Name[1;4] = NoCopy");
-            Assert.Equal("Bob", At(root, "SchDirectory[1]/PartMembShr[2]/Name"));
-            Assert.Equal("Cy", At(root, "SchDirectory[2]/PartMembShr[3]/Name"));
+            Assert.Equal("Bob", Pipeline.At(root, R + "SchDirectory[1]/PartMembShr[2]/Name"));
+            Assert.Equal("Cy", Pipeline.At(root, R + "SchDirectory[2]/PartMembShr[3]/Name"));
             Assert.Equal(2, root.Resolve(DataSlot.Parse(R + "SchDirectory/PartMembShr/Name")).Count());
         }
 
@@ -40,20 +35,20 @@ namespace Sollavo.Etl.Tests.Jobs
         public void SchD2PropertiesTakeFiveRowsPerInstance()
         {
             var root = Rows("MEF.PAP", "SchD2", "D2Property", "2");
-            Assert.Equal("a", At(root, "SchD2[1]/D2Property[1]/Desc"));
-            Assert.Equal("b", At(root, "SchD2[2]/D2Property[8]/Desc"));
+            Assert.Equal("a", Pipeline.At(root, R + "SchD2[1]/D2Property[1]/Desc"));
+            Assert.Equal("b", Pipeline.At(root, R + "SchD2[2]/D2Property[8]/Desc"));
         }
 
         [Fact]
         public void SchD4PropertiesTakeFiveRowsPerInstance()
         {
-            Assert.Equal("b", At(Rows("MEF.PAS", "SchD4", "D4Property", "3"), "SchD4[3]/D4Property[13]/Desc"));
+            Assert.Equal("b", Pipeline.At(Rows("MEF.PAS", "SchD4", "D4Property", "3"), R + "SchD4[3]/D4Property[13]/Desc"));
         }
 
         [Fact]
         public void SchEPropertiesTakeFourRowsPerInstance()
         {
-            Assert.Equal("b", At(Rows("MEF.PA", "SchE", "Properties", "2"), "SchE[2]/Properties[7]/Desc"));
+            Assert.Equal("b", Pipeline.At(Rows("MEF.PA", "SchE", "Properties", "2"), R + "SchE[2]/Properties[7]/Desc"));
         }
 
         [Fact]

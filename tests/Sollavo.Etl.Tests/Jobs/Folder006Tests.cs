@@ -11,11 +11,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
-        private static object At(MefValueNode root, string slot)
-        {
-            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
-        }
-
         [Fact]
         public void BeginningBalancesSortJustAheadOfTheirEndingBalancesWhenTheyPairUp()
         {
@@ -39,8 +34,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map N/J/F2450/Wages " + R + "FormNJ2450/Wages",
                 "N/J/F2450[2]/Name = Pat",
                 "N/J/F2450[1]/Wages = 100");
-            Assert.Equal("Pat", At(root, "FormNJ2450[1]/Name"));
-            Assert.Equal("100", At(root, "FormNJ2450[1]/Wages"));
+            Assert.Equal("Pat", Pipeline.At(root, R + "FormNJ2450[1]/Name"));
+            Assert.Equal("100", Pipeline.At(root, R + "FormNJ2450[1]/Wages"));
         }
 
         [Fact]
@@ -50,8 +45,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map N/S/F500/Yr " + R + "Form500/NOLDeductionComp/Year",
                 "N/S/F500[1]/Yr[1;1] = 2019",
                 "N/S/F500[2]/Yr[1;3] = 2020");
-            Assert.Equal("2019", At(root, "Form500[1]/NOLDeductionComp[1]/Year"));
-            Assert.Equal("2020", At(root, "Form500[2]/NOLDeductionComp[11]/Year"));
+            Assert.Equal("2019", Pipeline.At(root, R + "Form500[1]/NOLDeductionComp[1]/Year"));
+            Assert.Equal("2020", Pipeline.At(root, R + "Form500[2]/NOLDeductionComp[11]/Year"));
         }
 
         [Fact]
@@ -61,8 +56,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map N/P/SchPD/Name " + R + "SchPD/PartnersDirect/Name",
                 "N/P/SchPD[1]/Name[2;2] = A",
                 "N/P/SchPD[2]/Name[2;4] = D");
-            Assert.Equal("A", At(root, "SchPD[1]/PartnersDirect[1]/Name"));
-            Assert.Equal("D", At(root, "SchPD[2]/PartnersDirect[4]/Name"));
+            Assert.Equal("A", Pipeline.At(root, R + "SchPD[1]/PartnersDirect[1]/Name"));
+            Assert.Equal("D", Pipeline.At(root, R + "SchPD[2]/PartnersDirect[4]/Name"));
         }
 
         [Fact]

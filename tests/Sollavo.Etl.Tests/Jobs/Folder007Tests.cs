@@ -9,11 +9,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
-        private static object At(MefValueNode root, string slot)
-        {
-            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
-        }
-
         [Fact]
         public void Form80107RowsBecomeFormCopiesFourPerRecord()
         {
@@ -21,8 +16,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map M/S/F80107/Amt " + R + "Form80107/OtherStateIncome/Amount",
                 "M/S/F80107[1]/Amt[1;2] = a",
                 "M/S/F80107[2]/Amt[1;3] = b");
-            Assert.Equal("a", At(root, "Form80107[2]/OtherStateIncome[1]/Amount"));
-            Assert.Equal("b", At(root, "Form80107[7]/OtherStateIncome[1]/Amount"));
+            Assert.Equal("a", Pipeline.At(root, R + "Form80107[2]/OtherStateIncome[1]/Amount"));
+            Assert.Equal("b", Pipeline.At(root, R + "Form80107[7]/OtherStateIncome[1]/Amount"));
         }
 
         [Fact]
@@ -34,9 +29,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "M/S/MS131-2[1]/Name[1;1] = Ann",
                 "M/S/MS131-2[1]/Name[2;2] = Bob",
                 "M/S/MS131-1[1]/Name[1;2] = Cy");
-            Assert.Equal("Ann", At(root, "Form84131[1]/OwnerPartnerInformation[1]/Name"));
-            Assert.Equal("Bob", At(root, "Form84131[1]/OwnerPartnerInformation[2]/Name"));
-            Assert.Equal("Cy", At(root, "Form84131[1]/Preparer[1]/Name"));
+            Assert.Equal("Ann", Pipeline.At(root, R + "Form84131[1]/OwnerPartnerInformation[1]/Name"));
+            Assert.Equal("Bob", Pipeline.At(root, R + "Form84131[1]/OwnerPartnerInformation[2]/Name"));
+            Assert.Equal("Cy", Pipeline.At(root, R + "Form84131[1]/Preparer[1]/Name"));
         }
 
         [Fact]
@@ -47,8 +42,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map M/S/F132S/Row " + R + "Form84132S/Row/Amount",
                 "M/S/F132S[2]/Name = X",
                 "M/S/F132S[2]/Row[1;3] = 4");
-            Assert.Equal("X", At(root, "Form84132S[2]/Name"));
-            Assert.Equal("4", At(root, "Form84132S[2]/Row[1]/Amount"));
+            Assert.Equal("X", Pipeline.At(root, R + "Form84132S[2]/Name"));
+            Assert.Equal("4", Pipeline.At(root, R + "Form84132S[2]/Row[1]/Amount"));
         }
     }
 }

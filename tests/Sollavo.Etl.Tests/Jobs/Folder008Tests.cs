@@ -9,11 +9,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
-        private static object At(MefValueNode root, string slot)
-        {
-            return root.Resolve(DataSlot.Parse(R + slot)).Single().Value;
-        }
-
         [Fact]
         public void Form502BPagesShareOneCopyAndDependentsRunOnUnderCopyOne()
         {
@@ -28,11 +23,11 @@ namespace Sollavo.Etl.Tests.Jobs
                 "M/D/MDB-1[1]/Cnt = 2",
                 "M/D/MDB-2[1]/Tot = 3",
                 "M/D/X[2]/Tot = 9");
-            Assert.Equal("A", At(root, "Form502B[1]/Dependent[1]/Name"));
-            Assert.Equal("B", At(root, "Form502B[1]/Dependent[2]/Name"));
-            Assert.Equal("2", At(root, "Form502B[1]/Count"));
-            Assert.Equal("3", At(root, "Form502B[1]/Total"));
-            Assert.Equal("9", At(root, "Form502B[2]/Total"));
+            Assert.Equal("A", Pipeline.At(root, R + "Form502B[1]/Dependent[1]/Name"));
+            Assert.Equal("B", Pipeline.At(root, R + "Form502B[1]/Dependent[2]/Name"));
+            Assert.Equal("2", Pipeline.At(root, R + "Form502B[1]/Count"));
+            Assert.Equal("3", Pipeline.At(root, R + "Form502B[1]/Total"));
+            Assert.Equal("9", Pipeline.At(root, R + "Form502B[2]/Total"));
         }
 
         [Fact]
@@ -44,9 +39,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "M/D/F/MD510-4A[1]/Name[2;2] = B",
                 "M/D/F/MD510-4A[2]/Name[1;17] = C",
                 "M/D/F/MD510-4D[1]/Name[1;3] = D");
-            Assert.Equal("B", At(root, "Form510/ScheduleB[1]/Member[2]/Name"));
-            Assert.Equal("C", At(root, "Form510/ScheduleB[1]/Member[17]/Name"));
-            Assert.Equal("D", At(root, "Form510/ScheduleB[1]/Member[3]/CorpName"));
+            Assert.Equal("B", Pipeline.At(root, R + "Form510/ScheduleB[1]/Member[2]/Name"));
+            Assert.Equal("C", Pipeline.At(root, R + "Form510/ScheduleB[1]/Member[17]/Name"));
+            Assert.Equal("D", Pipeline.At(root, R + "Form510/ScheduleB[1]/Member[3]/CorpName"));
         }
     }
 }

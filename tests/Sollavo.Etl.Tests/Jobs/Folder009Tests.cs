@@ -19,8 +19,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "A/L/S[2]/Tot = 7",
                 "A/L/S[1]/Name[1;1] = Ann");
             Assert.Single(root.Resolve(DataSlot.Parse(R + "Sch65P")));
-            Assert.Equal("7", root.Resolve(DataSlot.Parse(R + "Sch65P[1]/Total")).Single().Value);
-            Assert.Equal("Ann", root.Resolve(DataSlot.Parse(R + "Sch65P[1]/Partner/Name")).Single().Value);
+            Assert.Equal("7", Pipeline.At(root, R + "Sch65P[1]/Total"));
+            Assert.Equal("Ann", Pipeline.At(root, R + "Sch65P[1]/Partner/Name"));
         }
 
         [Fact]

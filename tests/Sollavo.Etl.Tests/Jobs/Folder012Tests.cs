@@ -94,8 +94,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "S/CA/X8825[1]/Oth[1;1] = 3", "S/CA/X8825[1]/Oth[2;1] = 4");
 
             Assert.Equal(new object[] { "a", "b", "e" }, tree.Resolve(DataSlot.Parse(f + "RentalAddressGrp/Street")).Select(n => n.Value));
-            Assert.Equal("e", tree.Resolve(DataSlot.Parse(f + "RentalAddressGrp[5]/Street")).Single().Value);
-            Assert.Equal("4", tree.Resolve(DataSlot.Parse(f + "RentalIncomeExpensesGrp[1]/OtherRentalRealEstExpenseGrp[2]/Amt")).Single().Value);
+            Assert.Equal("e", Pipeline.At(tree, f + "RentalAddressGrp[5]/Street"));
+            Assert.Equal("4", Pipeline.At(tree, f + "RentalIncomeExpensesGrp[1]/OtherRentalRealEstExpenseGrp[2]/Amt"));
         }
     }
 }

@@ -50,8 +50,8 @@ namespace Sollavo.Etl.Tests.Jobs
             var tree = Pipeline.Tree("MEF.CT", Withholdings);
 
             Assert.Equal(new object[] { "10", "20", "60" }, tree.Resolve(DataSlot.Parse(Sup + "WagesSalariesTips")).Select(n => n.Value));
-            Assert.Equal("20", tree.Resolve(DataSlot.Parse(Sup.Replace("Withholding/", "Withholding[2]/") + "WagesSalariesTips")).Single().Value);
-            Assert.Equal("60", tree.Resolve(DataSlot.Parse(Sup.Replace("Withholding/", "Withholding[10]/") + "WagesSalariesTips")).Single().Value);
+            Assert.Equal("20", Pipeline.At(tree, Sup.Replace("Withholding/", "Withholding[2]/") + "WagesSalariesTips"));
+            Assert.Equal("60", Pipeline.At(tree, Sup.Replace("Withholding/", "Withholding[10]/") + "WagesSalariesTips"));
         }
 
         [Fact]
@@ -59,7 +59,7 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             var tree = Pipeline.Tree("MEF.CT.PART", NonResident);
 
-            Assert.Equal("60", tree.Resolve(DataSlot.Parse(Sup.Replace("1040/", "1040NRPY/").Replace("Withholding/", "Withholding[10]/") + "WagesSalariesTips")).Single().Value);
+            Assert.Equal("60", Pipeline.At(tree, Sup.Replace("1040/", "1040NRPY/").Replace("Withholding/", "Withholding[10]/") + "WagesSalariesTips"));
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace Sollavo.Etl.Tests.Jobs
                 "I/R/I2210/Amt[1;1] = 10", "I/R/I2210/Due[1;1] = d1", "I/R/I2210/Amt[2;2] = 20");
 
             Assert.Equal(new object[] { "10", "d1" }, tree.Resolve(DataSlot.Parse(i + "[1]")).Single().Children.Select(c => c.Value));
-            Assert.Equal("20", tree.Resolve(DataSlot.Parse(i + "[2]/Amount")).Single().Value);
+            Assert.Equal("20", Pipeline.At(tree, i + "[2]/Amount"));
         }
 
         [Fact]
@@ -54,8 +54,8 @@ namespace Sollavo.Etl.Tests.Jobs
             var tree = Pipeline.Tree("MEF.IA", "map I/R/P1/A8801 " + Claimed + "FormIA8801", "map I/R/P1/A134 " + Claimed + "FormIA134",
                 "I/R/P1/A8801 = 8", "I/R/P1/A134 = 5");
 
-            Assert.Equal("8", tree.Resolve(DataSlot.Parse(Claimed.Replace("Claimed/", "Claimed[2]/") + "FormIA8801")).Single().Value);
-            Assert.Equal("5", tree.Resolve(DataSlot.Parse(Claimed.Replace("Claimed/", "Claimed[1]/") + "FormIA134")).Single().Value);
+            Assert.Equal("8", Pipeline.At(tree, Claimed.Replace("Claimed/", "Claimed[2]/") + "FormIA8801"));
+            Assert.Equal("5", Pipeline.At(tree, Claimed.Replace("Claimed/", "Claimed[1]/") + "FormIA134"));
         }
 
         [Fact]

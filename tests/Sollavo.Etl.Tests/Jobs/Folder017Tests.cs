@@ -17,8 +17,8 @@ namespace Sollavo.Etl.Tests.Jobs
         public void DepFactoryPutsEachRowOnItsOwnCopy()
         {
             var tree = Pipeline.Tree("MEF.IN", Input);
-            Assert.Equal("2", tree.Resolve(DataSlot.Parse("ReturnState/ReturnDataState/SchINDEP/ChildNumber[2]")).Single().Value);
-            Assert.Equal("Bob", tree.Resolve(DataSlot.Parse("ReturnState/ReturnDataState/SchINDEP/ChildName[2]/FirstName")).Single().Value);
+            Assert.Equal("2", Pipeline.At(tree, "ReturnState/ReturnDataState/SchINDEP/ChildNumber[2]"));
+            Assert.Equal("Bob", Pipeline.At(tree, "ReturnState/ReturnDataState/SchINDEP/ChildName[2]/FirstName"));
         }
 
         [Fact]

@@ -17,7 +17,7 @@ namespace Sollavo.Etl.Tests.Jobs
             Assert.Equal(1, schedule.Segment.Copy);
             Assert.Equal("5", schedule.Children.Single(c => c.Segment.Id == "TotalAmt").Value);
             Assert.Equal(new object[] { "Drill", "Saw", "Truck" }, new[] { 1, 2, 3 }.Select(c =>
-                tree.Resolve(DataSlot.Parse("ReturnState/ReturnDataState/SchK120EX/ExpensingAsset[" + c + "]/Description")).Single().Value));
+                Pipeline.At(tree, "ReturnState/ReturnDataState/SchK120EX/ExpensingAsset[" + c + "]/Description")));
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private static object V(MefValueNode tree, string path)
         {
-            return tree.Resolve(DataSlot.Parse("ReturnState/ReturnDataState/" + path)).Single().Value;
+            return Pipeline.At(tree, "ReturnState/ReturnDataState/" + path);
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace Sollavo.Etl.Tests.Jobs
 
         private static object V(MefValueNode tree, string path)
         {
-            return tree.Resolve(DataSlot.Parse("ReturnState/" + path)).Single().Value;
+            return Pipeline.At(tree, "ReturnState/" + path);
         }
 
         [Fact]

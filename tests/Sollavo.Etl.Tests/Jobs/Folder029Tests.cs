@@ -19,7 +19,7 @@ namespace Sollavo.Etl.Tests.Jobs
                 "U/T/W[2]/Ein[2;2;4] = B",
                 "U/T/W[1]/W2[3;3] = D",
                 "U/T/W[1]/Tot = 9");
-            string At(string path) => (string)root.Resolve(DataSlot.Parse(w + path)).Single().Value;
+            string At(string path) => (string)Pipeline.At(root, w + path);
             Assert.Equal("A", At("[1]/Withholding/Form1099[1]/EIN"));
             Assert.Equal("B", At("[2]/Withholding/Form1099[6]/EIN"));
             Assert.Equal("C", At("[2]/Withholding/Form1099[7]/EIN"));

@@ -17,7 +17,7 @@ namespace Sollavo.Etl.Tests.Jobs
                 "V/I/VT112-3[1]/C = 30",
                 "V/I/VT112-1[1]/C = 10",
                 "V/I/VT112-3[1]/T = 40");
-            string At(string path) => (string)root.Resolve(DataSlot.Parse(f + path)).Single().Value;
+            string At(string path) => (string)Pipeline.At(root, f + path);
             Assert.Equal("10", At("[1]/Sch112VtCredits[1]/Credit"));
             Assert.Equal("30", At("[1]/Sch112VtCredits[2]/Credit"));
             Assert.Equal("40", At("[1]/Total"));

@@ -8,11 +8,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
-        private static string At(Taxes.Efiling.MeF.Model.MefValueNode root, string path)
-        {
-            return (string)root.Resolve(DataSlot.Parse(R + path)).Single().Value;
-        }
-
         [Fact]
         public void SchWD2TextDatesGoToTheirTextElements()
         {
@@ -38,9 +33,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "W/1/WIAFCA-3[1]/P = P3",
                 "W/1/WIAFCA-1[1]/P = P1",
                 "W/1/X[2]/P = P9");
-            Assert.Equal("P1", At(root, "SchFCA[1]/QualifyingAcresSchedule[1]/TaxParcelNum"));
-            Assert.Equal("P3", At(root, "SchFCA[1]/QualifyingAcresSchedule[2]/TaxParcelNum"));
-            Assert.Equal("P9", At(root, "SchFCA[2]/QualifyingAcresSchedule[1]/TaxParcelNum"));
+            Assert.Equal("P1", Pipeline.At(root, R + "SchFCA[1]/QualifyingAcresSchedule[1]/TaxParcelNum"));
+            Assert.Equal("P3", Pipeline.At(root, R + "SchFCA[1]/QualifyingAcresSchedule[2]/TaxParcelNum"));
+            Assert.Equal("P9", Pipeline.At(root, R + "SchFCA[2]/QualifyingAcresSchedule[1]/TaxParcelNum"));
         }
 
         [Fact]
@@ -66,10 +61,10 @@ namespace Sollavo.Etl.Tests.Jobs
                 "W/1/O[1]/S[2;2] = IA",
                 "W/1/O[2]/S[1;1] = IL",
                 "W/1/O[1]/T = 9");
-            Assert.Equal("MN", At(root, "SchOS[1]/NetTaxPaidOtherState[1]/StateAbbreviation"));
-            Assert.Equal("IA", At(root, "SchOS[1]/NetTaxPaidOtherState[2]/StateAbbreviation"));
-            Assert.Equal("IL", At(root, "SchOS[2]/NetTaxPaidOtherState[5]/StateAbbreviation"));
-            Assert.Equal("9", At(root, "SchOS[1]/TotalCredit"));
+            Assert.Equal("MN", Pipeline.At(root, R + "SchOS[1]/NetTaxPaidOtherState[1]/StateAbbreviation"));
+            Assert.Equal("IA", Pipeline.At(root, R + "SchOS[1]/NetTaxPaidOtherState[2]/StateAbbreviation"));
+            Assert.Equal("IL", Pipeline.At(root, R + "SchOS[2]/NetTaxPaidOtherState[5]/StateAbbreviation"));
+            Assert.Equal("9", Pipeline.At(root, R + "SchOS[1]/TotalCredit"));
         }
     }
 }

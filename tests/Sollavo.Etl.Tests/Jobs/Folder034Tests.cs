@@ -10,11 +10,6 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "Return/ReturnData/";
 
-        private static string At(MefValueNode root, string path)
-        {
-            return (string)root.Resolve(DataSlot.Parse(R + path)).Single().Value;
-        }
-
         [Fact]
         public void EmptyOrganizationIndicatorsOf990EZAreRemoved()
         {
@@ -40,9 +35,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "U/E/SCHO-2/X-TEXT3 = Three",
                 "U/E/SCHO-2/X-TEXT1 = One",
                 "U/E/SCHO-2/NOTE = dropped");
-            Assert.Equal("Part I", At(root, d + "[1]/FormAndLineReferenceDesc"));
-            Assert.Equal("One", At(root, d + "[7]/ExplanationTxt"));
-            Assert.Equal("Three", At(root, d + "[8]/ExplanationTxt"));
+            Assert.Equal("Part I", Pipeline.At(root, R + d + "[1]/FormAndLineReferenceDesc"));
+            Assert.Equal("One", Pipeline.At(root, R + d + "[7]/ExplanationTxt"));
+            Assert.Equal("Three", Pipeline.At(root, R + d + "[8]/ExplanationTxt"));
             Assert.Equal(2, root.Resolve(DataSlot.Parse(R + d + "/ExplanationTxt")).Count());
         }
 
@@ -56,9 +51,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "U/9/OE[2]/A = 20",
                 "U/9/OE[1]/D = Rent",
                 "U/9/LF[3]/A = 5");
-            Assert.Equal("Rent", At(root, "OtherExpensesSchedule[1]/OtherExpensesScheduleGrp/Desc"));
-            Assert.Equal("20", At(root, "OtherExpensesSchedule[1]/OtherExpensesScheduleGrp/Amt"));
-            Assert.Equal("5", At(root, "LegalFeesSchedule[1]/Amt"));
+            Assert.Equal("Rent", Pipeline.At(root, R + "OtherExpensesSchedule[1]/OtherExpensesScheduleGrp/Desc"));
+            Assert.Equal("20", Pipeline.At(root, R + "OtherExpensesSchedule[1]/OtherExpensesScheduleGrp/Amt"));
+            Assert.Equal("5", Pipeline.At(root, R + "LegalFeesSchedule[1]/Amt"));
         }
 
         [Fact]
@@ -69,9 +64,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "U/9/K[1]/N[1;1] = A",
                 "U/9/K[1]/N[2;2] = B",
                 "U/9/K[2]/N[1;1] = C");
-            Assert.Equal("A", At(root, "IRS990ScheduleK[1]/Form990ScheduleKPartIV[1]/BondIssuerName"));
-            Assert.Equal("B", At(root, "IRS990ScheduleK[1]/Form990ScheduleKPartIV[2]/BondIssuerName"));
-            Assert.Equal("C", At(root, "IRS990ScheduleK[2]/Form990ScheduleKPartIV[5]/BondIssuerName"));
+            Assert.Equal("A", Pipeline.At(root, R + "IRS990ScheduleK[1]/Form990ScheduleKPartIV[1]/BondIssuerName"));
+            Assert.Equal("B", Pipeline.At(root, R + "IRS990ScheduleK[1]/Form990ScheduleKPartIV[2]/BondIssuerName"));
+            Assert.Equal("C", Pipeline.At(root, R + "IRS990ScheduleK[2]/Form990ScheduleKPartIV[5]/BondIssuerName"));
         }
 
         [Fact]
@@ -100,10 +95,10 @@ namespace Sollavo.Etl.Tests.Jobs
                 "U/9/B[2]/N[1;2] = B",
                 "U/9/B[2]/P[1;3] = Car",
                 "U/9/B[3]/N[1;2] = C");
-            Assert.Equal("A", At(root, "IRS990ScheduleB[1]/ContributorInformationGrp[1]/ContributorName"));
-            Assert.Equal("B", At(root, "IRS990ScheduleB[2]/ContributorInformationGrp[2]/ContributorName"));
-            Assert.Equal("Car", At(root, "IRS990ScheduleB[2]/NonCashPropertyContributionGrp[3]/PropertyDesc"));
-            Assert.Equal("C", At(root, "IRS990ScheduleB[3]/ContributorInformationGrp[2]/ContributorName"));
+            Assert.Equal("A", Pipeline.At(root, R + "IRS990ScheduleB[1]/ContributorInformationGrp[1]/ContributorName"));
+            Assert.Equal("B", Pipeline.At(root, R + "IRS990ScheduleB[2]/ContributorInformationGrp[2]/ContributorName"));
+            Assert.Equal("Car", Pipeline.At(root, R + "IRS990ScheduleB[2]/NonCashPropertyContributionGrp[3]/PropertyDesc"));
+            Assert.Equal("C", Pipeline.At(root, R + "IRS990ScheduleB[3]/ContributorInformationGrp[2]/ContributorName"));
         }
     }
 }
