@@ -18,10 +18,5 @@ namespace Sollavo.Etl.Processing
         public DataSlot Source { get; private set; }
 
         public DataSlot Destination { get; private set; }
-
-        public override string ToString()
-        {
-            return Source + " -> " + Destination;
-        }
     }
 }

@@ -25,10 +25,5 @@ namespace Sollavo.Etl.Processing
         {
             get { return _original == null ? this : _original.RootOriginal; }
         }
-
-        public override string ToString()
-        {
-            return Slot + " = " + Value;
-        }
     }
 }
