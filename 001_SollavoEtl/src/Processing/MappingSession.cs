@@ -23,7 +23,7 @@ namespace Sollavo.Etl.Processing
 
         public IEnumerable<ISlotFactory> SlotFactories
         {
-            get { return _slotFactories.Select(f => f.Key).Distinct(); }
+            get { return _slotFactories.Select(f => f.Key); }
         }
 
         /// <summary>
