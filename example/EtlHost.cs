@@ -19,6 +19,11 @@ namespace Sollavo.Etl.Example
         private const string AllTargets = "MEF.ALL";
 
         /// <summary>
+        /// The metadata with which SetupMetadata marks a segment as a cardinality junction.
+        /// </summary>
+        private const string CardinalityJunction = "CardinalityJunction";
+
+        /// <summary>
         /// Maps the input text for the target and returns the return as XML; empty when nothing
         /// was mapped. The schema, when given, describes the nodes.
         /// </summary>
@@ -86,8 +91,27 @@ namespace Sollavo.Etl.Example
         }
 
         /// <summary>
-        /// Reads "map SOURCE DESTINATION" bindings and "SLOT = VALUE" source elements, whose line
-        /// order is their Order; blank lines and lines starting with "#" are skipped.
+        /// Reads a binding path in which a segment written with a trailing "*" is a cardinality
+        /// junction: the "*" is dropped and the segment marked as SetupMetadata marks one.
+        /// </summary>
+        private static DataSlot ParseBindingSlot(string path)
+        {
+            var ids = path.Split('/');
+            var slot = DataSlot.Parse(string.Join("/", ids.Select(id => id.EndsWith("*") ? id.Substring(0, id.Length - 1) : id)));
+            for (var i = 0; i < slot.SegmentCount; i++)
+            {
+                if (ids[i].EndsWith("*"))
+                {
+                    slot[i].Metadata = CardinalityJunction;
+                }
+            }
+            return slot;
+        }
+
+        /// <summary>
+        /// Reads "map SOURCE DESTINATION" bindings, whose segments may be marked as junctions, and
+        /// "SLOT = VALUE" source elements, whose line order is their Order; blank lines and lines
+        /// starting with "#" are skipped.
         /// </summary>
         private static void Read(string input, List<Binding> bindings, IDataElementSet source)
         {
@@ -109,7 +133,7 @@ namespace Sollavo.Etl.Example
                         {
                             throw new EtlException("a binding is 'map SOURCE DESTINATION', with paths without numbers");
                         }
-                        bindings.Add(new Binding(DataSlot.Parse(words[1]), DataSlot.Parse(words[2]), null, null));
+                        bindings.Add(new Binding(ParseBindingSlot(words[1]), ParseBindingSlot(words[2]), null, null));
                     }
                     else if (assignment > 0)
                     {

@@ -38,9 +38,9 @@ namespace Sollavo.Etl.AgencyIA
             // not used for ordering.
             foreach (var nodeTuple in installmentNodes.OrderBy(t => t.Item1))
             {
-                // The element group is the Installment copy. The value is passed as its string
-                // form, unlike the FormIA8801 factory, which passes the raw value.
-                builder.Add(new DataElement(ReplaceCopyOnSegment(nodeTuple.Item3, "Installment", nodeTuple.Item1), nodeTuple.Item2.Value.ToString(), nodeTuple.Item2, nodeTuple.Item2.Order));
+                // The value is passed as its string form, unlike the FormIA8801 factory, which
+                // passes the raw value.
+                builder.Add(new DataElement(nodeTuple.Item3, nodeTuple.Item2.Value.ToString(), nodeTuple.Item2, nodeTuple.Item2.Order));
             }
 
             // Cleared after emitting, so a later run does not emit these installments a second

@@ -123,10 +123,10 @@ namespace Sollavo.Etl.AgencyUS
                     var value = node.Item3.Value;
                     var slot = node.Item4;
 
-                    // Read before the IRS8949 merge below, from the built slot's third segment
-                    // (the source form copy the parent factory put on IRS8949), and reused as the
-                    // CapitalGainAndLossAssetGrp copy.
-                    int segCopy = slot.Segments.ToArray()[2].Copy;
+                    // Read before the segment rename below, from the built slot's fourth segment,
+                    // and reused as the CapitalGainAndLossAssetGrp copy. The slot needs at least
+                    // four segments.
+                    int segCopy = slot.Segments.ToArray()[3].Copy;
 
                     // Only an AcquiredDt element holding one of the two literal codes is
                     // rewritten; real dates pass through unchanged.

@@ -31,6 +31,16 @@ namespace Sollavo.Etl.Tests.Core
         }
 
         [Fact]
+        public void AStarredBindingSegmentIsAJunctionThatTakesTheSourceJunctionCopy()
+        {
+            var marked = Pipeline.Tree("MEF.ZZ", "map A/B/F*/V R/S/T/G*/V", "A/B/F[3]/V = x");
+            var plain = Pipeline.Tree("MEF.ZZ", "map A/B/F/V R/S/T/G/V", "A/B/F[3]/V = x");
+
+            Assert.Equal("x", Pipeline.At(marked, "R/S[1]/T[1]/G[3]/V"));
+            Assert.Equal("x", Pipeline.At(plain, "R/S[1]/T[3]/G[1]/V"));
+        }
+
+        [Fact]
         public void VisitorsForAllTargetsRunOnceOnTheRootWhenTheirPathResolves()
         {
             var xml = Pipeline.Xml("MEF.ZZ",

@@ -10,9 +10,10 @@ namespace Sollavo.Etl.Tests.Jobs
     {
         private const string R = "ReturnState/ReturnDataState/";
 
+        // The source form is a junction when the prefix ends in "*".
         private static string[] Forms(string prefix, params string[] lines)
         {
-            var map = new[] { "map C/1/W/Tax " + R + "WithholdingForms/" + prefix + "/StateTax" };
+            var map = new[] { "map C/1/W" + (prefix.EndsWith("*") ? "*" : "") + "/Tax " + R + "WithholdingForms/" + prefix.TrimEnd('*') + "/StateTax" };
             return Pipeline.Xml("MEF.CO", map.Concat(lines).ToArray()).Elements("ReturnDataState").Elements("WithholdingForms").Select(w => w.Value).ToArray();
         }
 
@@ -71,14 +72,15 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void W2RowsOutsideAGroupGetAnIrsW2CopyEach()
+        public void W2FormsOfAJunctionBindingStayOneIrsW2Each()
         {
-            Assert.Equal(new[] { "IRSW29", "IRSW28" }, Forms("IRSW2", "C/1/W[1]/Tax[1;1] = 9", "C/1/W[1]/Tax[2;2] = 8"));
+            Assert.Equal(new[] { "IRSW29", "IRSW28" }, Forms("IRSW2*", "C/1/W[1]/Tax = 9", "C/1/W[2]/Tax = 8"));
         }
 
         [Fact]
-        public void W2GRowsOutsideAGroupGetAnIrsW2GCopyEach()
+        public void W2GFormsGroupThroughAJunctionWhileRowsOutsideAGroupGetACopyEach()
         {
+            Assert.Equal(new[] { "IRSW2G9", "IRSW2G8" }, Forms("IRSW2G*", "C/1/W[1]/Tax = 9", "C/1/W[2]/Tax = 8"));
             Assert.Equal(new[] { "IRSW2G9", "IRSW2G8" }, Forms("IRSW2G", "C/1/W[1]/Tax[1;1] = 9", "C/1/W[1]/Tax[2;2] = 8"));
         }
     }

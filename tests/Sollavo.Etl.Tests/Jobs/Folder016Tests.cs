@@ -28,12 +28,13 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void IAForm2210PutsEachInstallmentOnItsOwnCopy()
+        public void IAForm2210WritesEachInstallmentOnItsOwnCopyInElementGroupOrder()
         {
             const string i = F + "Primary/FormIA2210/Installment";
-            var tree = Pipeline.Tree("MEF.IA", "map I/R/I2210/Amt " + i + "/Amount", "map I/R/I2210/Due " + i + "/DueDate",
-                "I/R/I2210/Amt[1;1] = 10", "I/R/I2210/Due[1;1] = d1", "I/R/I2210/Amt[2;2] = 20");
+            var tree = Pipeline.Tree("MEF.IA", "map I/R/I2210/Amt* " + i + "*/Amount", "map I/R/I2210/Due* " + i + "*/DueDate",
+                "I/R/I2210/Amt[2;2] = 20", "I/R/I2210/Amt[1;1] = 10", "I/R/I2210/Due[1;1] = d1");
 
+            Assert.Equal(new[] { 1, 2 }, tree.Resolve(DataSlot.Parse(F + "Primary/FormIA2210")).Single().Children.Select(c => c.Segment.Copy));
             Assert.Equal(new object[] { "10", "d1" }, tree.Resolve(DataSlot.Parse(i + "[1]")).Single().Children.Select(c => c.Value));
             Assert.Equal("20", Pipeline.At(tree, i + "[2]/Amount"));
         }

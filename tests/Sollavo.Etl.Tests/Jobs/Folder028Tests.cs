@@ -227,13 +227,13 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void Form8949AssetsGoToTheirGroupsWithTextDates()
+        public void Form8949AssetsOfTheFormCopiesGoToTheirGroupsWithTextDates()
         {
-            const string s = R + "IRS8949/ShortTermCapitalGainAndLossGrp/CapitalGainAndLossAssetGrp/";
-            const string l = R + "IRS8949/LongTermCapitalGainAndLossGrp/CapitalGainAndLossAssetGrp/";
+            const string s = R + "IRS8949/ShortTermCapitalGainAndLossGrp*/CapitalGainAndLossAssetGrp/";
+            const string l = R + "IRS8949/LongTermCapitalGainAndLossGrp*/CapitalGainAndLossAssetGrp/";
             var xml = Pipeline.Xml("MEF.US",
-                "map U/F/X8949-1/D " + s + "PropertyDesc", "map U/F/X8949-1/A " + s + "AcquiredDt",
-                "map U/F/X8949-4/D " + l + "PropertyDesc", "map U/F/X8949-4/A " + l + "AcquiredDt",
+                "map U/F/X8949-1*/D " + s + "PropertyDesc", "map U/F/X8949-1*/A " + s + "AcquiredDt",
+                "map U/F/X8949-4*/D " + l + "PropertyDesc", "map U/F/X8949-4*/A " + l + "AcquiredDt",
                 "U/F/X8949-1[1]/D = A", "U/F/X8949-1[1]/A = VA/RI/OUS", "U/F/X8949-1[2]/D = B",
                 "U/F/X8949-1[2]/A = 2020-01-02", "U/F/X8949-4[1]/D = L", "U/F/X8949-4[1]/A = IN/HE/RIT");
             Assert.Equal(new[] { "AVarious", "B2020-01-02", "LINHERITED" }, V(xml, "CapitalGainAndLossAssetGrp"));
