@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Xml;
+using System.Xml.Schema;
 
 namespace Sollavo.Etl.Example
 {
@@ -21,7 +23,7 @@ namespace Sollavo.Etl.Example
                 Console.WriteLine(EtlHost.Run(args[0], File.ReadAllText(args[1]), args.Length == 3 ? args[2] : null));
                 return 0;
             }
-            catch (Exception e) when (e is EtlException || e is IOException)
+            catch (Exception e) when (e is EtlException || e is IOException || e is XmlException || e is XmlSchemaException)
             {
                 Console.Error.WriteLine(e.Message);
                 return 1;

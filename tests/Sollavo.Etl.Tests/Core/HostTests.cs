@@ -70,5 +70,19 @@ namespace Sollavo.Etl.Tests.Core
             Assert.Equal("2026", form.Attribute("formVersion").Value);
             Assert.Equal("10", form.Element(ma + "Wages").Value);
         }
+
+        [Fact]
+        public void AnIncludedSchemaFileDescribesTheElementsItDeclares()
+        {
+            var xml = Pipeline.XmlWithSchema("MEF.ZZ", "included-main.xsd",
+                "map M/F/W/Wages ReturnState/ReturnDataState/MADORFormIRSW2/Wages",
+                "map M/F/W/Version ReturnState/ReturnDataState/MADORFormIRSW2/formVersion",
+                "M/F/W/Wages = 10",
+                "M/F/W/Version = 2026");
+            XNamespace t = "urn:t";
+            var form = xml.Element(t + "ReturnDataState").Element(t + "MADORFormIRSW2");
+            Assert.Equal("2026", form.Attribute("formVersion").Value);
+            Assert.Equal("10", form.Element(t + "Wages").Value);
+        }
     }
 }

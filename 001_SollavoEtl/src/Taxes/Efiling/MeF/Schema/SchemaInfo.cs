@@ -69,13 +69,13 @@ namespace Sollavo.Etl.Taxes.Efiling.MeF.Schema
         }
 
         /// <summary>
-        /// Loads an XSD file with its includes: the namespaces declared on its root, and every
-        /// element and attribute reachable from its global elements, by path. A type met again
-        /// below itself is not walked again.
+        /// Loads an XSD file with its includes and imports, read relative to the file: the
+        /// namespaces declared on its root, and every element and attribute reachable from its
+        /// global elements, by path. A type met again below itself is not walked again.
         /// </summary>
         public static SchemaInfo Load(string path)
         {
-            var set = new XmlSchemaSet();
+            var set = new XmlSchemaSet { XmlResolver = new XmlUrlResolver() };
             XmlSchema schema;
             using (var reader = XmlReader.Create(path))
             {
