@@ -39,8 +39,7 @@ namespace Sollavo.Etl.AgencyTX
             //Create the base slot
             var slot = parentFactory.CreateSlot(destSlot, data, sequence); 
             // The third segment of the source slot path supplies the nesting level, so that path
-            // must have at least three segments. The level is later used as a divisor, so it must
-            // be at least 1 for any stashed entry.
+            // must have at least three segments.
             int aggregationLevel = data.Item2.Slot.Segments.ToArray()[2].Copy;
 
             // This is a substring match, so any slot id containing "Form05-166" is held back, not
@@ -76,11 +75,11 @@ namespace Sollavo.Etl.AgencyTX
 
             foreach (var dataElement in _Form05166Nodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))//Width of the alternate form
             {
-                // Integer division truncates toward zero. For example, group 7 at level 2 gives 3.
-                int mod = dataElement.Item1 / dataElement.Item4;
+                // The group is the row within its level.
+                int mod = dataElement.Item1;
                 // Each level gets a block of three copies starting at 3 * (level - 1), and the
-                // group quotient offsets within it. For example, group 7 at level 2 gives 3 * 1 +
-                // 3 = 6, and group 2 at level 1 gives 0 + 2 = 2.
+                // group offsets within it. For example, group 3 at level 2 gives 3 * 1 + 3 = 6,
+                // and group 2 at level 1 gives 0 + 2 = 2.
                 int modifiedCopy = 3 * (dataElement.Item4 - 1) + mod;
                 // Only the copy on the Form05-166 segment of the stashed slot is replaced.
                 var newSlot = base.ReplaceCopyOnSegment(dataElement.Item3, "Form05-166", modifiedCopy);

@@ -6,11 +6,11 @@ namespace Sollavo.Etl.Tests.Jobs
 {
     public class Folder027Tests
     {
-        // Copy = 3 * (level - 1) + original row / level, the level being the source form copy.
+        // Copy = 3 * (level - 1) + original row, the level being the source form copy.
         private static string Copies(string target, string form)
         {
             var tree = Pipeline.Tree(target, "map T/F/S/N ReturnState/ReturnDataState/" + form + "/N",
-                "T/F/S[2]/N[2;2;7] = C", "T/F/S[1]/N[1;1] = A", "T/F/S[1]/N[2;2] = B");
+                "T/F/S[2]/N[3;3] = C", "T/F/S[1]/N[1;1] = A", "T/F/S[1]/N[2;2] = B");
             return string.Join(",", tree.Resolve(DataSlot.Parse("ReturnState/ReturnDataState/" + form)).Select(f => f.Segment.Copy + f.Children.Single().Value.ToString()));
         }
 
