@@ -24,7 +24,7 @@ namespace Sollavo.Etl.AgencyMI
             var slot = parentFactory.CreateSlot(destSlot, data, sequence, null);
             var segmentIndex = data.Item2.Slot.Segments.ToArray()[2].Copy;
 
-            if (destSlot.Id.Contains("Form4894"))
+            if (destSlot.Id.Contains("ShareholderOfficer"))
             {
                 _shareholderOfficerNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, segmentIndex));
                 // Returning null holds the row back; it is written later, in post-processing, once

@@ -28,9 +28,11 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map M/I/F4894/Name " + R + "Form4894/ShareholderOfficer/Name",
                 "map M/I/F4894/Total " + R + "Form4894/Total",
                 "M/I/F4894[3]/Name[1;5] = C",
+                "M/I/F4894[1]/Total = 5",
                 "M/I/F4894[2]/Total = 9");
             Assert.Equal("C", Pipeline.At(root, R + "Form4894[1]/ShareholderOfficer[69]/Name"));
-            Assert.Equal("9", Pipeline.At(root, R + "Form4894[1]/Total"));
+            Assert.Equal("5", Pipeline.At(root, R + "Form4894[1]/Total"));
+            Assert.Equal("9", Pipeline.At(root, R + "Form4894[2]/Total"));
         }
 
         [Fact]
