@@ -53,12 +53,15 @@ namespace Sollavo.Etl.AgencyMI
             foreach (var form in form5120List) outputOrderDict.Add(Tuple.Create(5120, form.OutputOrder), form);
             foreach (var form in form5121List) outputOrderDict.Add(Tuple.Create(5121, form.OutputOrder), form);
 
-            outputOrderDict.OrderBy(f => f.Key.Item1).ThenBy(f => f.Key.Item2);
-            // Compares neighbouring entries pairwise, stopping before the last, so an empty or
-            // one-entry dictionary runs no iterations.
-            for (int i = 0; i < outputOrderDict.Count() - 1; i++)
+            var sortedForms = outputOrderDict.OrderBy(f => f.Key.Item1).ThenBy(f => f.Key.Item2).ToList();
+            // Compares neighbouring forms pairwise, one pass per form after the first, so the output
+            // orders end ascending in form number order; one entry runs no iterations.
+            for (int pass = 1; pass < sortedForms.Count; pass++)
             {
-                SwapOutputOrder(outputOrderDict.ElementAt(i).Value, outputOrderDict.ElementAt(i + 1).Value);
+                for (int i = 0; i < sortedForms.Count - 1; i++)
+                {
+                    SwapOutputOrder(sortedForms[i].Value, sortedForms[i + 1].Value);
+                }
             }
         }
 

@@ -40,10 +40,12 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             var xml = Pipeline.Xml("MEF.MI",
                 "map M/F/F5121/A " + R + "Form5121/A",
+                "map M/F/F5119/A " + R + "Form5119/A",
                 "map M/F/F5118/A " + R + "Form5118/A",
                 "M/F/F5121/A = 1",
-                "M/F/F5118/A = 2");
-            Assert.Equal(new[] { "Form5118", "Form5121" }, xml.Element("ReturnDataState").Elements().Select(e => e.Name.LocalName));
+                "M/F/F5119/A = 2",
+                "M/F/F5118/A = 3");
+            Assert.Equal(new[] { "Form5118", "Form5119", "Form5121" }, xml.Element("ReturnDataState").Elements().Select(e => e.Name.LocalName));
         }
     }
 }
