@@ -57,8 +57,8 @@ namespace Sollavo.Etl.AgencyPA
             if (IsLiteralDateElement(new DataElement(destSlot, replacementDataElementValue, replacementDataElement, data.Item2.Order)))
             {
                 replacementDataElementValue = ReplaceLiteralDate(replacementDataElementValue.ToString());
-                // Builds an extra "...Desc" element that still carries the original spaced text,
-                // while the date itself gets the plain word.
+                // Builds the "...Desc" element that carries the plain word in place of the date,
+                // which is not written.
                 replacementDataElement = ProcessForReplacement(new DataElement(destSlot, replacementDataElementValue, data.Item2, sequence));
                 // Recomputes the slot from the Desc element, so the held node points at the Desc
                 // slot.
@@ -118,7 +118,7 @@ namespace Sollavo.Etl.AgencyPA
         }
 
         /// <summary>
-        /// Builds the Desc element, which has its own slot and keeps the original value.
+        /// Builds the Desc element, which has its own slot and keeps the value it is given.
         /// </summary>
         private static IDataElement ProcessForReplacement(IDataElement element)
         {
