@@ -28,9 +28,11 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map M/I/F4894/Name " + R + "Form4894/ShareholderOfficer/Name",
                 "map M/I/F4894/Total " + R + "Form4894/Total",
                 "M/I/F4894[3]/Name[1;5] = C",
+                "M/I/F4894[1]/Total = 5",
                 "M/I/F4894[2]/Total = 9");
             Assert.Equal("C", Pipeline.At(root, R + "Form4894[1]/ShareholderOfficer[69]/Name"));
-            Assert.Equal("9", Pipeline.At(root, R + "Form4894[1]/Total"));
+            Assert.Equal("5", Pipeline.At(root, R + "Form4894[1]/Total"));
+            Assert.Equal("9", Pipeline.At(root, R + "Form4894[2]/Total"));
         }
 
         [Fact]
@@ -38,10 +40,12 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             var xml = Pipeline.Xml("MEF.MI",
                 "map M/F/F5121/A " + R + "Form5121/A",
+                "map M/F/F5119/A " + R + "Form5119/A",
                 "map M/F/F5118/A " + R + "Form5118/A",
                 "M/F/F5121/A = 1",
-                "M/F/F5118/A = 2");
-            Assert.Equal(new[] { "Form5118", "Form5121" }, xml.Element("ReturnDataState").Elements().Select(e => e.Name.LocalName));
+                "M/F/F5119/A = 2",
+                "M/F/F5118/A = 3");
+            Assert.Equal(new[] { "Form5118", "Form5119", "Form5121" }, xml.Element("ReturnDataState").Elements().Select(e => e.Name.LocalName));
         }
     }
 }
