@@ -40,12 +40,13 @@ namespace Sollavo.Etl.AgencyMN
 
         public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)
         {
+            var rows = _educationNodes.Select(t => Tuple.Create(t.Item4, t.Item1)).Distinct().OrderBy(r => r.Item1).ThenBy(r => r.Item2).ToList();
             // Linq query to order MN-ED nodes 1, 1, 1, 2, 2, 2, 3, 3, 3
             foreach (var node in _educationNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
-                // Copy is the product of group and source copy, e.g. group 2 of source copy 3
-                // gives copy 6.
-                var copy = node.Item1 * node.Item4;
+                // Copy is the place of the entry's (source copy, group) pair in rows, so each entry
+                // of each source copy gets its own copy and an entry's fields share it.
+                var copy = rows.IndexOf(Tuple.Create(node.Item4, node.Item1)) + 1;
                 var slot = ReplaceCopyOnSegment(node.Item3, "EducationExpenses", copy);
                 builder.Add(new DataElement(slot, node.Item2.Value, node.Item2, node.Item2.Order));
             }

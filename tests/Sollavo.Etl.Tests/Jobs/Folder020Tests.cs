@@ -13,7 +13,7 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void M1EducationExpenseCopyIsRowTimesFormCopy()
+        public void M1EducationExpensesTakeACopyPerFormCopyAndRow()
         {
             var tree = Pipeline.Tree("MEF.MN",
                 "map M/1/E/A ReturnState/ReturnDataState/SchM1ED/EducationExpenses/Amount",
@@ -21,6 +21,14 @@ namespace Sollavo.Etl.Tests.Jobs
             Assert.Equal("11", V(tree, "SchM1ED[1]/EducationExpenses[1]/Amount"));
             Assert.Equal("12", V(tree, "SchM1ED[1]/EducationExpenses[2]/Amount"));
             Assert.Equal("31", V(tree, "SchM1ED[3]/EducationExpenses[3]/Amount"));
+            // Through junctions all rows share SchM1ED[1]: row 1 of form copy 2 follows row 2 of copy 1.
+            tree = Pipeline.Tree("MEF.MN",
+                "map M/1/E*/A ReturnState/ReturnDataState/SchM1ED/EducationExpenses*/Amount",
+                "map M/1/E*/N ReturnState/ReturnDataState/SchM1ED/EducationExpenses*/Name",
+                "M/1/E[1]/A[1;1] = 11", "M/1/E[1]/A[2;2] = 12", "M/1/E[2]/A[1;1] = 21", "M/1/E[2]/N[1;1] = Ann");
+            Assert.Equal("12", V(tree, "SchM1ED[1]/EducationExpenses[2]/Amount"));
+            Assert.Equal("21", V(tree, "SchM1ED[1]/EducationExpenses[3]/Amount"));
+            Assert.Equal("Ann", V(tree, "SchM1ED[1]/EducationExpenses[3]/Name"));
         }
 
         [Fact]
