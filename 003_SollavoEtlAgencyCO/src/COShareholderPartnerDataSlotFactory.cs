@@ -52,9 +52,9 @@ namespace Sollavo.Etl.AgencyCO
                 var originalElementGroup = node.Item1;
                 var seqencesCopy2 = node.Item4;
 
-                // Integer division. With outer copy 2 and element group 6 this gives 3, so the new
-                // copy is (2-1)*5+3 = 8, which gives five slots per outer copy.
-                var copy = (originalElementGroup/seqencesCopy2);
+                // With outer copy 2 and element group 3 the new copy is (2-1)*5+3 = 8, which gives
+                // five slots per outer copy.
+                var copy = originalElementGroup;
                 var newCopy = ((seqencesCopy2 - 1)*5) + copy;
 
                 var destinationSlot = node.Item3;

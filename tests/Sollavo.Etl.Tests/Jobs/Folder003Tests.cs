@@ -23,9 +23,11 @@ namespace Sollavo.Etl.Tests.Jobs
             var root = Pipeline.Tree("MEF.COS",
                 "map C/106/F/Name " + R + "FormCO106PartIII/ShareholderPartnerData/Name",
                 "C/106/F[1]/Name[2;2] = B",
-                "C/106/F[2]/Name[1;6] = C");
+                "C/106/F[2]/Name[3;3] = C",
+                "C/106/F[2]/Name[2;2] = D");
             Assert.Equal("B", Pipeline.At(root, R + "FormCO106PartIII[1]/ShareholderPartnerData[2]/Name"));
             Assert.Equal("C", Pipeline.At(root, R + "FormCO106PartIII[2]/ShareholderPartnerData[8]/Name"));
+            Assert.Equal("D", Pipeline.At(root, R + "FormCO106PartIII[2]/ShareholderPartnerData[7]/Name"));
         }
 
         [Fact]
