@@ -41,9 +41,8 @@ namespace Sollavo.Etl.AgencyUT
 
       foreach (var t in results)
       {
-        // Integer division; Item4 must be nonzero. Example: element group 6 on copy 2 gives group
-        // 3, so the new copy is 4*(2-1)+3 = 7.
-        var group = t.Item1 / t.Item4;
+        // Four groups per copy. Example: element group 3 on copy 2 gives the new copy 4*(2-1)+3 = 7.
+        var group = t.Item1;
 
         var copy = 4 * (t.Item4 - 1) + group;
 

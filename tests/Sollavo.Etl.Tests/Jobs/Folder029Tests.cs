@@ -14,9 +14,9 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map U/T/W/Ein " + w + "/Withholding/Form1099/EIN",
                 "map U/T/W/W2 " + w + "/Withholding/FormW2/EIN",
                 "map U/T/W/Tot " + w + "/Withholding/Total",
-                "U/T/W[2]/Ein[3;3;6] = C",
+                "U/T/W[2]/Ein[3;3] = C",
                 "U/T/W[1]/Ein[1;1] = A",
-                "U/T/W[2]/Ein[2;2;4] = B",
+                "U/T/W[2]/Ein[2;2] = B",
                 "U/T/W[1]/W2[3;3] = D",
                 "U/T/W[1]/Tot = 9");
             string At(string path) => (string)Pipeline.At(root, w + path);
