@@ -67,11 +67,12 @@ namespace Sollavo.Etl.AgencyNM
                     {
                         // One attribute info is shared by both sides, so the entry's
                         // referenceDocumentId and the attachment's documentId carry the same fixed
-                        // value, e.g. documentId 3 becomes "PITCG3" on both.
+                        // value, e.g. documentId 3 becomes "PITCG3" on both; an id already prefixed
+                        // on an earlier entry's pass keeps its value.
                         var refDocAttributeInfo = new AttributeInfo
                         {
                             Name = RefDocIdAttrName,
-                            FixedValue = PitcgAttachmentName + id.Value.ToString(),
+                            FixedValue = id.Value.ToString().StartsWith(PitcgAttachmentName) ? id.Value.ToString() : PitcgAttachmentName + id.Value.ToString(),
                             Namespace = e.NodeInfo.Root.Namespace,
                             DefaultValue = string.Empty,
                             FullName = e.NodeInfo.Root.FullName,

@@ -31,5 +31,14 @@ namespace Sollavo.Etl.Tests.Jobs
             Assert.Equal("4", attachments[1].Element("documentId").Value);
             Assert.Equal("PITCG3", (string)xml.Descendants("PITCGAttachment").Single().Attribute("referenceDocumentId"));
         }
+
+        [Fact]
+        public void AttachmentVisitorPrefixesOnceAndLinksEachEntryToItsOwnAttachment()
+        {
+            var entries = new[] { "map N/P/W/A ReturnState/ReturnDataState/WksChildCare/PITCGAttachment", "N/P/W[1]/A = a", "N/P/W[2]/A = b" };
+            var shared = Pipeline.Xml("MEF.NM", Attachments.Concat(entries).ToArray());
+            Assert.Equal("PITCG3", (string)shared.Elements("BinaryAttachment").First().Attribute("documentId"));
+            Assert.Equal(new[] { "PITCG3", "PITCG3" }, shared.Descendants("PITCGAttachment").Select(e => (string)e.Attribute("referenceDocumentId")));
+        }
     }
 }
