@@ -50,8 +50,10 @@ namespace Sollavo.Etl.AgencyNM
                 return;
             }
 
+            var entryIndex = -1;
             foreach (var e in dataElements)
             {
+                entryIndex++;
                 // Only binary attachments whose element value starts with "PITCG" are linked;
                 // others are left alone.
                 var attachmentNs = node.Resolve<MefValueNode>(LookupAttachment)
@@ -82,13 +84,18 @@ namespace Sollavo.Etl.AgencyNM
                             LinePosition = e.NodeInfo.Root.LinePosition
                         };
 
-                        // Passing true creates the referenceDocumentId child if the entry lacks
-                        // it.
-                        var refDocIdReplacement = (MefValueNode)e.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), true);
-                        refDocIdReplacement.NodeInfo = refDocAttributeInfo;
+                        // Entries and PITCG attachments pair up in document order, so the entry
+                        // refers to the attachment at its own position, or to the last one when
+                        // there are fewer attachments than entries. Passing true creates the
+                        // referenceDocumentId child if the entry lacks it.
+                        if (attachmentNs.IndexOf(attachment) == Math.Min(entryIndex, attachmentNs.Count - 1))
+                        {
+                            var refDocIdReplacement = (MefValueNode)e.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), true);
+                            refDocIdReplacement.NodeInfo = refDocAttributeInfo;
 
-                        refDocIdReplacement.IsAttribute = true;
-                        refDocIdReplacement.Value = refDocAttributeInfo.FixedValue;
+                            refDocIdReplacement.IsAttribute = true;
+                            refDocIdReplacement.Value = refDocAttributeInfo.FixedValue;
+                        }
 
                         // The old documentId is removed first so the following lookup builds a
                         // fresh child marked as an attribute instead of reusing the old one.

@@ -39,6 +39,11 @@ namespace Sollavo.Etl.Tests.Jobs
             var shared = Pipeline.Xml("MEF.NM", Attachments.Concat(entries).ToArray());
             Assert.Equal("PITCG3", (string)shared.Elements("BinaryAttachment").First().Attribute("documentId"));
             Assert.Equal(new[] { "PITCG3", "PITCG3" }, shared.Descendants("PITCGAttachment").Select(e => (string)e.Attribute("referenceDocumentId")));
+
+            var own = Pipeline.Xml("MEF.NM", Attachments.Concat(new[] { "ETL/System/Attachment[3]/Type = PITCGList",
+                "ETL/System/Attachment[3]/Description = More", "ETL/System/Attachment[3]/Location = 5" }).Concat(entries).ToArray());
+            Assert.Equal(new[] { "PITCG3", null, "PITCG5" }, own.Elements("BinaryAttachment").Select(e => (string)e.Attribute("documentId")));
+            Assert.Equal(new[] { "PITCG3", "PITCG5" }, own.Descendants("PITCGAttachment").Select(e => (string)e.Attribute("referenceDocumentId")));
         }
     }
 }
