@@ -50,8 +50,10 @@ namespace Sollavo.Etl.AgencyNM
                 return;
             }
 
+            var entryIndex = -1;
             foreach (var e in dataElements)
             {
+                entryIndex++;
                 // Only binary attachments whose element value starts with "PITCG" are linked;
                 // others are left alone.
                 var attachmentNs = node.Resolve<MefValueNode>(LookupAttachment)
@@ -67,11 +69,12 @@ namespace Sollavo.Etl.AgencyNM
                     {
                         // One attribute info is shared by both sides, so the entry's
                         // referenceDocumentId and the attachment's documentId carry the same fixed
-                        // value, e.g. documentId 3 becomes "PITCG3" on both.
+                        // value, e.g. documentId 3 becomes "PITCG3" on both; an id already prefixed
+                        // on an earlier entry's pass keeps its value.
                         var refDocAttributeInfo = new AttributeInfo
                         {
                             Name = RefDocIdAttrName,
-                            FixedValue = PitcgAttachmentName + id.Value.ToString(),
+                            FixedValue = id.Value.ToString().StartsWith(PitcgAttachmentName) ? id.Value.ToString() : PitcgAttachmentName + id.Value.ToString(),
                             Namespace = e.NodeInfo.Root.Namespace,
                             DefaultValue = string.Empty,
                             FullName = e.NodeInfo.Root.FullName,
@@ -81,13 +84,18 @@ namespace Sollavo.Etl.AgencyNM
                             LinePosition = e.NodeInfo.Root.LinePosition
                         };
 
-                        // Passing true creates the referenceDocumentId child if the entry lacks
-                        // it.
-                        var refDocIdReplacement = (MefValueNode)e.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), true);
-                        refDocIdReplacement.NodeInfo = refDocAttributeInfo;
+                        // Entries and PITCG attachments pair up in document order, so the entry
+                        // refers to the attachment at its own position, or to the last one when
+                        // there are fewer attachments than entries. Passing true creates the
+                        // referenceDocumentId child if the entry lacks it.
+                        if (attachmentNs.IndexOf(attachment) == Math.Min(entryIndex, attachmentNs.Count - 1))
+                        {
+                            var refDocIdReplacement = (MefValueNode)e.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), true);
+                            refDocIdReplacement.NodeInfo = refDocAttributeInfo;
 
-                        refDocIdReplacement.IsAttribute = true;
-                        refDocIdReplacement.Value = refDocAttributeInfo.FixedValue;
+                            refDocIdReplacement.IsAttribute = true;
+                            refDocIdReplacement.Value = refDocAttributeInfo.FixedValue;
+                        }
 
                         // The old documentId is removed first so the following lookup builds a
                         // fresh child marked as an attribute instead of reusing the old one.
