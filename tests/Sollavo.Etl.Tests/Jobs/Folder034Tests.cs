@@ -1,7 +1,10 @@
 using System.Linq;
 using System.Xml.Linq;
+using Sollavo.Etl.Example;
 using Sollavo.Etl.Model;
+using Sollavo.Etl.Processing;
 using Sollavo.Etl.Taxes.Efiling.MeF.Model;
+using Sollavo.Etl.Taxes.Efiling.MeF.Model.Processing;
 using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
@@ -99,6 +102,25 @@ namespace Sollavo.Etl.Tests.Jobs
             Assert.Equal("B", Pipeline.At(root, R + "IRS990ScheduleB[2]/ContributorInformationGrp[2]/ContributorName"));
             Assert.Equal("Car", Pipeline.At(root, R + "IRS990ScheduleB[2]/NonCashPropertyContributionGrp[3]/PropertyDesc"));
             Assert.Equal("C", Pipeline.At(root, R + "IRS990ScheduleB[3]/ContributorInformationGrp[2]/ContributorName"));
+        }
+
+        [Fact]
+        public void ScheduleBGroupsHeldForOneReturnAreNotWrittenIntoTheNext()
+        {
+            // One session, so one factory instance, maps two returns in turn: the first holds its
+            // copy 2 group back, the second has copy 1 alone.
+            var session = EtlHost.CreateSession(EtlHost.Compose(), "MEF.XX");
+            var name = DataSlot.Parse(R + "IRS990ScheduleB/ContributorInformationGrp/ContributorName");
+            var binding = new Binding(DataSlot.Parse("U/9/B/N"), name, null, null);
+            foreach (var value in new[] { "A", "B" })
+            {
+                var source = new DictionaryDataElementSet();
+                source.Add(new DataElement(DataSlot.Parse(value == "A" ? "U/9/B[2]/N[1;2]" : "U/9/B[1]/N[1;1]"), value, null, 1));
+                var context = new DataElementProcessorContext("MEF.XX", session, source, null);
+                var builder = new DataSlotMappingNodeBuilder(context);
+                DataSlotMapper.Map(context, new[] { binding }, builder);
+                Assert.Equal(new object[] { value }, builder.Build(null).Resolve(name).Select(n => n.Value));
+            }
         }
     }
 }

@@ -74,8 +74,8 @@ namespace Sollavo.Etl.Processing.Custom
         public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)
         {
           
-            // The three lists are never cleared here, so elements held for an earlier return stay
-            // in them and are written again on the next post-processing pass.
+            // The three lists are cleared at the end, so elements held for this return are not
+            // written again on the next post-processing pass.
             if (contributorInformationGrpType.Any())
             {
                 foreach (var elements in contributorInformationGrpType.GroupBy(i => i.Item1))
@@ -119,6 +119,9 @@ namespace Sollavo.Etl.Processing.Custom
                 }
             }
 
+            contributorInformationGrpType.Clear();
+            nonCashPropertyContributionGrp.Clear();
+            charitableContributionsDetailType.Clear();
         }
     }
 }
