@@ -28,45 +28,42 @@ namespace Sollavo.Etl.AgencyIA
             var primaryOthernodes = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryOtherPath));
             var spouseExplanationnodes = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseExplanationPath));
             var primaryExplanationnodes = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryExplanationPath));
-            var primary = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Primary/NetIncome/FormIA100/HowAcquired/"));
-            var spouse = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Spouse/NetIncome/FormIA100/HowAcquired/"));
             
-            // The i-th Other node is assumed to belong to the i-th HowAcquired node; the loop runs
-            // over HowAcquired, so ElementAt throws if a HowAcquired node has no Other at the same
-            // position.
-            for (int i = 0; i < spouse.Count(); i++)
+            // Each Other node is removed from its own HowAcquired parent, so a HowAcquired node
+            // without an Other child is passed over.
+            for (int i = 0; i < spouseOthernodes.Count(); i++)
             {
                 // Only an exactly empty string is removed; a value of "0" or "False" is kept,
                 // unlike the other visitors.
                 if(spouseOthernodes.ElementAt(i) != null && spouseOthernodes.ElementAt(i).Value.ToString() == "")
                 {
-                spouse.ElementAt(i).RemoveChild(spouseOthernodes.ElementAt(i));                
+                spouseOthernodes.ElementAt(i).Parent.RemoveChild(spouseOthernodes.ElementAt(i));                
                 }
             }
 
-            for (int i = 0; i < primary.Count(); i++)
+            for (int i = 0; i < primaryOthernodes.Count(); i++)
             {
                 if(primaryOthernodes.ElementAt(i) != null && primaryOthernodes.ElementAt(i).Value.ToString() == "")
                 {
-                primary.ElementAt(i).RemoveChild(primaryOthernodes.ElementAt(i));                
+                primaryOthernodes.ElementAt(i).Parent.RemoveChild(primaryOthernodes.ElementAt(i));                
                 }
             }
 
-            // Explanation nodes are matched to their HowAcquired parent by position in the same
-            // way as the Other nodes above.
-            for (int i = 0; i < spouse.Count(); i++)
+            // Explanation nodes are removed from their own HowAcquired parent in the same way as
+            // the Other nodes above.
+            for (int i = 0; i < spouseExplanationnodes.Count(); i++)
             {
                 if(spouseExplanationnodes.ElementAt(i) != null && spouseExplanationnodes.ElementAt(i).Value.ToString() == "")
                 {
-                spouse.ElementAt(i).RemoveChild(spouseExplanationnodes.ElementAt(i));                
+                spouseExplanationnodes.ElementAt(i).Parent.RemoveChild(spouseExplanationnodes.ElementAt(i));                
                 }
             }
 
-            for (int i = 0; i < primary.Count(); i++)
+            for (int i = 0; i < primaryExplanationnodes.Count(); i++)
             {
                 if(primaryExplanationnodes.ElementAt(i) != null && primaryExplanationnodes.ElementAt(i).Value.ToString() == "")
                 {
-                primary.ElementAt(i).RemoveChild(primaryExplanationnodes.ElementAt(i));                
+                primaryExplanationnodes.ElementAt(i).Parent.RemoveChild(primaryExplanationnodes.ElementAt(i));                
                 }
             }
 

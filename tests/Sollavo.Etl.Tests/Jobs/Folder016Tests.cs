@@ -71,6 +71,16 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
+        public void IAFormIA1040HowAcquiredDropsEachEmptyEntryFromItsOwnHowAcquiredWhenOthersLackOne()
+        {
+            const string h = "/NetIncome/FormIA100/HowAcquired*/";
+            var xml = Pipeline.Xml("MEF.IA", "map I/R/P*/O " + F + "Primary" + h + "Other", "map I/R/P*/E " + F + "Primary" + h + "Explanation",
+                "map I/R/S/O " + F + "Spouse" + h.Replace("*", "") + "Other", "I/R/P[1]/E = gift", "I/R/P[2]/O =", "I/R/P[2]/E = sold", "I/R/S/O = X");
+
+            Assert.Equal(new[] { "Explanation", "Explanation", "Other" }, Names(xml, "HowAcquired"));
+        }
+
+        [Fact]
         public void IAFormIA4562ABDropsEmptyOrDefaultSchedulesWithoutChildrenOfEveryCopy()
         {
             const string g = "/GrossIncome/";
