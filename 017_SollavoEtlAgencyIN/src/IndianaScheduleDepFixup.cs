@@ -28,13 +28,14 @@ namespace Sollavo.Etl.AgencyIN
                 return;
             }
             // Only the first resolved schedule is reordered; attributes keep their order.
+            var span = dataNodes.First().Children.Max(c => c.OutputOrder) + 1;
             foreach (var child in dataNodes.First().Children.Where(c => !c.IsAttribute).Cast<MefValueNode>())
             {
                 var oldOrder = child.OutputOrder;
                 var copy     = child.Slot.LastSegment.Copy;
-                // Scales order by copy number, so order 3 on copy 2 becomes 6 and each dependent's
-                // fields sort after the previous one's. A copy of 0 would set every order to 0.
-                child.OutputOrder = oldOrder * copy;
+                // Shifts order by whole spans of the schedule's orders per copy, so each
+                // dependent's fields sort together, in their own order, after the previous one's.
+                child.OutputOrder = (copy - 1) * span + oldOrder;
             }
         }
 
