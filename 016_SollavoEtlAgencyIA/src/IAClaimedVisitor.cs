@@ -99,18 +99,6 @@ namespace Sollavo.Etl.AgencyIA
             var primaryClaimedFormIA8864PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8864PathPartII));
             var primaryClaimedFormIA177PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA177PathPartII));
 
-            // These four resolve the Claimed containers themselves, unlike the constants above,
-            // which address their children. The removals below pair the i-th child entry with the
-            // i-th container from these sequences.
-            var NodesPrimary1 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/"));
-            var NodesSpouse1 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Spouse/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/"));
-
-            // The Part II containers sit under RefundableCredits/FormIA148PartII, not
-            // TaxAndNonrefundableCredits/FormIA148PartI. Each child must be removed through the
-            // container of its own part.
-            var NodesPrimary2 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/"));
-            var NodesSpouse2 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse("ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/"));
-
         // The loop runs from the last index down to 0. Removing an entry then never shifts an
         // index that is still to be visited, in case the resolved sequence reflects removals. Each
         // pass also calls ElementAt(i), which walks the sequence again.
@@ -120,11 +108,9 @@ namespace Sollavo.Etl.AgencyIA
                 // called on a null value.
                 if (spouseClaimedFormIA133.ElementAt(i).Value != null && spouseClaimedFormIA133.ElementAt(i).Value.ToString() == "")
                 {
-                    // The entry is removed from the container at the same index i. The pairing is
-                    // only correct while each Claimed container holds at most one entry of this
-                    // name. With two Claimed nodes and one FormIA133, for example, index 0 of each
-                    // sequence must belong to the same container.
-                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA133.ElementAt(i));
+                    // The entry is removed from its own Claimed container, whichever copy that
+                    // is, so a container without this entry does not shift the others.
+                    spouseClaimedFormIA133.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA133.ElementAt(i));
                 }
             }
 
@@ -132,21 +118,21 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA134.ElementAt(i).Value != null && spouseClaimedFormIA134.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA134.ElementAt(i));
+                    spouseClaimedFormIA134.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA134.ElementAt(i));
                 }
             }
             for (int i = spouseClaimedFormIA140.Count() - 1; i >= 0; i--)
             {
                 if (spouseClaimedFormIA140.ElementAt(i).Value != null &&  spouseClaimedFormIA140.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA140.ElementAt(i));
+                    spouseClaimedFormIA140.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA140.ElementAt(i));
                 }
             }
             for (int i = spouseClaimedFormIA147.Count() - 1; i >= 0; i--)
             {
                 if (spouseClaimedFormIA147.ElementAt(i).Value != null && spouseClaimedFormIA147.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA147.ElementAt(i));
+                    spouseClaimedFormIA147.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA147.ElementAt(i));
                 }
             }
 
@@ -154,21 +140,21 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA8801.ElementAt(i).Value != null && spouseClaimedFormIA8801.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA8801.ElementAt(i));
+                    spouseClaimedFormIA8801.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA8801.ElementAt(i));
                 }
             }
             for (int i = spouseClaimedSchIA8827.Count() - 1; i >= 0; i--)
             {
                 if (spouseClaimedSchIA8827.ElementAt(i).Value != null && spouseClaimedSchIA8827.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedSchIA8827.ElementAt(i));
+                    spouseClaimedSchIA8827.ElementAt(i).Parent.RemoveChild(spouseClaimedSchIA8827.ElementAt(i));
                 }
             }
             for (int i = spouseClaimedFormIA8827.Count() - 1; i >= 0; i--)
             {
                 if (spouseClaimedFormIA8827.ElementAt(i).Value != null && spouseClaimedFormIA8827.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse1.ElementAt(i).RemoveChild(spouseClaimedFormIA8827.ElementAt(i));
+                    spouseClaimedFormIA8827.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA8827.ElementAt(i));
                 }
             }
 
@@ -176,7 +162,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA133.ElementAt(i).Value != null && primaryClaimedFormIA133.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA133.ElementAt(i));
+                    primaryClaimedFormIA133.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA133.ElementAt(i));
                 }
             }
 
@@ -184,7 +170,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA134.ElementAt(i).Value != null && primaryClaimedFormIA134.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA134.ElementAt(i));
+                    primaryClaimedFormIA134.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA134.ElementAt(i));
                 }
             }
 
@@ -192,7 +178,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA140.ElementAt(i).Value != null && primaryClaimedFormIA140.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA140.ElementAt(i));
+                    primaryClaimedFormIA140.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA140.ElementAt(i));
                 }
             }
 
@@ -200,7 +186,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA147.ElementAt(i).Value != null && primaryClaimedFormIA147.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA147.ElementAt(i));
+                    primaryClaimedFormIA147.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA147.ElementAt(i));
                 }
             }
 
@@ -208,7 +194,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA8801.ElementAt(i).Value != null && primaryClaimedFormIA8801.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA8801.ElementAt(i));
+                    primaryClaimedFormIA8801.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA8801.ElementAt(i));
                 }
             }
 
@@ -216,7 +202,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedSchIA8827.ElementAt(i).Value != null && primaryClaimedSchIA8827.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedSchIA8827.ElementAt(i));
+                    primaryClaimedSchIA8827.ElementAt(i).Parent.RemoveChild(primaryClaimedSchIA8827.ElementAt(i));
                 }
             }
 
@@ -224,7 +210,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA8827.ElementAt(i).Value != null && primaryClaimedFormIA8827.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary1.ElementAt(i).RemoveChild(primaryClaimedFormIA8827.ElementAt(i));
+                    primaryClaimedFormIA8827.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA8827.ElementAt(i));
                 }
             }
 
@@ -236,9 +222,8 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA133PartII.ElementAt(i).Value != null && spouseClaimedFormIA133PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    // Part II spouse entries are removed from NodesSpouse2. If NodesSpouse1 were
-                    // used here, the parent would be a container the child does not belong to.
-                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA133PartII.ElementAt(i));
+                    // Part II entries, too, are removed from their own Claimed container.
+                    spouseClaimedFormIA133PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA133PartII.ElementAt(i));
                 }
             }
 
@@ -246,7 +231,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA134PartII.ElementAt(i).Value != null && spouseClaimedFormIA134PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA134PartII.ElementAt(i));
+                    spouseClaimedFormIA134PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA134PartII.ElementAt(i));
                 }
             }
 
@@ -254,7 +239,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA147PartII.ElementAt(i).Value != null && spouseClaimedFormIA147PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA147PartII.ElementAt(i));
+                    spouseClaimedFormIA147PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA147PartII.ElementAt(i));
                 }
             }
 
@@ -262,7 +247,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA8801PartII.ElementAt(i).Value != null && spouseClaimedFormIA8801PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA8801PartII.ElementAt(i));
+                    spouseClaimedFormIA8801PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA8801PartII.ElementAt(i));
                 }
             }
 
@@ -270,7 +255,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedSchIA8827PartII.ElementAt(i).Value != null && spouseClaimedSchIA8827PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedSchIA8827PartII.ElementAt(i));
+                    spouseClaimedSchIA8827PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedSchIA8827PartII.ElementAt(i));
                 }
             }
 
@@ -278,7 +263,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA8864PartII.ElementAt(i).Value != null && spouseClaimedFormIA8864PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA8864PartII.ElementAt(i));
+                    spouseClaimedFormIA8864PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA8864PartII.ElementAt(i));
                 }
             }
 
@@ -286,17 +271,16 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (spouseClaimedFormIA177PartII.ElementAt(i).Value != null && spouseClaimedFormIA177PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesSpouse2.ElementAt(i).RemoveChild(spouseClaimedFormIA177PartII.ElementAt(i));
+                    spouseClaimedFormIA177PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA177PartII.ElementAt(i));
                 }
             }
 
-            // The primary filer's Part II entries use NodesPrimary2 as the parent, with the same
-            // index pairing as above.
+            // The primary filer's Part II entries are removed in the same way.
             for (int i = primaryClaimedFormIA133PartII.Count() - 1; i >= 0; i--)
             {
                 if (primaryClaimedFormIA133PartII.ElementAt(i).Value != null && primaryClaimedFormIA133PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA133PartII.ElementAt(i));
+                    primaryClaimedFormIA133PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA133PartII.ElementAt(i));
                 }
             }
 
@@ -304,7 +288,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA134PartII.ElementAt(i).Value != null && primaryClaimedFormIA134PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA134PartII.ElementAt(i));
+                    primaryClaimedFormIA134PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA134PartII.ElementAt(i));
                 }
             }
 
@@ -312,7 +296,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA147PartII.ElementAt(i).Value != null && primaryClaimedFormIA147PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA147PartII.ElementAt(i));
+                    primaryClaimedFormIA147PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA147PartII.ElementAt(i));
                 }
             }
 
@@ -320,7 +304,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA8801PartII.ElementAt(i).Value != null && primaryClaimedFormIA8801PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA8801PartII.ElementAt(i));
+                    primaryClaimedFormIA8801PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA8801PartII.ElementAt(i));
                 }
             }
 
@@ -328,7 +312,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedSchIA8827PartII.ElementAt(i).Value != null && primaryClaimedSchIA8827PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedSchIA8827PartII.ElementAt(i));
+                    primaryClaimedSchIA8827PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedSchIA8827PartII.ElementAt(i));
                 }
             }
 
@@ -336,7 +320,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA8864PartII.ElementAt(i).Value != null && primaryClaimedFormIA8864PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA8864PartII.ElementAt(i));
+                    primaryClaimedFormIA8864PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA8864PartII.ElementAt(i));
                 }
             }
 
@@ -344,7 +328,7 @@ namespace Sollavo.Etl.AgencyIA
             {
                 if (primaryClaimedFormIA177PartII.ElementAt(i).Value != null && primaryClaimedFormIA177PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    NodesPrimary2.ElementAt(i).RemoveChild(primaryClaimedFormIA177PartII.ElementAt(i));
+                    primaryClaimedFormIA177PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA177PartII.ElementAt(i));
                 }
             }
 

@@ -25,6 +25,11 @@ namespace Sollavo.Etl.Tests.Jobs
                 "I/R/P1/A133 =", "I/R/P1/A134 = 5", "I/R/S1/A140 =", "I/R/S2/A177 = 7", "I/R/S2/A8864 =");
 
             Assert.Equal(new[] { "FormIA134", "", "FormIA177" }, Names(xml, "Claimed"));
+
+            // An empty FormIA8801 goes to the second Claimed, after one that holds another credit.
+            xml = Pipeline.Xml("MEF.IA", "map I/R/P1/A134 " + Claimed + "FormIA134", "map I/R/P1/A8801 " + Claimed + "FormIA8801",
+                "I/R/P1/A134 = 5", "I/R/P1/A8801 =");
+            Assert.Equal(new[] { "FormIA134", "" }, Names(xml, "Claimed"));
         }
 
         [Fact]
