@@ -25,6 +25,11 @@ namespace Sollavo.Etl.Tests.Jobs
                 "I/R/P1/A133 =", "I/R/P1/A134 = 5", "I/R/S1/A140 =", "I/R/S2/A177 = 7", "I/R/S2/A8864 =");
 
             Assert.Equal(new[] { "FormIA134", "", "FormIA177" }, Names(xml, "Claimed"));
+
+            // An empty FormIA8801 goes to the second Claimed, after one that holds another credit.
+            xml = Pipeline.Xml("MEF.IA", "map I/R/P1/A134 " + Claimed + "FormIA134", "map I/R/P1/A8801 " + Claimed + "FormIA8801",
+                "I/R/P1/A134 = 5", "I/R/P1/A8801 =");
+            Assert.Equal(new[] { "FormIA134", "" }, Names(xml, "Claimed"));
         }
 
         [Fact]
@@ -68,6 +73,16 @@ namespace Sollavo.Etl.Tests.Jobs
                 "I/R/P/O =", "I/R/P/E = gift", "I/R/S/O = X", "I/R/S/E =");
 
             Assert.Equal(new[] { "Explanation", "Other" }, Names(xml, "HowAcquired"));
+        }
+
+        [Fact]
+        public void IAFormIA1040HowAcquiredDropsEachEmptyEntryFromItsOwnHowAcquiredWhenOthersLackOne()
+        {
+            const string h = "/NetIncome/FormIA100/HowAcquired*/";
+            var xml = Pipeline.Xml("MEF.IA", "map I/R/P*/O " + F + "Primary" + h + "Other", "map I/R/P*/E " + F + "Primary" + h + "Explanation",
+                "map I/R/S/O " + F + "Spouse" + h.Replace("*", "") + "Other", "I/R/P[1]/E = gift", "I/R/P[2]/O =", "I/R/P[2]/E = sold", "I/R/S/O = X");
+
+            Assert.Equal(new[] { "Explanation", "Explanation", "Other" }, Names(xml, "HowAcquired"));
         }
 
         [Fact]
