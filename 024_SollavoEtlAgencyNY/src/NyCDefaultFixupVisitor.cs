@@ -53,11 +53,11 @@ namespace Sollavo.Etl.AgencyNY
 
             var formType = node.Resolve<MefValueNode>(FormTypeLookup).ToList();
 
-            // Extension returns (type 455) lose their CT5 forms. Every other type keeps only CT5
-            // and the CTRtnHeader.
-            if (formType.Any(formTypeNode => formTypeNode.Value.Equals(NyExtensionFormTypeValue)))
+            // Returns of any type but the extension (455) lose their CT5 forms. An extension keeps
+            // only CT5 and the CTRtnHeader.
+            if (!formType.Any(formTypeNode => formTypeNode.Value.Equals(NyExtensionFormTypeValue)))
             {
-                // Extender form type: remove the CT5 forms
+                // Not the extender form type: remove the CT5 forms
                 var children = forms[0].Children.ToList();
 
                 // Iterates backward over a snapshot so that removals do not shift the indices
@@ -72,7 +72,7 @@ namespace Sollavo.Etl.AgencyNY
             }
             else
             {
-                // Any other form type: keep only the CT5 forms and the return header
+                // Extender form type: keep only the CT5 forms and the return header
                 var children = forms[0].Children.ToList();
                 for (var i = (children.Count - 1); i >= 0; i--)
                 {

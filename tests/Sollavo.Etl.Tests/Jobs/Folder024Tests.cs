@@ -96,10 +96,10 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void NYCDropsCT5On455AndKeepsOnlyCT5Otherwise()
+        public void NYCKeepsOnlyCT5On455AndDropsItOtherwise()
         {
-            Assert.Equal("CT3S,CTRtnHeader", Kept("MEF.NYC", Forms("CTRtnHeader", "455", "CT3S", "ct5")));
-            Assert.Equal("ct5,CTRtnHeader", Kept("MEF.NYC.EXT", Forms("CTRtnHeader", "3", "CT3S", "ct5")));
+            Assert.Equal("ct5,CTRtnHeader", Kept("MEF.NYC.EXT", Forms("CTRtnHeader", "455", "CT3S", "ct5")));
+            Assert.Equal("CT3S,CTRtnHeader", Kept("MEF.NYC", Forms("CTRtnHeader", "3", "CT3S", "ct5")));
         }
 
         [Fact]
