@@ -64,14 +64,15 @@ namespace Sollavo.Etl.AgencyNY
             }
 
             // Household rows are ordered by form copy and then by original group.
+            var houseHoldRows = _houseHoldNodes.Select(t => Tuple.Create(t.Item4, t.Item1)).Distinct().OrderBy(r => r.Item1).ThenBy(r => r.Item2).ToList();
             foreach (var item in _houseHoldNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
                 // Every household row is moved under IT214 copy 1, so all rows end up on a single
                 // IT214.
                 var rahsMoniter = ReplaceCopyOnSegment(item.Item3, "IT214", 1);
-                // Each row keeps its original group number as its copy under IT214HSHLD, so two
-                // rows from different copies with the same group share a slot.
-                rahsMoniter = ReplaceCopyOnSegment(rahsMoniter, "IT214HSHLD", item.Item1);
+                // Each row takes its place in that order as its copy under IT214HSHLD, so two rows
+                // from different copies with the same group stay apart.
+                rahsMoniter = ReplaceCopyOnSegment(rahsMoniter, "IT214HSHLD", houseHoldRows.IndexOf(Tuple.Create(item.Item4, item.Item1)) + 1);
 
                 builder.Add(new DataElement(rahsMoniter, item.Item2.Value, item.Item2, item.Item2.Order));
             }

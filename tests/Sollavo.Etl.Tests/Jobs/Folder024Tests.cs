@@ -67,6 +67,15 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
+        public void HouseholdRowsOfTwoFormCopiesRunOnUnderOneIT214()
+        {
+            var tree = Pipeline.Tree("MEF.NYP", "map N/Y/H*/N*" + F + "IT214*/IT214HSHLD*/N", "N/Y/H[2]/N[1;1] = Al", "N/Y/H[1]/N[1;1] = Ida");
+            const string p = "ReturnDataState/processBO/composition/forms/IT214[1]/";
+            Assert.Equal("Ida", V(tree, p + "IT214HSHLD[1]/N"));
+            Assert.Equal("Al", V(tree, p + "IT214HSHLD[2]/N"));
+        }
+
+        [Fact]
         public void NYFKeepsExtensionFormsOnlyOnAnExtension()
         {
             Assert.Equal("IT205", Kept("MEF.NYF", Forms("rtnHeader", null, "IT205", "IT370PF")));
