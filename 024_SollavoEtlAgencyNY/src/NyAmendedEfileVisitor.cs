@@ -72,11 +72,12 @@ namespace Sollavo.Etl.AgencyNY
 
             DoRemoveExcludedForms doRemoveExcludedForms = DoRemoveForm;
 
-            // Each claimed form type value in the header adds its own exclusions.
+            // Each claimed form type value in the header adds its own exclusions; any other code
+            // adds none.
             foreach (var formTypeNode in formTypeValue)
             {
                 var formExclusions = _formExclusionSet.FirstOrDefault(fes => fes.Key.Equals(formTypeNode.Value));
-                foreach (var formToRemove in formExclusions.Value)
+                foreach (var formToRemove in formExclusions.Value ?? new List<String>())
                 {
                     doRemoveExcludedForms(root[0], formToRemove);
                 }

@@ -123,6 +123,7 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             Assert.Equal("IT203,rtnHeader", Kept("MEF.NY.AMEND", Forms("rtnHeader", "361", "IT201", "IT203", "IT370")));
             Assert.Equal("IT201,rtnHeader", Kept("MEF.NY.NRAMEND", Forms("rtnHeader", "363", "IT201", "IT203", "IT370")));
+            Assert.Equal("IT201,IT370,rtnHeader", Kept("MEF.NY.AMEND", Forms("rtnHeader", "201", "IT201", "IT370")));
         }
 
         [Fact]
