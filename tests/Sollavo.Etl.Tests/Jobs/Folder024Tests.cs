@@ -67,6 +67,15 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
+        public void HouseholdRowsOfTwoFormCopiesRunOnUnderOneIT214()
+        {
+            var tree = Pipeline.Tree("MEF.NYP", "map N/Y/H*/N*" + F + "IT214*/IT214HSHLD*/N", "N/Y/H[2]/N[1;1] = Al", "N/Y/H[1]/N[1;1] = Ida");
+            const string p = "ReturnDataState/processBO/composition/forms/IT214[1]/";
+            Assert.Equal("Ida", V(tree, p + "IT214HSHLD[1]/N"));
+            Assert.Equal("Al", V(tree, p + "IT214HSHLD[2]/N"));
+        }
+
+        [Fact]
         public void NYFKeepsExtensionFormsOnlyOnAnExtension()
         {
             Assert.Equal("IT205", Kept("MEF.NYF", Forms("rtnHeader", null, "IT205", "IT370PF")));
@@ -96,10 +105,10 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void NYCDropsCT5On455AndKeepsOnlyCT5Otherwise()
+        public void NYCKeepsOnlyCT5On455AndDropsItOtherwise()
         {
-            Assert.Equal("CT3S,CTRtnHeader", Kept("MEF.NYC", Forms("CTRtnHeader", "455", "CT3S", "ct5")));
-            Assert.Equal("ct5,CTRtnHeader", Kept("MEF.NYC.EXT", Forms("CTRtnHeader", "3", "CT3S", "ct5")));
+            Assert.Equal("ct5,CTRtnHeader", Kept("MEF.NYC.EXT", Forms("CTRtnHeader", "455", "CT3S", "ct5")));
+            Assert.Equal("CT3S,CTRtnHeader", Kept("MEF.NYC", Forms("CTRtnHeader", "3", "CT3S", "ct5")));
         }
 
         [Fact]
@@ -114,6 +123,7 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             Assert.Equal("IT203,rtnHeader", Kept("MEF.NY.AMEND", Forms("rtnHeader", "361", "IT201", "IT203", "IT370")));
             Assert.Equal("IT201,rtnHeader", Kept("MEF.NY.NRAMEND", Forms("rtnHeader", "363", "IT201", "IT203", "IT370")));
+            Assert.Equal("IT201,IT370,rtnHeader", Kept("MEF.NY.AMEND", Forms("rtnHeader", "201", "IT201", "IT370")));
         }
 
         [Fact]
