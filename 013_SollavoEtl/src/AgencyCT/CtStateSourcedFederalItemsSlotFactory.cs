@@ -43,9 +43,11 @@ namespace Sollavo.Etl.AgencyCT
         {
             // Sorted by copy, then by original group, so rows of copy 1 come before copy 2.
             var orderedMembers = _members.OrderBy(mo => mo.Item4).ThenBy(m => m.Item1);
+            // Each copy and group pair is one member, numbered from 1 in that order across all copies.
+            var rows = orderedMembers.Select(m => Tuple.Create(m.Item4, m.Item1)).Distinct().ToList();
             foreach (var member in orderedMembers)
             {
-                var baseSlot = ReplaceCopyOnSegment(member.Item3, "Member", member.Item1);
+                var baseSlot = ReplaceCopyOnSegment(member.Item3, "Member", rows.IndexOf(Tuple.Create(member.Item4, member.Item1)) + 1);
                 builder.Add(new DataElement(baseSlot, ((object)member.Item2.Value).ToString(), member.Item2, member.Item2.Order));
             }
             // Cleared so a later run does not write the same members again.
