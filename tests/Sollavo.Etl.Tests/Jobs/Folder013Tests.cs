@@ -22,7 +22,7 @@ namespace Sollavo.Etl.Tests.Jobs
         private static readonly string[] Withholdings =
         {
             "map CT/F/W/Wg " + Sup + "WagesSalariesTips", "map CT/F/W/K1 " + Sup + "FromCTSchK1",
-            "CT/F/W[1]/Wg[1;1] = 10", "CT/F/W[1]/K1[1;1] = 1", "CT/F/W[1]/Wg[2;2] = 20", "CT/F/W[2]/Wg[1;6] = 60"
+            "CT/F/W[1]/Wg[1;1] = 10", "CT/F/W[1]/K1[1;1] = 1", "CT/F/W[1]/Wg[2;2] = 20", "CT/F/W[2]/Wg[3;3] = 60"
         };
 
         private static readonly string[] NonResident = Withholdings.Select(l => l.Replace("FormCT1040/", "FormCT1040NRPY/")).ToArray();

@@ -40,10 +40,9 @@ namespace Sollavo.Etl.Processing.Custom
             {
                 int originalIndex = node.Item1;
                 int copy = node.Item4;
-                // Integer division by the copy number; a copy of 0 throws DivideByZeroException.
-                // Example: group 6 in copy 2 gives index 3.
-                int index = originalIndex / copy;
-                // Copy 1 starts at 0, copy 2 at 7, and so on; with index 3 in copy 2 the row is 7
+                // The row is the group itself. Example: group 3 in copy 2 gives index 3.
+                int index = originalIndex;
+                // Copy 1 starts at 1, copy 2 at 8, and so on; with index 3 in copy 2 the row is 7
                 // + 3 = 10.
                 int copyIndex = 7 * (copy - 1) + index;
                 var baseSlot = ReplaceCopyOnSegment(node.Item3, "SupplementalWithholding", copyIndex);

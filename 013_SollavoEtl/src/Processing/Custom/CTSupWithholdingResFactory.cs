@@ -37,10 +37,9 @@ namespace Sollavo.Etl.Processing.Custom
             {
                 int originalIndex = node.Item1;
                 int copy = node.Item4;
-                // A copy of 0 throws DivideByZeroException. Example: group 4 in copy 1 gives index
-                // 4.
-                int index = originalIndex / copy;
-                // Copy 1 takes rows 0 to 6, copy 2 from 7; with index 4 in copy 1 the row is 4.
+                // The row is the group itself. Example: group 4 in copy 1 gives index 4.
+                int index = originalIndex;
+                // Copy 1 takes rows 1 to 7, copy 2 from 8; with index 4 in copy 1 the row is 4.
                 int copyIndex = 7 * (copy - 1) + index;
                 var baseSlot = ReplaceCopyOnSegment(node.Item3, "SupplementalWithholding", copyIndex);
                 builder.Add(new DataElement(baseSlot, ((object)node.Item2.Value).ToString(), node.Item2, node.Item2.Order));
