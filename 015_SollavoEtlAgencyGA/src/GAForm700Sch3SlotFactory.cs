@@ -53,9 +53,9 @@ namespace Sollavo.Etl.AgencyGA
             foreach (var partnerNode
                 in _partnerDataNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             { // index is calculated by A[i] = 17 * (B - 1) + i, like [COPY*17 + ROW]
-                var rowIndex = partnerNode.Item1/partnerNode.Item4;
-                // Integer division truncates the group. For example, group 6 on copy 2 gives row 3
-                // and index 17*1+3 = 20.
+                var rowIndex = partnerNode.Item1;
+                // The row is the group itself. For example, group 3 on copy 2 gives row 3 and index
+                // 17*1+3 = 20.
                 var newIndex = 17*(partnerNode.Item4 - 1) + rowIndex;
                 var newSlot = ReplaceCopyOnSegment(partnerNode.Item3, "PartnerData", newIndex);
                 builder.Add(new DataElement(newSlot, partnerNode.Item2.Value, partnerNode.Item2, partnerNode.Item2.Order));

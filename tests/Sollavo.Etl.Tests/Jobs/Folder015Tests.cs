@@ -11,7 +11,7 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             const string p = "ReturnState/ReturnDataState/Form700/Sch4/PartnerInfo/PartnerData";
             var tree = Pipeline.Tree("MEF.GAP", "map G/P/F700/N " + p + "/Name",
-                "G/P/F700[1]/N[1;1] = a", "G/P/F700[1]/N[2;2] = b", "G/P/F700[2]/N[1;6] = c");
+                "G/P/F700[1]/N[1;1] = a", "G/P/F700[1]/N[2;2] = b", "G/P/F700[2]/N[3;3] = c");
 
             Assert.Equal(new[] { 1, 2, 20 }, tree.Resolve(DataSlot.Parse(p)).Select(n => n.Segment.Copy));
             Assert.Equal(new object[] { "a", "b", "c" }, tree.Resolve(DataSlot.Parse(p + "/Name")).Select(n => n.Value));
