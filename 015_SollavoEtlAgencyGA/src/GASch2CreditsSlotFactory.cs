@@ -53,9 +53,9 @@ namespace Sollavo.Etl.AgencyGA
                 }
 
                 var newSlot = ReplaceCopyOnSegment(partnerNode.Item3, "PassThruCreditInfo", passThru);
-                // The origination index is the raw group, so group 5 becomes
-                // PassThruCreditInfo[2]:CreditOriginationInfo[5].
-                newSlot = ReplaceCopyOnSegment(newSlot, "CreditOriginationInfo", partnerNode.Item1);
+                // The origination index is counted within its entry, so group 5 becomes
+                // PassThruCreditInfo[2]:CreditOriginationInfo[2].
+                newSlot = ReplaceCopyOnSegment(newSlot, "CreditOriginationInfo", partnerNode.Item1 - 3 * (passThru - 1));
                 builder.Add(new DataElement(newSlot, partnerNode.Item2.Value, partnerNode.Item2, partnerNode.Item2.Order));
             }
 

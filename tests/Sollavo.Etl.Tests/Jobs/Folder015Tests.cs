@@ -25,7 +25,7 @@ namespace Sollavo.Etl.Tests.Jobs
             var tree = Pipeline.Tree("MEF.GA", "map G/I/G500/Amt " + c + "/Amount", "map G/I/G500/Wg " + f + "Wages",
                 "G/I/G500/Wg = 9", "G/I/G500/Amt[1;1] = a", "G/I/G500/Amt[2;5] = b", "G/I/G500/Amt[3;7] = c");
 
-            Assert.Equal(new[] { "1/1", "2/5", "3/7" }, tree.Resolve(DataSlot.Parse(c)).Select(n => n.Parent.Segment.Copy + "/" + n.Segment.Copy));
+            Assert.Equal(new[] { "1/1", "2/2", "3/1" }, tree.Resolve(DataSlot.Parse(c)).Select(n => n.Parent.Segment.Copy + "/" + n.Segment.Copy));
             Assert.Equal("9", Pipeline.At(tree, f + "Wages"));
         }
     }
