@@ -22,7 +22,7 @@ namespace Sollavo.Etl.Tests.Jobs
         private static readonly string[] Withholdings =
         {
             "map CT/F/W/Wg " + Sup + "WagesSalariesTips", "map CT/F/W/K1 " + Sup + "FromCTSchK1",
-            "CT/F/W[1]/Wg[1;1] = 10", "CT/F/W[1]/K1[1;1] = 1", "CT/F/W[1]/Wg[2;2] = 20", "CT/F/W[2]/Wg[1;6] = 60"
+            "CT/F/W[1]/Wg[1;1] = 10", "CT/F/W[1]/K1[1;1] = 1", "CT/F/W[1]/Wg[2;2] = 20", "CT/F/W[2]/Wg[3;3] = 60"
         };
 
         private static readonly string[] NonResident = Withholdings.Select(l => l.Replace("FormCT1040/", "FormCT1040NRPY/")).ToArray();
@@ -86,6 +86,16 @@ namespace Sollavo.Etl.Tests.Jobs
             const string m = "ReturnState/ReturnDataState/FormCT10651120SI/StateSourcedFederalItems/Member/";
             var xml = Pipeline.Xml("MEF.CTP", "map CT/S/SI/N " + m + "Name", "map CT/S/SI/A " + m + "Amt",
                 "CT/S/SI/N[1;1] = A", "CT/S/SI/A[1;1] = 1", "CT/S/SI/N[2;2] = B", "CT/S/SI/A[2;2] = 2");
+
+            Assert.Equal(new[] { "A1", "B2" }, xml.Descendants("Member").Select(e => e.Value));
+        }
+
+        [Fact]
+        public void CtStateSourcedFederalItemsNumbersMembersOnAcrossCopies()
+        {
+            const string m = "ReturnState/ReturnDataState/FormCT10651120SI/StateSourcedFederalItems/Member*/";
+            var xml = Pipeline.Xml("MEF.CTP", "map CT/S/SI*/N " + m + "Name", "map CT/S/SI*/A " + m + "Amt",
+                "CT/S/SI[1]/N[1;1] = A", "CT/S/SI[1]/A[1;1] = 1", "CT/S/SI[2]/N[1;1] = B", "CT/S/SI[2]/A[1;1] = 2");
 
             Assert.Equal(new[] { "A1", "B2" }, xml.Descendants("Member").Select(e => e.Value));
         }
