@@ -73,8 +73,8 @@ namespace Sollavo.Etl.AgencyUS
 
         /// <summary>
         /// Writes the cached elements once all are seen. Property groups are numbered in order: the
-        /// non-spawnable form copy 1 first, then spawnable copies 1 to propertyCount, and within
-        /// each copy pages A, B and C.
+        /// non-spawnable form copy 1 first, then the spawnable copies in ascending order, and
+        /// within each copy pages A, B and C.
         /// </summary>
         public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)
         {
@@ -105,9 +105,10 @@ namespace Sollavo.Etl.AgencyUS
                 propertyCollection.Add(framework, GroupUpScheduleItems(nonSpawnableScheFramework));
             }
 
-            // propertyCount is used as the highest form copy to test, so each copy from 1 up to
-            // that count is checked; a copy beyond the count is never written.
-            for (var i = 1; i <= propertyCount; i++)
+            // Each form copy from 1 up to the highest cached copy is checked, so a copy beyond
+            // the count of typed pages, or after a gap in the copies, is written too.
+            var lastFormCopy = _schEProperties.Max(k => k.SourceFormCopy);
+            for (var i = 1; i <= lastFormCopy; i++)
             {
                 var spawnableScheFramework = _schEProperties.Where(k => k.SourceFormIsSpawnableSchE && k.SourceFormCopy == i).ToList();
                 if (spawnableScheFramework.Count > 0)

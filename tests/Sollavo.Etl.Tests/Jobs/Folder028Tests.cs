@@ -287,6 +287,17 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
+        public void ScheduleEWritesEveryFormCopy()
+        {
+            const string p = R + "IRS1040ScheduleE/PropertyRealEstAndRoyaltyGroup/";
+            var xml = Pipeline.Xml("MEF.US",
+                "map U/F/SCH-E-1/X-TYPE-A " + p + "RealEstAndRoyaltyPropertyTypeCd",
+                "map U/F/SCH-E-1/X-3A " + p + "RentsReceivedAmt",
+                "U/F/SCH-E-1[1]/X-TYPE-A = 1", "U/F/SCH-E-1[2]/X-3A = 200", "U/F/SCH-E-1[4]/X-TYPE-A = 4");
+            Assert.Equal(new[] { "1", "200", "4" }, V(xml, "PropertyRealEstAndRoyaltyGroup"));
+        }
+
+        [Fact]
         public void K1ReferenceDocumentIdsAreSpreadOverTheK1sLessAttachments()
         {
             var xml = Pipeline.Xml("MEF.PP",
