@@ -78,10 +78,9 @@ namespace Sollavo.Etl.AgencyUS
         /// </summary>
         public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)
         {
-            // With no X-TYPE or OTHER- source entries ending in A, B or C, nothing is written and
-            // the cache is not cleared.
-            var propertyCount = GetPropertyCount(_schEProperties);
-            if (propertyCount == 0)
+            // Only an empty cache has nothing to write; pages without X-TYPE or OTHER- entries are
+            // written too.
+            if (_schEProperties.Count == 0)
             {
                 return;
             }
@@ -243,28 +242,6 @@ namespace Sollavo.Etl.AgencyUS
         private DataSlot GetNewResultSlot(DataSlot slot, int sourceEntryCopy)
         {
             return ReplaceCopyOnSegment(slot, PropertyRealEstateAndRoyaltyGroup, sourceEntryCopy);
-        }
-
-        /// <summary>
-        /// Counts source entries named X-TYPE* or OTHER* ending in A, B or C, taken as one per
-        /// property page.
-        /// </summary>
-        private static int GetPropertyCount(IEnumerable<CachedInfo> scheduleItems)
-        {
-            var retVal = 0;
-            foreach (var schENode in scheduleItems)
-            {
-                var idd = schENode.Binding.Source.LastSegment.Id;
-                if (idd.StartsWith("X-TYPE") || idd.StartsWith("OTHER-"))
-                {
-                    if (idd.EndsWith("A") || idd.EndsWith("B") || idd.EndsWith("C"))
-                    {
-                        retVal += 1;
-                    }
-                }
-            }
-
-            return retVal;
         }
 
         private class CachedInfo

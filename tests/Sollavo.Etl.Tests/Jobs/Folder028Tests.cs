@@ -287,7 +287,7 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void ScheduleEWritesEveryFormCopy()
+        public void ScheduleEWritesEveryFormCopyTypedOrNot()
         {
             const string p = R + "IRS1040ScheduleE/PropertyRealEstAndRoyaltyGroup/";
             var xml = Pipeline.Xml("MEF.US",
@@ -295,6 +295,8 @@ namespace Sollavo.Etl.Tests.Jobs
                 "map U/F/SCH-E-1/X-3A " + p + "RentsReceivedAmt",
                 "U/F/SCH-E-1[1]/X-TYPE-A = 1", "U/F/SCH-E-1[2]/X-3A = 200", "U/F/SCH-E-1[4]/X-TYPE-A = 4");
             Assert.Equal(new[] { "1", "200", "4" }, V(xml, "PropertyRealEstAndRoyaltyGroup"));
+            xml = Pipeline.Xml("MEF.US", "map U/F/SCH-E-1/X-3A " + p + "RentsReceivedAmt", "U/F/SCH-E-1[1]/X-3A = 500");
+            Assert.Equal(new[] { "500" }, V(xml, "RentsReceivedAmt"));
         }
 
         [Fact]
