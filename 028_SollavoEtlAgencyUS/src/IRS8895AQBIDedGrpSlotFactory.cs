@@ -27,9 +27,8 @@ namespace Sollavo.Etl.AgencyUS
             var newSlot = parentFactory.CreateSlot(destSlot, data, sequence);
             var ds = data.Item2.Slot;
             var theSegment = ds.Segments.ElementAt(2);
-            // The element group is divided by the copy of the third segment, so a zero copy would
-            // throw DivideByZeroException.
-            var originalElementGroup = ds.LastSegment.OriginalElementGroup/theSegment.Copy;
+            // The row as the source numbered it within its copy of the third segment.
+            var originalElementGroup = ds.LastSegment.OriginalElementGroup;
             _qbiDeductionNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(originalElementGroup, data.Item2,
                 newSlot, theSegment.Copy));
             return null;

@@ -22,8 +22,7 @@ namespace Sollavo.Etl.AgencyUS
         private readonly List<Tuple<int, IDataElement, DataSlot, int>> _lossNodes = new List<Tuple<int, IDataElement, DataSlot, int>>();
 
         /// <summary>
-        /// The element group is divided by the repeat index copy. A copy of 0 throws
-        /// DivideByZeroException.
+        /// The element group is the row as the source numbered it within its repeat index copy.
         /// </summary>
         public override DataSlot CreateSlot(DataSlot destSlot, Tuple<Binding, IDataElement> data, int sequence, ISlotFactory parentFactory = null)
         {
@@ -31,7 +30,7 @@ namespace Sollavo.Etl.AgencyUS
             var source = data.Item2.Slot;
 
             var repIdx = source.Segments.ElementAt(2);
-            var elementGroup = (source.LastSegment.OriginalElementGroup / repIdx.Copy);
+            var elementGroup = source.LastSegment.OriginalElementGroup;
             _lossNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(elementGroup, data.Item2, slot, repIdx.Copy));
             return null;
         }

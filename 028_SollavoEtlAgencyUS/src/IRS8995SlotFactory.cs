@@ -25,19 +25,16 @@ namespace Sollavo.Etl.AgencyUS
 
             var repIdx = source.Segments.ElementAt(2);
 
-            // The copy is read before the increment below, so the division uses the unadjusted
-            // value.
             int copy = repIdx.Copy;
 
-            // Determine element group by dividing original element group by repeat index copy
-            var elementGroup = (source.LastSegment.OriginalElementGroup / copy);
+            // The element group is the row as the source numbered it within its repeat index copy
+            var elementGroup = source.LastSegment.OriginalElementGroup;
 
             // Workaround for QBID repeat index collection
             if (repIdx.Id == "X8995-W")
             {
                 // For X8995-W only, the sort key and numbering block move one up, while the
-                // element group stays computed from the original copy. Copy 1 with group 2 yields
-                // 102 instead of 2.
+                // element group stays as it is. Copy 1 with group 2 yields 102 instead of 2.
                 copy++;
             }
 

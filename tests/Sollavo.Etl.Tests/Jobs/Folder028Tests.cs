@@ -212,7 +212,7 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             const string n = "IRS8995A/QBIDeductionInformationGrp/TradeOrBusinessNm";
             Assert.Equal(new[] { "1:B1", "2:B2", "101:B3" }, Copies("MEF.US", n, "QBIDeductionInformationGrp",
-                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = B1", "U/F/X[1]/N[2;2] = B2", "U/F/X[2]/N[1;2] = B3"));
+                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = B1", "U/F/X[1]/N[2;2] = B2", "U/F/X[2]/N[1;1] = B3"));
         }
 
         [Fact]
@@ -246,16 +246,16 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             const string n = "IRS8995AScheduleC/LossNettingCarryforwardGrp/TradeOrBusinessNm";
             Assert.Equal(new[] { "1:L1", "101:L2" }, Copies("MEF.US", n, "LossNettingCarryforwardGrp",
-                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = L1", "U/F/X[2]/N[1;2] = L2"));
+                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = L1", "U/F/X[2]/N[1;1] = L2"));
         }
 
         [Fact]
         public void Form8995SpouseRowsTakeTheNextBlock()
         {
             const string n = "IRS8995/QualifiedBusinessIncomeDedGrp/TradeOrBusinessNm";
-            Assert.Equal(new[] { "1:H1", "2:H2", "101:W1" }, Copies("MEF.US", n, "QualifiedBusinessIncomeDedGrp",
-                "map U/F/X8995/N " + R + n, "map U/F/X8995-W/N " + R + n,
-                "U/F/X8995[1]/N[1;1] = H1", "U/F/X8995[1]/N[2;2] = H2", "U/F/X8995-W[1]/N[1;1] = W1"));
+            Assert.Equal(new[] { "1:H1", "2:H2", "101:W1", "201:W2" }, Copies("MEF.US", n, "QualifiedBusinessIncomeDedGrp",
+                "map U/F/X8995/N " + R + n, "map U/F/X8995-W/N " + R + n, "U/F/X8995[1]/N[1;1] = H1",
+                "U/F/X8995[1]/N[2;2] = H2", "U/F/X8995-W[1]/N[1;1] = W1", "U/F/X8995-W[2]/N[1;1] = W2"));
         }
 
         [Fact]
