@@ -54,9 +54,9 @@ namespace Sollavo.Etl.AgencyUS
         {
             foreach (var item in _irs8938Nodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
-                // For example, copy 2 with group 3 gives 2 - 1 + 3 = 4; adjacent copies can
-                // produce the same row number.
-                var originalElementGroup = item.Item4 - 1 + item.Item1;
+                // Each ranked copy gets a block of 100 rows; for example copy 2 with group 3 gives
+                // (2 - 1) * 100 + 3 = 103.
+                var originalElementGroup = (item.Item4 - 1) * 100 + item.Item1;
                 // Every deferred element is merged into the first IRS8938 copy, and both asset
                 // groups are renumbered with the same value.
                 var destSlot = ReplaceCopyOnSegment(item.Item3, "IRS8938", 1);

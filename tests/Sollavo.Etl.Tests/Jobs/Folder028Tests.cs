@@ -221,9 +221,10 @@ namespace Sollavo.Etl.Tests.Jobs
             var xml = Pipeline.Xml("MEF.US",
                 "map U/F/X8938-1/A " + R + "IRS8938/ForeignFinclAccountGrp/AccountNum",
                 "map U/F/X8938-3/A " + R + "IRS8938/OtherForeignAssetGrp/AssetDesc",
-                "U/F/X8938-1[1]/A[1;1] = A1", "U/F/X8938-1[2]/A[2;2] = A2", "U/F/X8938-3[1]/A[1;1] = Gold");
-            Assert.Equal(new[] { "A1A2Gold" }, V(xml, "IRS8938"));
-            Assert.Equal(new[] { "A1", "A2" }, V(xml, "ForeignFinclAccountGrp"));
+                "U/F/X8938-1[1]/A[1;1] = A1", "U/F/X8938-1[1]/A[2;2] = A2", "U/F/X8938-1[2]/A[1;1] = A3",
+                "U/F/X8938-3[1]/A[1;1] = Gold");
+            Assert.Equal(new[] { "A1A2A3Gold" }, V(xml, "IRS8938"));
+            Assert.Equal(new[] { "A1", "A2", "A3" }, V(xml, "ForeignFinclAccountGrp"));
         }
 
         [Fact]
