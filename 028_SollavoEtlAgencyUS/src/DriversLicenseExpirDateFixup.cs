@@ -22,7 +22,8 @@ namespace Sollavo.Etl.AgencyUS
         public string Name { get { return "DriversLicenseExpirDateFixup"; } }
 
         /// <summary>
-        /// Rewrites every driver license expiry date as yyyy-MM-dd.
+        /// Rewrites every driver license expiry date that parses as yyyy-MM-dd; any other value is
+        /// left as it is.
         /// </summary>
         public void Visit(MefValueNode node)
         {
@@ -37,12 +38,11 @@ namespace Sollavo.Etl.AgencyUS
                 var resultNode = (ValueNode)eachNode;
 
                 DateTime expiryDate;
-                // The parse result is ignored; an unparsable or null value leaves
-                // DateTime.MinValue, which is written as 0001-01-01. Parsing follows the current
-                // culture.
-                DateTime.TryParse((string)resultNode.Value, out expiryDate);
-
-                resultNode.Value = expiryDate.ToString("yyyy-MM-dd");
+                // An unparsable or null value is kept. Parsing follows the current culture.
+                if (DateTime.TryParse((string)resultNode.Value, out expiryDate))
+                {
+                    resultNode.Value = expiryDate.ToString("yyyy-MM-dd");
+                }
             }
 
 

@@ -85,12 +85,12 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void DriversLicenseExpiryDatesAreWrittenAsIsoDates()
+        public void DriversLicenseExpiryDatesAreWrittenAsIsoDatesAndOtherValuesKept()
         {
             var xml = Pipeline.Xml("MEF.ZZ",
                 "map S/H/DL/E ReturnState/AuthenticationHeader/PrimDrvrLcnsOrStateIssdIdGrp/DrvrLcnsExprDt/ExprDt",
                 "S/H/DL[1]/E = 2027/3/5", "S/H/DL[2]/E = soon");
-            Assert.Equal(new[] { "2027-03-05", "0001-01-01" }, V(xml, "ExprDt"));
+            Assert.Equal(new[] { "2027-03-05", "soon" }, V(xml, "ExprDt"));
         }
 
         [Fact]
