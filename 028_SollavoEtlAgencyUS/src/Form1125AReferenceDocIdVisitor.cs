@@ -86,8 +86,9 @@ namespace Sollavo.Etl.AgencyUS
                 }
             }
 
-            // Final updated name  
-            var updatedName = prevName + name;
+            // Final updated name: the existing ids, then the statements' ids not among them yet,
+            // joined with single spaces
+            var updatedName = string.Join(" ", (prevName + " " + name).Split(' ').Where(id => id.Length > 0).Distinct());
 
 
             // This creates the attribute node when it is missing, so the RemoveChild below always

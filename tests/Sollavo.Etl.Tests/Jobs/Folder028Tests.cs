@@ -94,7 +94,7 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void Form1125ARefersToTheSection263AStatement()
+        public void Form1125ARefersToTheSection263AStatementAfterItsOwnIds()
         {
             var xml = Pipeline.XmlWithSchema("MEF.CC", "028-1125a.xsd",
                 "map B/F/A/ADD " + R + "IRS1125A/AdditionalSection263ACostsAmt",
@@ -103,6 +103,11 @@ namespace Sollavo.Etl.Tests.Jobs
             var amt = xml.Descendants().Single(e => e.Name.LocalName == "AdditionalSection263ACostsAmt");
             Assert.Equal("300", amt.Value);
             Assert.Equal("IS263A-1", amt.Attribute("referenceDocumentId").Value);
+            xml = Pipeline.Xml("MEF.CC", "map B/F/A/ADD " + R + "IRS1125A/AdditionalSection263ACostsAmt",
+                "map B/F/A/REF " + R + "IRS1125A/AdditionalSection263ACostsAmt/referenceDocumentId",
+                "map B/F/S/DOC " + R + "ItemizedSection263ACostsSch/documentId",
+                "B/F/A/ADD = 300", "B/F/A/REF = X1 IS263A-1", "B/F/S[1]/DOC = IS263A-1");
+            Assert.Equal("X1 IS263A-1", xml.Descendants("AdditionalSection263ACostsAmt").Single().Attribute("referenceDocumentId").Value);
         }
 
         [Fact]
