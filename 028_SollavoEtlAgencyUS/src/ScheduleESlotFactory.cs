@@ -73,15 +73,14 @@ namespace Sollavo.Etl.AgencyUS
 
         /// <summary>
         /// Writes the cached elements once all are seen. Property groups are numbered in order: the
-        /// non-spawnable form copy 1 first, then spawnable copies 1 to propertyCount, and within
-        /// each copy pages A, B and C.
+        /// non-spawnable form copy 1 first, then the spawnable copies in ascending order, and
+        /// within each copy pages A, B and C.
         /// </summary>
         public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)
         {
-            // With no X-TYPE or OTHER- source entries ending in A, B or C, nothing is written and
-            // the cache is not cleared.
-            var propertyCount = GetPropertyCount(_schEProperties);
-            if (propertyCount == 0)
+            // Only an empty cache has nothing to write; pages without X-TYPE or OTHER- entries are
+            // written too.
+            if (_schEProperties.Count == 0)
             {
                 return;
             }
@@ -105,9 +104,10 @@ namespace Sollavo.Etl.AgencyUS
                 propertyCollection.Add(framework, GroupUpScheduleItems(nonSpawnableScheFramework));
             }
 
-            // propertyCount is used as the highest form copy to test, so each copy from 1 up to
-            // that count is checked; a copy beyond the count is never written.
-            for (var i = 1; i <= propertyCount; i++)
+            // Each form copy from 1 up to the highest cached copy is checked, so a copy beyond
+            // the count of typed pages, or after a gap in the copies, is written too.
+            var lastFormCopy = _schEProperties.Max(k => k.SourceFormCopy);
+            for (var i = 1; i <= lastFormCopy; i++)
             {
                 var spawnableScheFramework = _schEProperties.Where(k => k.SourceFormIsSpawnableSchE && k.SourceFormCopy == i).ToList();
                 if (spawnableScheFramework.Count > 0)
@@ -242,28 +242,6 @@ namespace Sollavo.Etl.AgencyUS
         private DataSlot GetNewResultSlot(DataSlot slot, int sourceEntryCopy)
         {
             return ReplaceCopyOnSegment(slot, PropertyRealEstateAndRoyaltyGroup, sourceEntryCopy);
-        }
-
-        /// <summary>
-        /// Counts source entries named X-TYPE* or OTHER* ending in A, B or C, taken as one per
-        /// property page.
-        /// </summary>
-        private static int GetPropertyCount(IEnumerable<CachedInfo> scheduleItems)
-        {
-            var retVal = 0;
-            foreach (var schENode in scheduleItems)
-            {
-                var idd = schENode.Binding.Source.LastSegment.Id;
-                if (idd.StartsWith("X-TYPE") || idd.StartsWith("OTHER-"))
-                {
-                    if (idd.EndsWith("A") || idd.EndsWith("B") || idd.EndsWith("C"))
-                    {
-                        retVal += 1;
-                    }
-                }
-            }
-
-            return retVal;
         }
 
         private class CachedInfo

@@ -85,16 +85,16 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void DriversLicenseExpiryDatesAreWrittenAsIsoDates()
+        public void DriversLicenseExpiryDatesAreWrittenAsIsoDatesAndOtherValuesKept()
         {
             var xml = Pipeline.Xml("MEF.ZZ",
                 "map S/H/DL/E ReturnState/AuthenticationHeader/PrimDrvrLcnsOrStateIssdIdGrp/DrvrLcnsExprDt/ExprDt",
                 "S/H/DL[1]/E = 2027/3/5", "S/H/DL[2]/E = soon");
-            Assert.Equal(new[] { "2027-03-05", "0001-01-01" }, V(xml, "ExprDt"));
+            Assert.Equal(new[] { "2027-03-05", "soon" }, V(xml, "ExprDt"));
         }
 
         [Fact]
-        public void Form1125ARefersToTheSection263AStatement()
+        public void Form1125ARefersToTheSection263AStatementAfterItsOwnIds()
         {
             var xml = Pipeline.XmlWithSchema("MEF.CC", "028-1125a.xsd",
                 "map B/F/A/ADD " + R + "IRS1125A/AdditionalSection263ACostsAmt",
@@ -103,6 +103,11 @@ namespace Sollavo.Etl.Tests.Jobs
             var amt = xml.Descendants().Single(e => e.Name.LocalName == "AdditionalSection263ACostsAmt");
             Assert.Equal("300", amt.Value);
             Assert.Equal("IS263A-1", amt.Attribute("referenceDocumentId").Value);
+            xml = Pipeline.Xml("MEF.CC", "map B/F/A/ADD " + R + "IRS1125A/AdditionalSection263ACostsAmt",
+                "map B/F/A/REF " + R + "IRS1125A/AdditionalSection263ACostsAmt/referenceDocumentId",
+                "map B/F/S/DOC " + R + "ItemizedSection263ACostsSch/documentId",
+                "B/F/A/ADD = 300", "B/F/A/REF = X1 IS263A-1", "B/F/S[1]/DOC = IS263A-1");
+            Assert.Equal("X1 IS263A-1", xml.Descendants("AdditionalSection263ACostsAmt").Single().Attribute("referenceDocumentId").Value);
         }
 
         [Fact]
@@ -212,7 +217,7 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             const string n = "IRS8995A/QBIDeductionInformationGrp/TradeOrBusinessNm";
             Assert.Equal(new[] { "1:B1", "2:B2", "101:B3" }, Copies("MEF.US", n, "QBIDeductionInformationGrp",
-                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = B1", "U/F/X[1]/N[2;2] = B2", "U/F/X[2]/N[1;2] = B3"));
+                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = B1", "U/F/X[1]/N[2;2] = B2", "U/F/X[2]/N[1;1] = B3"));
         }
 
         [Fact]
@@ -221,9 +226,10 @@ namespace Sollavo.Etl.Tests.Jobs
             var xml = Pipeline.Xml("MEF.US",
                 "map U/F/X8938-1/A " + R + "IRS8938/ForeignFinclAccountGrp/AccountNum",
                 "map U/F/X8938-3/A " + R + "IRS8938/OtherForeignAssetGrp/AssetDesc",
-                "U/F/X8938-1[1]/A[1;1] = A1", "U/F/X8938-1[2]/A[2;2] = A2", "U/F/X8938-3[1]/A[1;1] = Gold");
-            Assert.Equal(new[] { "A1A2Gold" }, V(xml, "IRS8938"));
-            Assert.Equal(new[] { "A1", "A2" }, V(xml, "ForeignFinclAccountGrp"));
+                "U/F/X8938-1[1]/A[1;1] = A1", "U/F/X8938-1[1]/A[2;2] = A2", "U/F/X8938-1[2]/A[1;1] = A3",
+                "U/F/X8938-3[1]/A[1;1] = Gold");
+            Assert.Equal(new[] { "A1A2A3Gold" }, V(xml, "IRS8938"));
+            Assert.Equal(new[] { "A1", "A2", "A3" }, V(xml, "ForeignFinclAccountGrp"));
         }
 
         [Fact]
@@ -246,16 +252,16 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             const string n = "IRS8995AScheduleC/LossNettingCarryforwardGrp/TradeOrBusinessNm";
             Assert.Equal(new[] { "1:L1", "101:L2" }, Copies("MEF.US", n, "LossNettingCarryforwardGrp",
-                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = L1", "U/F/X[2]/N[1;2] = L2"));
+                "map U/F/X/N " + R + n, "U/F/X[1]/N[1;1] = L1", "U/F/X[2]/N[1;1] = L2"));
         }
 
         [Fact]
         public void Form8995SpouseRowsTakeTheNextBlock()
         {
             const string n = "IRS8995/QualifiedBusinessIncomeDedGrp/TradeOrBusinessNm";
-            Assert.Equal(new[] { "1:H1", "2:H2", "101:W1" }, Copies("MEF.US", n, "QualifiedBusinessIncomeDedGrp",
-                "map U/F/X8995/N " + R + n, "map U/F/X8995-W/N " + R + n,
-                "U/F/X8995[1]/N[1;1] = H1", "U/F/X8995[1]/N[2;2] = H2", "U/F/X8995-W[1]/N[1;1] = W1"));
+            Assert.Equal(new[] { "1:H1", "2:H2", "101:W1", "201:W2" }, Copies("MEF.US", n, "QualifiedBusinessIncomeDedGrp",
+                "map U/F/X8995/N " + R + n, "map U/F/X8995-W/N " + R + n, "U/F/X8995[1]/N[1;1] = H1",
+                "U/F/X8995[1]/N[2;2] = H2", "U/F/X8995-W[1]/N[1;1] = W1", "U/F/X8995-W[2]/N[1;1] = W2"));
         }
 
         [Fact]
@@ -284,6 +290,19 @@ namespace Sollavo.Etl.Tests.Jobs
                 "U/F/0STM-E2[1]/TYPE[2] = Pool", "U/F/0STM-E2[1]/AMOUNT-A[2] = 40", "U/F/0STM-E2[1]/TYPE[3] = Roof");
             Assert.Equal(new[] { "1Pest30Pool40", "2" }, V(xml, "PropertyRealEstAndRoyaltyGroup"));
             Assert.Equal(new[] { "Pest30", "Pool40" }, V(xml, "OtherExpenseDetail"));
+        }
+
+        [Fact]
+        public void ScheduleEWritesEveryFormCopyTypedOrNot()
+        {
+            const string p = R + "IRS1040ScheduleE/PropertyRealEstAndRoyaltyGroup/";
+            var xml = Pipeline.Xml("MEF.US",
+                "map U/F/SCH-E-1/X-TYPE-A " + p + "RealEstAndRoyaltyPropertyTypeCd",
+                "map U/F/SCH-E-1/X-3A " + p + "RentsReceivedAmt",
+                "U/F/SCH-E-1[1]/X-TYPE-A = 1", "U/F/SCH-E-1[2]/X-3A = 200", "U/F/SCH-E-1[4]/X-TYPE-A = 4");
+            Assert.Equal(new[] { "1", "200", "4" }, V(xml, "PropertyRealEstAndRoyaltyGroup"));
+            xml = Pipeline.Xml("MEF.US", "map U/F/SCH-E-1/X-3A " + p + "RentsReceivedAmt", "U/F/SCH-E-1[1]/X-3A = 500");
+            Assert.Equal(new[] { "500" }, V(xml, "RentsReceivedAmt"));
         }
 
         [Fact]
