@@ -81,22 +81,16 @@ namespace Sollavo.Etl.Tests.Jobs
         }
 
         [Fact]
-        public void CtStateSourcedFederalItemsPutsEachGroupOnItsOwnMember()
+        public void CtStateSourcedFederalItemsPutsEachGroupOnItsOwnMemberAcrossCopies()
         {
-            const string m = "ReturnState/ReturnDataState/FormCT10651120SI/StateSourcedFederalItems/Member/";
-            var xml = Pipeline.Xml("MEF.CTP", "map CT/S/SI/N " + m + "Name", "map CT/S/SI/A " + m + "Amt",
+            const string m = "ReturnState/ReturnDataState/FormCT10651120SI/StateSourcedFederalItems/Member";
+            var xml = Pipeline.Xml("MEF.CTP", "map CT/S/SI/N " + m + "/Name", "map CT/S/SI/A " + m + "/Amt",
                 "CT/S/SI/N[1;1] = A", "CT/S/SI/A[1;1] = 1", "CT/S/SI/N[2;2] = B", "CT/S/SI/A[2;2] = 2");
-
             Assert.Equal(new[] { "A1", "B2" }, xml.Descendants("Member").Select(e => e.Value));
-        }
 
-        [Fact]
-        public void CtStateSourcedFederalItemsNumbersMembersOnAcrossCopies()
-        {
-            const string m = "ReturnState/ReturnDataState/FormCT10651120SI/StateSourcedFederalItems/Member*/";
-            var xml = Pipeline.Xml("MEF.CTP", "map CT/S/SI*/N " + m + "Name", "map CT/S/SI*/A " + m + "Amt",
+            // Through junctions both copies share one member list, numbered on across copies.
+            xml = Pipeline.Xml("MEF.CTP", "map CT/S/SI*/N " + m + "*/Name", "map CT/S/SI*/A " + m + "*/Amt",
                 "CT/S/SI[1]/N[1;1] = A", "CT/S/SI[1]/A[1;1] = 1", "CT/S/SI[2]/N[1;1] = B", "CT/S/SI[2]/A[1;1] = 2");
-
             Assert.Equal(new[] { "A1", "B2" }, xml.Descendants("Member").Select(e => e.Value));
         }
     }
