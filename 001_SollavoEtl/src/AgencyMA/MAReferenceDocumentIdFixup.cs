@@ -65,10 +65,9 @@ namespace Sollavo.Etl.AgencyMA
             // MARDID3.
             int i = 0;
 
-            foreach (var schedule in schemas)
+            foreach (var current in schemas)
             {
                 i += 1;
-                var current = schedule;
                 // The attribute borrows namespace, qualification and position from the entry's
                 // root so it is written like the entry's other attributes.
                 var refAttr = new AttributeInfo
