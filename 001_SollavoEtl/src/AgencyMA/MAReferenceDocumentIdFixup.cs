@@ -54,18 +54,18 @@ namespace Sollavo.Etl.AgencyMA
             // The groups are appended in a fixed order (SchDI dependents, taxpayer insurance,
             // spouse insurance, SchOJC jurisdictions), and that order decides which entry gets
             // which number.
-            var schemas = new List<MefValueNode>();
-            schemas.AddRange(diStructs);
-            schemas.AddRange(hctpStructs);
-            schemas.AddRange(hcspStructs);
-            schemas.AddRange(ojcStructs);
+            var entries = new List<MefValueNode>();
+            entries.AddRange(diStructs);
+            entries.AddRange(hctpStructs);
+            entries.AddRange(hcspStructs);
+            entries.AddRange(ojcStructs);
 
             // The counter runs across all four groups, so ids are unique within one return: with
             // two SchDI dependents and one SchHC insurance entry the ids are MARDID1, MARDID2 and
             // MARDID3.
             int i = 0;
 
-            foreach (var current in schemas)
+            foreach (var current in entries)
             {
                 i += 1;
                 // The attribute borrows namespace, qualification and position from the entry's
