@@ -31,7 +31,7 @@ namespace Sollavo.Etl.AgencyPA
         /// <returns></returns>
         public override DataSlot CreateSlot(DataSlot destSlot, Tuple<Binding, IDataElement> data, int sequence, ISlotFactory parentFactory = null)
         {
-            var elem = parentFactory.CreateSlot(destSlot, data, sequence);
+            var slot = parentFactory.CreateSlot(destSlot, data, sequence);
             // Copy comes from the third segment of the source slot path, so that path must have at
             // least three segments or this throws.
             var copy = data.Item2.Slot.Segments.ToArray()[2].Copy;
@@ -41,10 +41,10 @@ namespace Sollavo.Etl.AgencyPA
             {
                 // Returning null keeps these entries out of the normal output; they are added
                 // later by DoPostProcessing.
-                _employeeNameNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, elem, copy));
+                _employeeNameNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy));
                 return null;
             }
-            return elem;
+            return slot;
         }
         /// <summary>
         /// Post processing to add the held back nodes with their copy set on the MADORFormIRSW2 segment
