@@ -20,7 +20,7 @@ namespace Sollavo.Etl.AgencyPA
         /// Held-back entries as (element group, source element, slot, copy); filled by CreateSlot
         /// and emptied only by DoPostProcessing.
         /// </summary>
-        private readonly List<Tuple<int, IDataElement, DataSlot, int>> _employeeNameNodes = new List<Tuple<int, IDataElement, DataSlot, int>>();
+        private readonly List<Tuple<int, IDataElement, DataSlot, int>> _heldBackEntries = new List<Tuple<int, IDataElement, DataSlot, int>>();
         /// <summary>
         /// Create data slots and hold back employee name, employer name and employer id mappings for post processing
         /// </summary>
@@ -41,7 +41,7 @@ namespace Sollavo.Etl.AgencyPA
             {
                 // Returning null keeps these entries out of the normal output; they are added
                 // later by DoPostProcessing.
-                _employeeNameNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy));
+                _heldBackEntries.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy));
                 return null;
             }
             return slot;
@@ -54,14 +54,14 @@ namespace Sollavo.Etl.AgencyPA
         {
             // Orders by copy first, then by original element group, so all entries of one copy are
             // added before the next copy.
-            foreach(var employeeNameNode in _employeeNameNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
+            foreach(var heldBackEntry in _heldBackEntries.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
-                var newSlot = ReplaceCopyOnSegment(employeeNameNode.Item3, "MADORFormIRSW2", employeeNameNode.Item4);
-                builder.Add(new DataElement(newSlot, employeeNameNode.Item2.Value, employeeNameNode.Item2, employeeNameNode.Item2.Order));
+                var newSlot = ReplaceCopyOnSegment(heldBackEntry.Item3, "MADORFormIRSW2", heldBackEntry.Item4);
+                builder.Add(new DataElement(newSlot, heldBackEntry.Item2.Value, heldBackEntry.Item2, heldBackEntry.Item2.Order));
             }
             // Clearing stops entries from being added twice if post processing runs again on this
             // factory instance.
-            _employeeNameNodes.Clear();
+            _heldBackEntries.Clear();
         }
     }
 }
