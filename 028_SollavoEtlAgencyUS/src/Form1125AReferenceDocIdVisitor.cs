@@ -115,7 +115,7 @@ namespace Sollavo.Etl.AgencyUS
             refDocIdNode.Value = updatedName;
 
             // Remove referenceDocumentId value, since ERO/ taxprep software won't allow to update the value when choosing the PDF
-            ((ValueNode)otherCostsNode).RemoveChild(refDocIdNode); // Remove old referenceDocumentId node.
+            otherCostsNode.RemoveChild(refDocIdNode); // Remove old referenceDocumentId node.
             // The node is added again from scratch, so the updated value is the only one kept.
             var newRefDocIdNode = (MefValueNode)otherCostsNode.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), insertRepeatingNodeIfNotFound: true);
             newRefDocIdNode.NodeInfo = info;

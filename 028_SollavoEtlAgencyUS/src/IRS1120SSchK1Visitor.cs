@@ -32,10 +32,10 @@ namespace Sollavo.Etl.AgencyUS
             foreach (MefValueNode eachNode in nodes)
             {
                 // Nodes without the attribute are skipped.
-                var childNode = ((ValueNode)eachNode).GetChild(DataSlotSegment.Parse(RefDocIdAttrName));
+                var childNode = eachNode.GetChild(DataSlotSegment.Parse(RefDocIdAttrName));
                 if (childNode != null)
                 {
-                    ((ValueNode)eachNode).RemoveChild(childNode);
+                    eachNode.RemoveChild(childNode);
                 }
             }
         }

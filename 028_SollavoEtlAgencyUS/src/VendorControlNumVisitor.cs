@@ -63,7 +63,7 @@ namespace Sollavo.Etl.AgencyUS
                 {
                     // Bytes at zero-based positions 6 to 11, which are characters seven to twelve,
                     // are raised by 17; for example '0' (48) becomes 'A' (65) and '5' becomes 'F'.
-                    b[i] = (i >= 6 && i <= 11) ? (byte)((int)chr + 17) : chr;
+                    b[i] = (i >= 6 && i <= 11) ? (byte)(chr + 17) : chr;
                     i++;
                 }
 
