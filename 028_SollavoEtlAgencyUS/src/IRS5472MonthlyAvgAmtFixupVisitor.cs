@@ -31,12 +31,12 @@ namespace Sollavo.Etl.AgencyUS
         {
             // Both lookups are materialized with ToList before any removal, so detaching nodes
             // cannot disturb a lazy resolution still walking the tree.
-            var roots = ValueNodeResolver.Resolve(node, LoanedMonthlyAvgAmtLookup).ToList();
-            var rootsB = ValueNodeResolver.Resolve(node, BorrowedMonthlyAvgAmtLookup).ToList();
+            var loanedNodes = ValueNodeResolver.Resolve(node, LoanedMonthlyAvgAmtLookup).ToList();
+            var borrowedNodes = ValueNodeResolver.Resolve(node, BorrowedMonthlyAvgAmtLookup).ToList();
             // Each match is detached from its own parent; when nothing matches, both lists are
             // empty and the visit changes nothing.
-            roots.ForEach(n => n.Parent.RemoveChild(n));
-            rootsB.ForEach(n => n.Parent.RemoveChild(n));
+            loanedNodes.ForEach(n => n.Parent.RemoveChild(n));
+            borrowedNodes.ForEach(n => n.Parent.RemoveChild(n));
         }
     }
 }

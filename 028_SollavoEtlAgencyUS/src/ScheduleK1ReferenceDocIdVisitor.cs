@@ -71,19 +71,19 @@ namespace Sollavo.Etl.AgencyUS
 			if (refDocIdAttr == null)
 				return;
 
-			var arr = refDocIdAttr.Value.ToString().Split(' ').ToList();
+			var refDocIds = refDocIdAttr.Value.ToString().Split(' ').ToList();
 
 			// When the number of ids does not match the number of K-1 nodes, every attribute is
 			// left unchanged after attachment removal.
-			if (k1Nodes.Count() != arr.Count())
+			if (k1Nodes.Count() != refDocIds.Count())
 				return;
 
 
 			for (int i = 0; i < k1Nodes.Count(); i++)
 			{
 				var attr = k1Nodes.ElementAt(i).GetChild(DataSlotSegment.Parse(RefDocIdAttrName));
-				if (attr != null && arr[i] != null)
-					attr.Value = arr[i];
+				if (attr != null && refDocIds[i] != null)
+					attr.Value = refDocIds[i];
 			}
 		}
 

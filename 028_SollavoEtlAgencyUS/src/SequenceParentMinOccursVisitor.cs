@@ -30,19 +30,19 @@ namespace Sollavo.Etl.AgencyUS
             if (!resolvedValues.Any())
                 return;
 
-            var phs = new List<MefValueNode>(node.Resolve(CorporateLookup));
-            phs.AddRange(new List<MefValueNode>(node.Resolve(PartnershipLookup)));
+            var businessNodes = new List<MefValueNode>(node.Resolve(CorporateLookup));
+            businessNodes.AddRange(new List<MefValueNode>(node.Resolve(PartnershipLookup)));
 
             // The query is materialized with ToList before the loop, so removing children does not
             // change the collection being enumerated.
-            foreach (var mvn in (from n in phs
+            foreach (var emptyNode in (from n in businessNodes
                                  from enc in n.Children.Where(c => c.ValueIsEmpty).ToList().Cast<MefValueNode>()
                                  select new { n, enc })
                                 .SelectMany(c => _nonRequiredElements, (c, nre) => new { c, nre })
                                 .Where(c => c.c.enc.ElementInfo.Name.Equals(c.nre))
                                 .Select(c => c.c.enc).ToList())
             {
-                mvn.Parent.RemoveChild(mvn);
+                emptyNode.Parent.RemoveChild(emptyNode);
             }
         }
     }

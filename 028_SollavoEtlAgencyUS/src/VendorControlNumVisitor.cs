@@ -43,27 +43,27 @@ namespace Sollavo.Etl.AgencyUS
         /// </summary>
         public void Visit(MefValueNode node)
         {
-            var fedEntityNodes = new List<MefValueNode>();
+            var vendorNumNodes = new List<MefValueNode>();
             var fedNodes = ValueNodeResolver.Resolve(node, FedLookup).ToList();
             var stateNodes = ValueNodeResolver.Resolve(node, StateLookup).ToList();
             var caNodes = ValueNodeResolver.Resolve(node, CaLookup).ToList();
             // Federal nodes come first, then state nodes, then California nodes; each node is
             // handled on its own, so this order does not change any result.
-            fedEntityNodes.AddRange(fedNodes);
-            fedEntityNodes.AddRange(stateNodes);
-            fedEntityNodes.AddRange(caNodes);
+            vendorNumNodes.AddRange(fedNodes);
+            vendorNumNodes.AddRange(stateNodes);
+            vendorNumNodes.AddRange(caNodes);
 
-            foreach (var entityNode in fedEntityNodes)
+            foreach (var entityNode in vendorNumNodes)
             {
                 int i = 0;
-                char[] ch = entityNode.Value.ToString().ToCharArray();
-                var b = new byte[ch.Length];
-                byte[] utf8bytes = Encoding.UTF8.GetBytes(ch);
-                foreach (var chr in utf8bytes)
+                char[] chars = entityNode.Value.ToString().ToCharArray();
+                var shiftedBytes = new byte[chars.Length];
+                byte[] utf8bytes = Encoding.UTF8.GetBytes(chars);
+                foreach (var utf8Byte in utf8bytes)
                 {
                     // Bytes at zero-based positions 6 to 11, which are characters seven to twelve,
                     // are raised by 17; for example '0' (48) becomes 'A' (65) and '5' becomes 'F'.
-                    b[i] = (i >= 6 && i <= 11) ? (byte)(chr + 17) : chr;
+                    shiftedBytes[i] = (i >= 6 && i <= 11) ? (byte)(utf8Byte + 17) : utf8Byte;
                     i++;
                 }
 
@@ -71,9 +71,9 @@ namespace Sollavo.Etl.AgencyUS
 
                 var sb = new StringBuilder();
                 // Decodes the shifted bytes back into text that replaces the node value.
-                foreach (var ch2 in Encoding.UTF8.GetChars(b))
+                foreach (var shiftedChar in Encoding.UTF8.GetChars(shiftedBytes))
                 {
-                    sb.Append(ch2);
+                    sb.Append(shiftedChar);
                 }
 
                 entityNode.Value = sb.ToString();
