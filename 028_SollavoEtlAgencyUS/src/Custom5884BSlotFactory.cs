@@ -88,9 +88,9 @@ namespace Sollavo.Etl.AgencyUS
 			firstCopyPg1.Clear();
 		}
 
-		DataSlot GetNewResultSlot(DataSlot slot, int order)
+		DataSlot GetNewResultSlot(DataSlot slot, int copy)
 		{
-			return ReplaceCopyOnSegment(slot, "NewHireRtntnCrForRtnWorkerGrp", order);
+			return ReplaceCopyOnSegment(slot, "NewHireRtntnCrForRtnWorkerGrp", copy);
 		}
 	}
 }

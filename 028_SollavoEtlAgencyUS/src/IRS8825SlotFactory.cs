@@ -69,25 +69,25 @@ namespace Sollavo.Etl.AgencyUS
             if (!_lookup.TryGetValue(segment.Id, out info))
                 return newSlot;
 
-            var theCopy = segment.Copy;
+            var rankedCopy = segment.Copy;
             // Entries from X8825-2 are ranked one position later, so they sort after X8825-1 in
             // post-processing.
             if (segment.Id.Contains("X8825-2"))
             {
-                theCopy++;
+                rankedCopy++;
             }
 
             if (destSlot.Id.Contains("RentalIncomeExpensesGrp"))
             {
                 // Income and expense rows and address rows are held back so they can be renumbered
                 // across forms; the form copy is resolved now through the group.
-                _rentalIncomeExpenses.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, ReplaceCopyOnSegment(newSlot, _xmlSegmentKey, info.GetCopy(segment.Copy)), theCopy));
+                _rentalIncomeExpenses.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, ReplaceCopyOnSegment(newSlot, _xmlSegmentKey, info.GetCopy(segment.Copy)), rankedCopy));
                 return null;
             }
             if (destSlot.Id.Contains("RentalAddressGrp"))
             {
                 _rentalAddresses.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, ReplaceCopyOnSegment(newSlot, _xmlSegmentKey, info.GetCopy(segment.Copy)),
-                    theCopy));
+                    rankedCopy));
                 return null;
             }
 

@@ -25,12 +25,12 @@ namespace Sollavo.Etl.AgencyUS
             // parentFactory is used without a null check, and every element is deferred by
             // returning null.
             var newSlot = parentFactory.CreateSlot(destSlot, data, sequence);
-            var ds = data.Item2.Slot;
-            var theSegment = ds.Segments.ElementAt(2);
+            var source = data.Item2.Slot;
+            var repIdx = source.Segments.ElementAt(2);
             // The row as the source numbered it within its copy of the third segment.
-            var originalElementGroup = ds.LastSegment.OriginalElementGroup;
+            var originalElementGroup = source.LastSegment.OriginalElementGroup;
             _qbiDeductionNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(originalElementGroup, data.Item2,
-                newSlot, theSegment.Copy));
+                newSlot, repIdx.Copy));
             return null;
         }
 

@@ -31,19 +31,19 @@ namespace Sollavo.Etl.AgencyUS
             var newSlot = parentFactory.CreateSlot(destSlot, data, sequence);
             var segment = data.Item2.Slot.Segments.ToArray()[2];
             
-            var theCopy = segment.Copy;
+            var rankedCopy = segment.Copy;
             // Segments other than X8938-1 and X8938-2 are ranked one copy higher, so they sort
             // after those two forms.
             if (segment.ToString() != "X8938-1" && segment.ToString() != "X8938-2")
             {
-                theCopy++;
+                rankedCopy++;
             }
 
             // Only destinations under IRS8938 are deferred; any others get the parent slot right
             // away.
             if (destSlot.Id.Contains("IRS8938"))
             {
-                _irs8938Nodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2,newSlot, theCopy));
+                _irs8938Nodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2,newSlot, rankedCopy));
                 return null;
             }
 

@@ -175,18 +175,18 @@ namespace Sollavo.Etl.AgencyUS
             var returnValue = new List<Tuple<DataSlotSegment, int, IDataElement, DataSlot, int>>();
 
             //// NOTE: This will gather the unique group copies of the items, in order of first appearance.
-            var groupedData = items.Select(i => { return i.Item4.Parent.Parent.LastSegment.Copy; });
+            var groupIds = items.Select(i => { return i.Item4.Parent.Parent.LastSegment.Copy; });
 
-            var fGroupIds = new List<int>();
-            fGroupIds.Add(groupedData.First());
+            var uniqueGroupIds = new List<int>();
+            uniqueGroupIds.Add(groupIds.First());
             // The Where predicate is evaluated lazily, so copies added inside the loop are
             // filtered from later items and each copy is listed once.
-            foreach (var groupId in groupedData.Where(gId => { return !fGroupIds.Contains(gId); }))
+            foreach (var groupId in groupIds.Where(gId => { return !uniqueGroupIds.Contains(gId); }))
             {
-                fGroupIds.Add(groupId);
+                uniqueGroupIds.Add(groupId);
             }
 
-            foreach (int currGroupIdNum in fGroupIds)
+            foreach (int currGroupIdNum in uniqueGroupIds)
             {
                 returnValue.AddRange(items.Where(i => { return i.Item4.Parent.Parent.LastSegment.Copy == currGroupIdNum; }).ToList());
             }
@@ -224,7 +224,7 @@ namespace Sollavo.Etl.AgencyUS
         /// </summary>
         private DataSlot ReplaceNameOnSegment(DataSlot originalSlot, string segmentId, string newId)
         {
-            var slot = new List<DataSlotSegment>();
+            var segments = new List<DataSlotSegment>();
 
             foreach (var segment in originalSlot.Segments)
             {
@@ -235,10 +235,10 @@ namespace Sollavo.Etl.AgencyUS
                     applicableSegment = new DataSlotSegment(newId, segment.Copy, segment.HasMetadata ? segment.Metadata : null);
                 }
 
-                slot.Add(applicableSegment);
+                segments.Add(applicableSegment);
             }
 
-            return new DataSlot(slot);
+            return new DataSlot(segments);
         }
     }
 }

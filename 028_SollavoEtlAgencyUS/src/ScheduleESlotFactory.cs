@@ -236,12 +236,11 @@ namespace Sollavo.Etl.AgencyUS
         }
 
         /// <summary>
-        /// The second argument is a property number, not an entry copy; it replaces the copy on the
-        /// property group segment.
+        /// The property number replaces the copy on the property group segment.
         /// </summary>
-        private DataSlot GetNewResultSlot(DataSlot slot, int sourceEntryCopy)
+        private DataSlot GetNewResultSlot(DataSlot slot, int property)
         {
-            return ReplaceCopyOnSegment(slot, PropertyRealEstateAndRoyaltyGroup, sourceEntryCopy);
+            return ReplaceCopyOnSegment(slot, PropertyRealEstateAndRoyaltyGroup, property);
         }
 
         private class CachedInfo
