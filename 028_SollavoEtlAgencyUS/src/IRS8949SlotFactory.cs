@@ -196,18 +196,17 @@ namespace Sollavo.Etl.AgencyUS
 
         private static string ReplaceLiteralDate(string literalDate)
         {
-            var lDate = literalDate;
-            if (lDate.Equals(InheritIn))
+            if (literalDate.Equals(InheritIn))
             {
                 return InheritOut;
             }
 
-            if (lDate.Equals(VariousIn))
+            if (literalDate.Equals(VariousIn))
             {
                 return VariousOut;
             }
 
-            return lDate;
+            return literalDate;
         }
 
         /// <summary>
