@@ -136,7 +136,7 @@ namespace Sollavo.Etl.AgencyUS
 
                         // The text value goes to a DateAcquiredTxt element, because the date
                         // element itself would then hold non-date text.
-                        slot = ReplaceNameOnSegment(slot, slot.LastSegment.Id, $"{"DateAcquiredTxt"}");
+                        slot = ReplaceNameOnSegment(slot, slot.LastSegment.Id, "DateAcquiredTxt");
                     }
 
                     // Only one IRS8949 form copy is ever written; every bucket is merged into copy
