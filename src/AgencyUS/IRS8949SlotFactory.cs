@@ -136,7 +136,7 @@ namespace Sollavo.Etl.AgencyUS
 
                         // The text value goes to a DateAcquiredTxt element, because the date
                         // element itself would then hold non-date text.
-                        slot = ReplaceNameOnSegment(slot, slot.LastSegment.Id, $"{"DateAcquiredTxt"}");
+                        slot = ReplaceNameOnSegment(slot, slot.LastSegment.Id, "DateAcquiredTxt");
                     }
 
                     // Only one IRS8949 form copy is ever written; every bucket is merged into copy
@@ -175,18 +175,18 @@ namespace Sollavo.Etl.AgencyUS
             var returnValue = new List<Tuple<DataSlotSegment, int, IDataElement, DataSlot, int>>();
 
             //// NOTE: This will gather the unique group copies of the items, in order of first appearance.
-            var groupedData = items.Select(i => { return i.Item4.Parent.Parent.LastSegment.Copy; });
+            var groupIds = items.Select(i => { return i.Item4.Parent.Parent.LastSegment.Copy; });
 
-            var fGroupIds = new List<int>();
-            fGroupIds.Add(groupedData.First());
+            var uniqueGroupIds = new List<int>();
+            uniqueGroupIds.Add(groupIds.First());
             // The Where predicate is evaluated lazily, so copies added inside the loop are
             // filtered from later items and each copy is listed once.
-            foreach (var groupId in groupedData.Where(gId => { return !fGroupIds.Contains(gId); }))
+            foreach (var groupId in groupIds.Where(gId => { return !uniqueGroupIds.Contains(gId); }))
             {
-                fGroupIds.Add(groupId);
+                uniqueGroupIds.Add(groupId);
             }
 
-            foreach (int currGroupIdNum in fGroupIds)
+            foreach (int currGroupIdNum in uniqueGroupIds)
             {
                 returnValue.AddRange(items.Where(i => { return i.Item4.Parent.Parent.LastSegment.Copy == currGroupIdNum; }).ToList());
             }
@@ -196,18 +196,17 @@ namespace Sollavo.Etl.AgencyUS
 
         private static string ReplaceLiteralDate(string literalDate)
         {
-            var lDate = literalDate;
-            if (lDate.Equals(InheritIn))
+            if (literalDate.Equals(InheritIn))
             {
                 return InheritOut;
             }
 
-            if (lDate.Equals(VariousIn))
+            if (literalDate.Equals(VariousIn))
             {
                 return VariousOut;
             }
 
-            return lDate;
+            return literalDate;
         }
 
         /// <summary>
@@ -224,7 +223,7 @@ namespace Sollavo.Etl.AgencyUS
         /// </summary>
         private DataSlot ReplaceNameOnSegment(DataSlot originalSlot, string segmentId, string newId)
         {
-            var slot = new List<DataSlotSegment>();
+            var segments = new List<DataSlotSegment>();
 
             foreach (var segment in originalSlot.Segments)
             {
@@ -235,10 +234,10 @@ namespace Sollavo.Etl.AgencyUS
                     applicableSegment = new DataSlotSegment(newId, segment.Copy, segment.HasMetadata ? segment.Metadata : null);
                 }
 
-                slot.Add(applicableSegment);
+                segments.Add(applicableSegment);
             }
 
-            return new DataSlot(slot);
+            return new DataSlot(segments);
         }
     }
 }
