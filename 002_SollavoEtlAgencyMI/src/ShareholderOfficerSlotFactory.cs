@@ -22,11 +22,11 @@ namespace Sollavo.Etl.AgencyMI
         {
             // parentFactory is dereferenced directly, so it must not be null here.
             var slot = parentFactory.CreateSlot(destSlot, data, sequence, null);
-            var segmentIndex = data.Item2.Slot.Segments.ToArray()[2].Copy;
+            var formCopy = data.Item2.Slot.Segments.ToArray()[2].Copy;
 
             if (destSlot.Id.Contains("ShareholderOfficer"))
             {
-                _shareholderOfficerNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, segmentIndex));
+                _shareholderOfficerNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, formCopy));
                 // Returning null holds the row back; it is written later, in post-processing, once
                 // all copies are known.
                 return null;
