@@ -26,14 +26,14 @@ namespace Sollavo.Etl.AgencyCO
 
             // Requires at least three segments in the source slot; the third segment's copy is
             // kept as the outer index used to number the rows.
-            var sequences = data.Item2.Slot.Segments.ToArray();
-            var copy2 = sequences[2].Copy;
+            var segments = data.Item2.Slot.Segments.ToArray();
+            var outerCopy = segments[2].Copy;
 
             // Only ShareholderPartnerData targets are deferred; every other slot is returned as
             // the parent factory built it.
             if (destSlot.Id.Contains("ShareholderPartnerData"))
             {
-                _shareholderPartnerDataNodes.Add(new System.Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, originalSlot, copy2));
+                _shareholderPartnerDataNodes.Add(new System.Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, originalSlot, outerCopy));
                 return null;
             }
 
@@ -50,12 +50,12 @@ namespace Sollavo.Etl.AgencyCO
             foreach (var node in sortedNodes)
             {
                 var originalElementGroup = node.Item1;
-                var seqencesCopy2 = node.Item4;
+                var outerCopy = node.Item4;
 
                 // With outer copy 2 and element group 3 the new copy is (2-1)*5+3 = 8, which gives
                 // five slots per outer copy.
                 var copy = originalElementGroup;
-                var newCopy = ((seqencesCopy2 - 1)*5) + copy;
+                var newCopy = ((outerCopy - 1)*5) + copy;
 
                 var destinationSlot = node.Item3;
                 destinationSlot = ReplaceCopyOnSegment(destinationSlot, "ShareholderPartnerData", newCopy);
