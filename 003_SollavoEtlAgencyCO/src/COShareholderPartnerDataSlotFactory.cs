@@ -54,8 +54,7 @@ namespace Sollavo.Etl.AgencyCO
 
                 // With outer copy 2 and element group 3 the new copy is (2-1)*5+3 = 8, which gives
                 // five slots per outer copy.
-                var copy = originalElementGroup;
-                var newCopy = ((outerCopy - 1)*5) + copy;
+                var newCopy = ((outerCopy - 1)*5) + originalElementGroup;
 
                 var destinationSlot = node.Item3;
                 destinationSlot = ReplaceCopyOnSegment(destinationSlot, "ShareholderPartnerData", newCopy);
