@@ -45,7 +45,7 @@ namespace Sollavo.Etl.AgencyCO
         {
             // Returns without changes when the return holds no WithholdingForms node.
             List<MefValueNode> nodes =
-                ValueNodeResolver.Resolve(node, Lookup).Cast<MefValueNode>().
+                ValueNodeResolver.Resolve(node, Lookup).
                     ToList();
 
             if (!nodes.Any())
