@@ -110,13 +110,13 @@ namespace Sollavo.Etl.AgencyCO
                 
                 withhold.NodeInfo = ourRootInfo;
 
-                var pgc =
+                var withholdingForm =
                     (MefValueNode)withhold.GetChild(new DataSlotSegment("WithholdingForm", 1), true);
                 
                 // The WithholdingForm element holds the moved form's segment id, for example
                 // IRS1099R.
-                pgc.DataValue = ConstDataValue.Create(form.Segment.Id, true);
-                pgc.NodeInfo = nonInstanceInfo;
+                withholdingForm.DataValue = ConstDataValue.Create(form.Segment.Id, true);
+                withholdingForm.NodeInfo = nonInstanceInfo;
 
                 // The form is attached beside the WithholdingForm element inside the new
                 // container.
