@@ -30,17 +30,17 @@ namespace Sollavo.Etl.AgencyCO
 
             //  Use the container's slot without the copy  as the key. This allows us to group the nodes within
             //  the same container (parent).
-            var node = slots.GetOrAdd(container.Parent, () => new List<System.Tuple<Binding, IDataElement, int, DataSlot>>());
+            var nodesByContainer = slots.GetOrAdd(container.Parent, () => new List<System.Tuple<Binding, IDataElement, int, DataSlot>>());
 
             //  Define a temporary destSlot with a cardinality of 1. We will need this to create a proper ST Node
             var destinationTempSlot = _oneCardinalitySlotFactory.CreateSlot(destSlot, tuple, sequence);
 
             //  Tuple contains the  Binding and data. The ST DestinationTempSlot is replacing the
             //  original slot information. The sequence keeps the original order of the nodes.
-            var newTemp = new System.Tuple<Binding, IDataElement, int, DataSlot>(binding, dataElement, sequence, destinationTempSlot);
+            var bindingDataTuple = new System.Tuple<Binding, IDataElement, int, DataSlot>(binding, dataElement, sequence, destinationTempSlot);
             // Nodes that share a parent slot end up in one group, and each group becomes one
             // WithholdingForms copy.
-            node.Add(newTemp);
+            nodesByContainer.Add(bindingDataTuple);
 
             //  return nothing because the post processor will add the data to the builder
             return null;
@@ -64,11 +64,11 @@ namespace Sollavo.Etl.AgencyCO
                 // The segment rule is chosen from the first node of the group, so every node in a
                 // group is assumed to sit under the same form segment; this requires at least four
                 // segments in the slot.
-                foreach (var t in ordered)
+                foreach (var bindingData in ordered)
                 {
-                    var destinationTempSlot = t.Item4;
-                    var sequence = t.Item3;
-                    var dataElement = t.Item2;
+                    var destinationTempSlot = bindingData.Item4;
+                    var sequence = bindingData.Item3;
+                    var dataElement = bindingData.Item2;
 
                     destinationTempSlot = ReplaceCopyOnSegment(destinationTempSlot, WithholdingFormsSegmentId, baseCopy);
 
