@@ -24,7 +24,7 @@ namespace Sollavo.Etl.AgencyCO
         /// The inner W-2G segment; it gets the same copy as its WithholdingForms container, so a
         /// form and its wrapper always share one number.
         /// </summary>
-        private const string IrsW2SegmentId = "IRSW2G";
+        private const string IrsW2GSegmentId = "IRSW2G";
 
         /// <summary>
         /// Nodes outside any cardinality group are resolved at once; grouped nodes are only
@@ -99,7 +99,7 @@ namespace Sollavo.Etl.AgencyCO
                     //  The IRSW2G is the XML Segment(Tag)Id where the cardinality is > 1 ie 3 Copy Bs
                     var destinationSlot = bindingData.Item4;
                     destinationSlot = ReplaceCopyOnSegment(destinationSlot, WithholdingFormsSegmentId, baseCopy);
-                    destinationSlot = ReplaceCopyOnSegment(destinationSlot, IrsW2SegmentId, baseCopy);
+                    destinationSlot = ReplaceCopyOnSegment(destinationSlot, IrsW2GSegmentId, baseCopy);
 
                     //  Add the original node's data to the builder under the destination slot.
                     builder.Add(new DataElement(destinationSlot,
