@@ -63,7 +63,7 @@ namespace Sollavo.Etl.AgencyPA
             // still gets an empty group.
             for (var i = 1; i <= numberOfCopies; i++)
             {
-                var grouped = items.Where(i1 => i1.Item2.Slot.Parent.LastSegment.Copy == i).ToList();
+                var grouped = items.Where(item => item.Item2.Slot.Parent.LastSegment.Copy == i).ToList();
                 lookup.Add(i, grouped);
             }
 
@@ -73,11 +73,11 @@ namespace Sollavo.Etl.AgencyPA
                 {
                     var destinationSlot = entry.Item1;
                     var de = entry.Item2;
-                    var copy = entry.Item3;
+                    var sequence = entry.Item3;
                     // The element group becomes the PartMembShr copy, so group 3 lands in partner
                     // row 3 whatever its parent copy was.
                     var slot = GetNewResultSlot(destinationSlot, de.Slot.LastSegment.ElementGroup);
-                    builder.Add(new DataElement(slot, de.Value, de, copy));
+                    builder.Add(new DataElement(slot, de.Value, de, sequence));
                 }
             }
 
