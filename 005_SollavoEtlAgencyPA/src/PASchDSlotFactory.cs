@@ -127,8 +127,8 @@ namespace Sollavo.Etl.AgencyPA
 
             var replacementSegments = new List<DataSlotSegment>(
                 new List<DataSlotSegment>(element.Slot.Parent.Segments)   //Parent slot
-                    .Where(slot => slot.Copy == 0)
-                    .Select(slot => new DataSlotSegment(slot.Id, 1, element.Slot.LastSegment.HasMetadata ? element.Slot.LastSegment.Metadata : null)));     //Segment with copy value of 1
+                    .Where(segment => segment.Copy == 0)
+                    .Select(segment => new DataSlotSegment(segment.Id, 1, element.Slot.LastSegment.HasMetadata ? element.Slot.LastSegment.Metadata : null)));     //Segment with copy value of 1
 
             var newSegmentData = GetNewSegmentData(element, element.Slot.LastSegment);
 
