@@ -66,10 +66,7 @@ namespace Sollavo.Etl.AgencyPA
             }
 
             // The held value is the replaced word, and the source element is the original one.
-            var propertyNode = Tuple.Create(newSlot, replacementDataElementValue, de, sequence,
-                copy);
-
-            propertyNodes.Add(propertyNode);
+            propertyNodes.Add(Tuple.Create(newSlot, replacementDataElementValue, de, sequence, copy));
 
             // Returning null for every element means all output of this factory comes from
             // DoPostProcessing.
@@ -134,9 +131,7 @@ namespace Sollavo.Etl.AgencyPA
 
             replacementSegments.Add(newSegmentData.Item1);
 
-            var duplicateDataElement = new DataElement(new DataSlot(replacementSegments), newSegmentData.Item2, element, element.Order);
-
-            return duplicateDataElement;
+            return new DataElement(new DataSlot(replacementSegments), newSegmentData.Item2, element, element.Order);
         }
 
         private static Tuple<DataSlotSegment, string> GetNewSegmentData(IDataElement element, DataSlotSegment lastSegment)
