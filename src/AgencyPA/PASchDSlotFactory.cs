@@ -66,10 +66,7 @@ namespace Sollavo.Etl.AgencyPA
             }
 
             // The held value is the replaced word, and the source element is the original one.
-            var propertyNode = Tuple.Create(newSlot, replacementDataElementValue, de, sequence,
-                copy);
-
-            propertyNodes.Add(propertyNode);
+            propertyNodes.Add(Tuple.Create(newSlot, replacementDataElementValue, de, sequence, copy));
 
             // Returning null for every element means all output of this factory comes from
             // DoPostProcessing.
@@ -127,16 +124,14 @@ namespace Sollavo.Etl.AgencyPA
 
             var replacementSegments = new List<DataSlotSegment>(
                 new List<DataSlotSegment>(element.Slot.Parent.Segments)   //Parent slot
-                    .Where(slot => slot.Copy == 0)
-                    .Select(slot => new DataSlotSegment(slot.Id, 1, element.Slot.LastSegment.HasMetadata ? element.Slot.LastSegment.Metadata : null)));     //Segment with copy value of 1
+                    .Where(segment => segment.Copy == 0)
+                    .Select(segment => new DataSlotSegment(segment.Id, 1, element.Slot.LastSegment.HasMetadata ? element.Slot.LastSegment.Metadata : null)));     //Segment with copy value of 1
 
             var newSegmentData = GetNewSegmentData(element, element.Slot.LastSegment);
 
             replacementSegments.Add(newSegmentData.Item1);
 
-            var duplicateDataElement = new DataElement(new DataSlot(replacementSegments), newSegmentData.Item2, element, element.Order);
-
-            return duplicateDataElement;
+            return new DataElement(new DataSlot(replacementSegments), newSegmentData.Item2, element, element.Order);
         }
 
         private static Tuple<DataSlotSegment, string> GetNewSegmentData(IDataElement element, DataSlotSegment lastSegment)
