@@ -23,9 +23,9 @@ namespace Sollavo.Etl.AgencyNJ
 
       // Removal runs over a separate list so the resolved set is not changed while it is being
       // read.
-      for (long x = 0; x < remove.Count(); x++)
+      for (int x = 0; x < remove.Count(); x++)
       {
-        remove[(int)x].Parent.RemoveChild(remove[(int)x]);
+        remove[x].Parent.RemoveChild(remove[x]);
       }
 
       estimate.Clear();
