@@ -32,19 +32,19 @@ namespace Sollavo.Etl.AgencyNJ
       remove.Clear();
 
 
-      var val = ValueNodeResolver.Resolve<MefValueNode>(node, QuarterLookup).ToList();
+      var quarterNodes = ValueNodeResolver.Resolve<MefValueNode>(node, QuarterLookup).ToList();
 
-      if (!val.Any())
+      if (!quarterNodes.Any())
         return;
 
       // Only the first matching quarter node is written.
-      var destinationNode = val.FirstOrDefault();
+      var destinationNode = quarterNodes.FirstOrDefault();
       if (!destinationNode.Value.Equals(qtr))
       {
         destinationNode.Value = qtr;
       }
 
-      val.Clear();
+      quarterNodes.Clear();
     }
   }
 }
