@@ -34,10 +34,9 @@ namespace Sollavo.Etl.AgencyNJ
             }
             for (int i = 0; i < endingbalanceNode.Count(); i++)
             {
-                int val = endingbalanceNode.ElementAt(i).OutputOrder;
                 // Ending order 10 gives beginning 9, so each beginning balance sorts just ahead of
                 // its ending balance.
-                beginningbalanceNode.ElementAt(i).OutputOrder = val - 1;
+                beginningbalanceNode.ElementAt(i).OutputOrder = endingbalanceNode.ElementAt(i).OutputOrder - 1;
             }
         }
     }
