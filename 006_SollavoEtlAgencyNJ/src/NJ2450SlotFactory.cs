@@ -33,13 +33,13 @@ namespace Sollavo.Etl.AgencyNJ
             var returnSlot = parentFactory.CreateSlot(destSlot, data, sequence);
             // Read before the form check, so every slot indexes the third segment and needs at
             // least three segments.
-            var taxForm = data.Item2.Slot.Segments.ToArray()[2].Copy;
+            var formCopy = data.Item2.Slot.Segments.ToArray()[2].Copy;
 
             if (!destSlot.Id.Contains(Nj2450FormName))
                 return returnSlot;
 
             nj2450Nodes.Add(new System.Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup,
-                data.Item2, returnSlot, taxForm));
+                data.Item2, returnSlot, formCopy));
 
             // Returning null holds the field back; DoPostProcessing emits it later.
             return null;
