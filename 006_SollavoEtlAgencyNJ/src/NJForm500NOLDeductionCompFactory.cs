@@ -47,8 +47,8 @@ namespace Sollavo.Etl.AgencyNJ
             {
                 // Each source instance gets a block of eight copies: instance 2, group 3 gives 8 *
                 // 1 + 3 = 11. A group above 8 would overlap the next instance's block.
-                var group = 8 * (node.Item4 - 1) + node.Item1;
-                var ds = ReplaceCopyOnSegment(node.Item3, "NOLDeductionComp", group);
+                var copy = 8 * (node.Item4 - 1) + node.Item1;
+                var ds = ReplaceCopyOnSegment(node.Item3, "NOLDeductionComp", copy);
                 builder.Add(new DataElement(ds, node.Item2.Value, node.Item2, node.Item2.Order));
             }
 
