@@ -62,8 +62,8 @@ namespace Sollavo.Etl.AgencyMS
             {
                 // Four element groups per record: record 2, group 3 gives 4 * (2 - 1) + 3 = 7, so
                 // record copies never overlap if groups stay within 1 to 4.
-                var equation = 4 * (node.Item4 - 1) + node.Item1;
-                var s = ReplaceCopyOnSegment(node.Item3, "Form80107", equation);
+                var copy = 4 * (node.Item4 - 1) + node.Item1;
+                var s = ReplaceCopyOnSegment(node.Item3, "Form80107", copy);
 
                 // Every held Form80107 slot is placed under the first OtherStateIncome copy,
                 // whatever copy it came from.
