@@ -63,13 +63,13 @@ namespace Sollavo.Etl.AgencyMS
                 // Four element groups per record: record 2, group 3 gives 4 * (2 - 1) + 3 = 7, so
                 // record copies never overlap if groups stay within 1 to 4.
                 var copy = 4 * (node.Item4 - 1) + node.Item1;
-                var s = ReplaceCopyOnSegment(node.Item3, "Form80107", copy);
+                var newSlot = ReplaceCopyOnSegment(node.Item3, "Form80107", copy);
 
                 // Every held Form80107 slot is placed under the first OtherStateIncome copy,
                 // whatever copy it came from.
-                s = ReplaceCopyOnSegment(s, "OtherStateIncome", 1);
+                newSlot = ReplaceCopyOnSegment(newSlot, "OtherStateIncome", 1);
 
-                builder.Add(new DataElement(s, node.Item2.Value, node.Item2, node.Item2.Order));
+                builder.Add(new DataElement(newSlot, node.Item2.Value, node.Item2, node.Item2.Order));
             }
 
             // Clearing keeps held nodes from one run being emitted again in the next.

@@ -69,9 +69,9 @@ namespace Sollavo.Etl.AgencyMS
             {
                 // The OwnerPartnerInformation copy becomes the element group of the source
                 // element, so each group lands in its own owner or partner copy.
-                var s = ReplaceCopyOnSegment(node.Item1, OwnerPartnerInfoSegmentId, node.Item3.Slot.LastSegment.ElementGroup);
+                var newSlot = ReplaceCopyOnSegment(node.Item1, OwnerPartnerInfoSegmentId, node.Item3.Slot.LastSegment.ElementGroup);
 
-                builder.Add(new DataElement(s, node.Item3.Value, node.Item3, node.Item3.Order));
+                builder.Add(new DataElement(newSlot, node.Item3.Value, node.Item3, node.Item3.Order));
             }
 
             // Held nodes are cleared after emission so a later run starts empty.

@@ -60,9 +60,9 @@ namespace Sollavo.Etl.AgencyMS
             {
                 // The Form84132S copy is the record number alone, so all element groups of one
                 // record share a copy.
-                var s = ReplaceCopyOnSegment(node.Item3, "Form84132S", node.Item4);
+                var newSlot = ReplaceCopyOnSegment(node.Item3, "Form84132S", node.Item4);
 
-                    builder.Add(new DataElement(s, node.Item2.Value, node.Item2, node.Item2.Order));
+                    builder.Add(new DataElement(newSlot, node.Item2.Value, node.Item2, node.Item2.Order));
             }
 
             // Clearing stops held nodes from being emitted again in a later run.
