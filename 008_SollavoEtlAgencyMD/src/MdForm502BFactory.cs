@@ -43,15 +43,15 @@ namespace Sollavo.Etl.AgencyMD
             {
                 if (_useSourceCopyDuringResolution)
                 {
-                    int val;
+                    int copy;
                     
-                    if (_sourceCopyLookup.TryGetValue(sourceCopy, out val)) return val;
+                    if (_sourceCopyLookup.TryGetValue(sourceCopy, out copy)) return copy;
                    
-                    val = _getNextCopy();
+                    copy = _getNextCopy();
                     
-                    _sourceCopyLookup[sourceCopy] = val;
+                    _sourceCopyLookup[sourceCopy] = copy;
                     
-                    return val;
+                    return copy;
                 }
                 
                 // Zero means unassigned, which holds because the shared counter is incremented
