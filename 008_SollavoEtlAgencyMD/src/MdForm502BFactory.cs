@@ -112,9 +112,9 @@ namespace Sollavo.Etl.AgencyMD
             // Index 2 assumes the source slot has at least three segments; a shorter path throws
             // IndexOutOfRangeException.
             var leafSegment = data.Item2.Slot.Segments.ToArray()[2];
-            FormGroup fg;
+            FormGroup group;
 
-            if (!_lookup.TryGetValue(leafSegment.Id, out fg)) return slot;
+            if (!_lookup.TryGetValue(leafSegment.Id, out group)) return slot;
             
             var copyNumber = leafSegment.Copy;
 
@@ -132,7 +132,7 @@ namespace Sollavo.Etl.AgencyMD
                 return null;
             }
 
-            return ReplaceCopyOnSegment(slot, _xmlSegmentKey, fg.GetCopy(leafSegment.Copy));
+            return ReplaceCopyOnSegment(slot, _xmlSegmentKey, group.GetCopy(leafSegment.Copy));
         }
 
         private readonly List<Tuple<int, IDataElement, DataSlot, int>> _dependentNodes = new List<Tuple<int, IDataElement, DataSlot, int>>();
