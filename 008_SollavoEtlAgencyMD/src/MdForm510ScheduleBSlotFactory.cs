@@ -26,7 +26,7 @@ namespace Sollavo.Etl.AgencyMD
         private const string CorpMembersSlotId = "MD510-4D";
 
         private readonly List<Tuple<DataSlot, Binding, IDataElement, int>> _individualItems = new List<Tuple<DataSlot, Binding, IDataElement, int>>();
-        private readonly List<Tuple<DataSlot, Binding, IDataElement, int>> _fidcuiaryItems = new List<Tuple<DataSlot, Binding, IDataElement, int>>();
+        private readonly List<Tuple<DataSlot, Binding, IDataElement, int>> _fiduciaryItems = new List<Tuple<DataSlot, Binding, IDataElement, int>>();
         private readonly List<Tuple<DataSlot, Binding, IDataElement, int>> _passThroughItems = new List<Tuple<DataSlot, Binding, IDataElement, int>>();
         private readonly List<Tuple<DataSlot, Binding, IDataElement, int>> _corpItems = new List<Tuple<DataSlot, Binding, IDataElement, int>>();
 
@@ -55,7 +55,7 @@ namespace Sollavo.Etl.AgencyMD
             }
             else if (data.Item2.Slot.Parent.LastSegment.Id.Equals(FiduciaryMembersSlotId))
             {
-                _fidcuiaryItems.Add(new Tuple<DataSlot, Binding, IDataElement, int>(slot, data.Item1, data.Item2, sequence));
+                _fiduciaryItems.Add(new Tuple<DataSlot, Binding, IDataElement, int>(slot, data.Item1, data.Item2, sequence));
             }
             else if (data.Item2.Slot.Parent.LastSegment.Id.Equals(PassThroughMembersSlotId))
             {
@@ -93,7 +93,7 @@ namespace Sollavo.Etl.AgencyMD
             // under existing keys, which would make Dictionary.Add throw.
             _schedules.Clear();
             _individualItems.Clear();
-            _fidcuiaryItems.Clear();
+            _fiduciaryItems.Clear();
             _passThroughItems.Clear();
             _corpItems.Clear();
         }
@@ -104,9 +104,9 @@ namespace Sollavo.Etl.AgencyMD
             {
                 _schedules.Add(IndividualMembersSlotId, _individualItems);
             }
-            if (_fidcuiaryItems.Any())
+            if (_fiduciaryItems.Any())
             {
-                _schedules.Add(FiduciaryMembersSlotId, _fidcuiaryItems);
+                _schedules.Add(FiduciaryMembersSlotId, _fiduciaryItems);
             }
             if (_passThroughItems.Any())
             {
