@@ -196,11 +196,11 @@ namespace Sollavo.Etl.AgencyMD
             }
         }
 
-        private DataSlot GetNewResultSlot(DataSlot slot, int order)
+        private DataSlot GetNewResultSlot(DataSlot slot, int memberCopy)
         {
             // Rebuild Slot, since we already have copies, we will leave the ScheduleB = 1, and reorder the Member
             var newSlot = ReplaceCopyOnSegment(slot, "ScheduleB", 1);
-            return ReplaceCopyOnSegment(newSlot, "Member", order);
+            return ReplaceCopyOnSegment(newSlot, "Member", memberCopy);
         }
     }
 }
