@@ -38,11 +38,11 @@ namespace Sollavo.Etl.AgencyAL
         {
             // Sorts by source copy first, then by original element group within a copy, which
             // keeps each copy's rows together.
-            foreach (var group in _sch65PNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
+            foreach (var node in _sch65PNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
                 // The copy on the Sch65P segment is replaced with 1 before the element is added.
-                var newSlot = base.ReplaceCopyOnSegment(group.Item3, "Sch65P", 1);
-                builder.Add(new DataElement(newSlot, group.Item2.Value, group.Item2, group.Item2.Order));
+                var newSlot = base.ReplaceCopyOnSegment(node.Item3, "Sch65P", 1);
+                builder.Add(new DataElement(newSlot, node.Item2.Value, node.Item2, node.Item2.Order));
             }
             _sch65PNodes.Clear();
         }
