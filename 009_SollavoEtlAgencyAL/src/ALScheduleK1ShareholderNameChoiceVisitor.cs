@@ -2,7 +2,6 @@ using Sollavo.Etl.Model;
 using Sollavo.Etl.Taxes.Efiling.MeF.Model;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Sollavo.Etl.Taxes.Efiling.MeF.Schema;
 
 namespace Sollavo.Etl.AgencyAL
 {
@@ -36,9 +35,9 @@ namespace Sollavo.Etl.AgencyAL
                 // PartII and ShareholderName are fetched at copy 1 for every schedule, and each
                 // gets schema info from the root before the name check.
                 var partII = (MefValueNode)scheduleK1Node.GetChild(new DataSlotSegment("PartII", 1), true);
-                partII.NodeInfo = (SchemaInfoBase)node.NodeInfo.Root.GetElement(PartIIElementLookup.Id);
+                partII.NodeInfo = node.NodeInfo.Root.GetElement(PartIIElementLookup.Id);
                 var shareHolderName = (MefValueNode)partII.GetChild(new DataSlotSegment("ShareholderName", 1), true);
-                shareHolderName.NodeInfo = (SchemaInfoBase)node.NodeInfo.Root.GetElement(ShareholderNameLookup.Id);
+                shareHolderName.NodeInfo = node.NodeInfo.Root.GetElement(ShareholderNameLookup.Id);
 
                 // Only a shareholder name whose element ends in BusinessNameLine1 is copied. Every
                 // other schedule is left after its PartII and ShareholderName setup.
@@ -48,11 +47,11 @@ namespace Sollavo.Etl.AgencyAL
                 // its schema element, so the copied value sits under a node path that has schema
                 // info.
                 var businessData = (MefValueNode)shareHolderName.GetChild(new DataSlotSegment("BusinessData", 1), true);
-                businessData.NodeInfo = (SchemaInfoBase)node.NodeInfo.Root.GetElement(BusinessDataElementLookup.Id);
+                businessData.NodeInfo = node.NodeInfo.Root.GetElement(BusinessDataElementLookup.Id);
                 var name = (MefValueNode)businessData.GetChild(new DataSlotSegment("Name", 1), true);
-                name.NodeInfo = (SchemaInfoBase)node.NodeInfo.Root.GetElement(BusinessDataNameElementLookup.Id);
+                name.NodeInfo = node.NodeInfo.Root.GetElement(BusinessDataNameElementLookup.Id);
                 var businessNameLine1 = (MefValueNode)name.GetChild(new DataSlotSegment("BusinessNameLine1", 1), true);
-                businessNameLine1.NodeInfo = (SchemaInfoBase)node.NodeInfo.Root.GetElement(BusinessDataNameLine1ElementLookup.Id);
+                businessNameLine1.NodeInfo = node.NodeInfo.Root.GetElement(BusinessDataNameLine1ElementLookup.Id);
 
                 // The shareholder element's value becomes the structured business name line.
                 businessNameLine1.Value = shareHolderName.Element.Value;
