@@ -37,11 +37,11 @@ namespace Sollavo.Etl.AgencyAL
             var element = data.Item2;
             var slot = data.Item2.Slot;
             // The value is split on '/' as month/day/year-and-rest.
-            var temp = element.Value.ToString().Split('/');
-            var splitValues = temp.Take(2).ToList();
+            var parts = element.Value.ToString().Split('/');
+            var splitValues = parts.Take(2).ToList();
             // Values with fewer than three parts pass through to the parent factory unchanged.
-            if (temp.Count() < 3) return parentFactory.CreateSlot(destSlot, data, sequence);
-            var date = temp[2];
+            if (parts.Count() < 3) return parentFactory.CreateSlot(destSlot, data, sequence);
+            var date = parts[2];
             // Keeps only the first four characters of the third part, so "12/31/2019 00:00:00"
             // becomes "12/31/2019". A third part shorter than four characters makes Remove throw.
             var dateTimePart = date.Remove(4, date.Length - 4);
