@@ -42,7 +42,7 @@ namespace Sollavo.Etl.AgencyAR
             // Removal needs both values present, non-null and rendered by ToString() as exactly
             // "0"; "0.00", empty or missing values leave the amount in place, and only the first
             // match of each path is checked.
-            if (spouseTaxableAmt2.Any() && spouseRetirementAmt2.Any() && (object)spouseTaxableAmt2.ElementAt(0).Value != null && spouseTaxableAmt2.ElementAt(0).Value.ToString() == "0" && (object)spouseRetirementAmt2.ElementAt(0).Value != null && spouseRetirementAmt2.ElementAt(0).Value.ToString() == "0")
+            if (spouseTaxableAmt2.Any() && spouseRetirementAmt2.Any() && spouseTaxableAmt2.ElementAt(0).Value != null && spouseTaxableAmt2.ElementAt(0).Value.ToString() == "0" && spouseRetirementAmt2.ElementAt(0).Value != null && spouseRetirementAmt2.ElementAt(0).Value.ToString() == "0")
             {
                 // Assumes the Spouse node resolves whenever its RetirementAmt2 child does;
                 // ElementAt(0) throws on an empty result.
@@ -50,7 +50,7 @@ namespace Sollavo.Etl.AgencyAR
             }
             // Primary is checked on its own, so one filer's amount can be dropped while the
             // other's is kept.
-            if (primaryTaxableAmt2.Any() && primaryRetirementAmt2.Any() && (object)primaryTaxableAmt2.ElementAt(0).Value != null && primaryTaxableAmt2.ElementAt(0).Value.ToString() == "0" && (object)primaryRetirementAmt2.ElementAt(0).Value != null && primaryRetirementAmt2.ElementAt(0).Value.ToString() == "0")
+            if (primaryTaxableAmt2.Any() && primaryRetirementAmt2.Any() && primaryTaxableAmt2.ElementAt(0).Value != null && primaryTaxableAmt2.ElementAt(0).Value.ToString() == "0" && primaryRetirementAmt2.ElementAt(0).Value != null && primaryRetirementAmt2.ElementAt(0).Value.ToString() == "0")
             {
                 primary.ElementAt(0).RemoveChild(primaryRetirementAmt2.ElementAt(0));
             }
