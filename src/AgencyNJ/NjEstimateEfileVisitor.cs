@@ -23,28 +23,28 @@ namespace Sollavo.Etl.AgencyNJ
 
       // Removal runs over a separate list so the resolved set is not changed while it is being
       // read.
-      for (long x = 0; x < remove.Count(); x++)
+      for (int x = 0; x < remove.Count(); x++)
       {
-        remove[(int)x].Parent.RemoveChild(remove[(int)x]);
+        remove[x].Parent.RemoveChild(remove[x]);
       }
 
       estimate.Clear();
       remove.Clear();
 
 
-      var val = ValueNodeResolver.Resolve<MefValueNode>(node, QuarterLookup).ToList();
+      var quarterNodes = ValueNodeResolver.Resolve<MefValueNode>(node, QuarterLookup).ToList();
 
-      if (!val.Any())
+      if (!quarterNodes.Any())
         return;
 
       // Only the first matching quarter node is written.
-      var destinationNode = val.FirstOrDefault();
+      var destinationNode = quarterNodes.FirstOrDefault();
       if (!destinationNode.Value.Equals(qtr))
       {
         destinationNode.Value = qtr;
       }
 
-      val.Clear();
+      quarterNodes.Clear();
     }
   }
 }
