@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
 using System.Linq;
-using Sollavo.Core.Metadata;
 using Sollavo.Etl.Storage;
 using Sollavo.Etl.Taxes.Efiling.MeF.Model.Processing;
 using Sollavo.Etl.Processing;
@@ -35,12 +34,12 @@ namespace Sollavo.Etl.AgencyCA
 		{
 			// Metadata is set on source segment 2 (Attachment) and destination segment 2
 			// (CA-BinaryAttachment), the repeating segments of the paths parsed above.
-			SetupMetadata( (IHasMetadata)statetypeBinding.Source[ 2 ] );
-			SetupMetadata( (IHasMetadata)statetypeBinding.Destination[ 2 ] );
-			SetupMetadata( (IHasMetadata)statedescBinding.Source[ 2 ] );
-			SetupMetadata( (IHasMetadata)statedescBinding.Destination[ 2 ] );
-			SetupMetadata( (IHasMetadata)statelocationBinding.Source[ 2 ] );
-			SetupMetadata( (IHasMetadata)statelocationBinding.Destination[ 2 ] );
+			SetupMetadata( statetypeBinding.Source[ 2 ] );
+			SetupMetadata( statetypeBinding.Destination[ 2 ] );
+			SetupMetadata( statedescBinding.Source[ 2 ] );
+			SetupMetadata( statedescBinding.Destination[ 2 ] );
+			SetupMetadata( statelocationBinding.Source[ 2 ] );
+			SetupMetadata( statelocationBinding.Destination[ 2 ] );
 
 			LocalStatePool.Add( statetypeBinding );
 			LocalStatePool.Add( statedescBinding );
