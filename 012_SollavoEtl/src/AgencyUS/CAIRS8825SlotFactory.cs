@@ -30,10 +30,10 @@ namespace Sollavo.Etl.AgencyUS
 
 			DataSlot returnSlot = parentFactory.CreateSlot( destSlot, data, sequence );
 
-			var destArray = data.Item2.Slot.Segments.ToArray();
+			var sourceSegments = data.Item2.Slot.Segments.ToArray();
 
-			DataSlotSegment ca8825Segment = destArray[1];
-			DataSlotSegment segment = destArray[2];
+			DataSlotSegment ca8825Segment = sourceSegments[1];
+			DataSlotSegment segment = sourceSegments[2];
 
 			// Segments whose id contains "CA8825-2" or "X8825-2" get their copy number raised by
 			// one before the row numbering below uses it.
