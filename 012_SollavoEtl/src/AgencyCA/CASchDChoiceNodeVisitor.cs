@@ -73,10 +73,9 @@ namespace Sollavo.Etl.AgencyCA
 
 				if (choices.Any())
 				{
-					MefValueNode node1 = n;
 					// The choice definition comes from the schema root of the owning node, so each
 					// group's MinOccurs is read from the schema rather than the data.
-					SchemaInfo rootInfo = node1.ElementInfo.Root;
+					SchemaInfo rootInfo = n.ElementInfo.Root;
 
 					nodesToRemove.AddRange(choices
 						.Select(choiceGroup => new
