@@ -47,9 +47,9 @@ namespace Sollavo.Etl.AgencyCA
 				return;
 			}
 
-			foreach (var x in slots)
+			foreach (var parentGroup in slots)
 			{
-				var elements = x.Value;
+				var elements = parentGroup.Value;
 
 				var sorted = elements.OrderBy(t => t.Item3).ToList();
 				if (sorted.Count == 0)
