@@ -107,19 +107,19 @@ namespace Sollavo.Etl.AgencyCA
 			{
 				return;
 			}
-			MefValueNode dn = disasterNodes.FirstOrDefault();
+			MefValueNode disasterNode = disasterNodes.FirstOrDefault();
 			// A Disaster node with a value stops all removal, leaving the explanation in place.
-			if(dn == null || !dn.ValueIsEmpty)
+			if(disasterNode == null || !disasterNode.ValueIsEmpty)
 			{
 				return;
 			}
 			
 			// Only the first Disaster and explanation nodes are examined.
-			dn.Parent.RemoveChild(dn);
-			MefValueNode en = explNodes.FirstOrDefault();
-			if(en != null && en.ValueIsEmpty)
+			disasterNode.Parent.RemoveChild(disasterNode);
+			MefValueNode explanationNode = explNodes.FirstOrDefault();
+			if(explanationNode != null && explanationNode.ValueIsEmpty)
 			{
-				en.Parent.RemoveChild(en);
+				explanationNode.Parent.RemoveChild(explanationNode);
 			}
 		}
 	}
