@@ -48,7 +48,7 @@ namespace Sollavo.Etl.AgencyCT
             foreach (var member in orderedMembers)
             {
                 var baseSlot = ReplaceCopyOnSegment(member.Item3, "Member", rows.IndexOf(Tuple.Create(member.Item4, member.Item1)) + 1);
-                builder.Add(new DataElement(baseSlot, ((object)member.Item2.Value).ToString(), member.Item2, member.Item2.Order));
+                builder.Add(new DataElement(baseSlot, member.Item2.Value.ToString(), member.Item2, member.Item2.Order));
             }
             // Cleared so a later run does not write the same members again.
             _members.Clear();

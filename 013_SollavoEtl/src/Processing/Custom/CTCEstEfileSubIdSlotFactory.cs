@@ -77,7 +77,7 @@ namespace Sollavo.Etl.Processing.Custom
                 // single element.
                 foreach (var node in _submissionIdNodes.Where(node => node.Item2.Slot.Parent.LastSegment.Id.EqualsIgnoreCase(formValueSource)))
                 {
-                    builder.Add(new DataElement(node.Item3, ((object)node.Item2.Value).ToString(), node.Item2, node.Item2.Order));
+                    builder.Add(new DataElement(node.Item3, node.Item2.Value.ToString(), node.Item2, node.Item2.Order));
                     break;
                 }
             }

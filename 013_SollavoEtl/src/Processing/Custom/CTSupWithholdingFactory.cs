@@ -46,7 +46,7 @@ namespace Sollavo.Etl.Processing.Custom
                 // + 3 = 10.
                 int copyIndex = 7 * (copy - 1) + index;
                 var baseSlot = ReplaceCopyOnSegment(node.Item3, "SupplementalWithholding", copyIndex);
-                builder.Add(new DataElement(baseSlot, ((object)node.Item2.Value).ToString(), node.Item2, node.Item2.Order));
+                builder.Add(new DataElement(baseSlot, node.Item2.Value.ToString(), node.Item2, node.Item2.Order));
             }
             // Cleared so a later run does not write the same rows again.
             _supWithHoldingNodes.Clear();

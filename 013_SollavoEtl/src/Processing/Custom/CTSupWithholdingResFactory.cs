@@ -42,7 +42,7 @@ namespace Sollavo.Etl.Processing.Custom
                 // Copy 1 takes rows 1 to 7, copy 2 from 8; with index 4 in copy 1 the row is 4.
                 int copyIndex = 7 * (copy - 1) + index;
                 var baseSlot = ReplaceCopyOnSegment(node.Item3, "SupplementalWithholding", copyIndex);
-                builder.Add(new DataElement(baseSlot, ((object)node.Item2.Value).ToString(), node.Item2, node.Item2.Order));
+                builder.Add(new DataElement(baseSlot, node.Item2.Value.ToString(), node.Item2, node.Item2.Order));
             }
             // Cleared so a later run does not write the same rows again.
             _supWithHoldingNodes.Clear();
