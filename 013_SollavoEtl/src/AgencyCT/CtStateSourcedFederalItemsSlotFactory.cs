@@ -33,8 +33,8 @@ namespace Sollavo.Etl.AgencyCT
             }
 
             // The third segment carries the form copy number; slots with fewer segments throw.
-            var copy = data.Item2.Slot.Segments.ToArray()[2];
-            _members.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy.Copy));
+            var copySegment = data.Item2.Slot.Segments.ToArray()[2];
+            _members.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copySegment.Copy));
             // Returning null defers output; the element is only written in DoPostProcessing.
             return null;
         }

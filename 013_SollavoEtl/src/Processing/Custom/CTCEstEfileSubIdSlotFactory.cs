@@ -27,11 +27,11 @@ namespace Sollavo.Etl.Processing.Custom
             // No null check: a null parent factory throws here.
             slot = parentFactory.CreateSlot(destSlot, data, sequence, null);
             var slotOriginal = data.Item2.Slot;
-            var copy = slotOriginal.Segments.ToArray()[2];
+            var copySegment = slotOriginal.Segments.ToArray()[2];
             // Only ids under a CTES parent are deferred; others get their slot straight away.
             if (slotOriginal.Parent.LastSegment.Id.ContainsIgnoreCase("CTES"))
             {
-                _submissionIdNodes.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy.Copy));
+                _submissionIdNodes.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copySegment.Copy));
                 return null;
             }
             return slot;

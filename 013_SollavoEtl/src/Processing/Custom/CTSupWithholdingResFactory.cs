@@ -22,10 +22,10 @@ namespace Sollavo.Etl.Processing.Custom
             DataSlot slot;
             slot = parentFactory.CreateSlot(destSlot, data, sequence, null);
             // The third segment holds the copy number; slots with fewer segments throw.
-            var copy = data.Item2.Slot.Segments.ToArray()[2];
+            var copySegment = data.Item2.Slot.Segments.ToArray()[2];
             if (destSlot.Id.Contains("SupplementalWithholdings"))
             {
-                _supWithHoldingNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy.Copy));
+                _supWithHoldingNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copySegment.Copy));
                 return null;
             }
             return slot;
