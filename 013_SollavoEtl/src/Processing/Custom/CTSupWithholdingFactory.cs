@@ -38,10 +38,9 @@ namespace Sollavo.Etl.Processing.Custom
         {
             foreach (var node in _supWithHoldingNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
-                int originalIndex = node.Item1;
                 int copy = node.Item4;
                 // The row is the group itself. Example: group 3 in copy 2 gives index 3.
-                int index = originalIndex;
+                int index = node.Item1;
                 // Copy 1 starts at 1, copy 2 at 8, and so on; with index 3 in copy 2 the row is 7
                 // + 3 = 10.
                 int copyIndex = 7 * (copy - 1) + index;

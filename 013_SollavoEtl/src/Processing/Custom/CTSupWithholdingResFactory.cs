@@ -35,10 +35,9 @@ namespace Sollavo.Etl.Processing.Custom
         {
             foreach (var node in _supWithHoldingNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
-                int originalIndex = node.Item1;
                 int copy = node.Item4;
                 // The row is the group itself. Example: group 4 in copy 1 gives index 4.
-                int index = originalIndex;
+                int index = node.Item1;
                 // Copy 1 takes rows 1 to 7, copy 2 from 8; with index 4 in copy 1 the row is 4.
                 int copyIndex = 7 * (copy - 1) + index;
                 var baseSlot = ReplaceCopyOnSegment(node.Item3, "SupplementalWithholding", copyIndex);
