@@ -22,10 +22,10 @@ namespace Sollavo.Etl.Processing.Custom
             DataSlot slot;
             slot = parentFactory.CreateSlot(destSlot, data, sequence, null);
             // The third segment holds the copy number; slots with fewer segments throw.
-            var copy = data.Item2.Slot.Segments.ToArray()[2];
+            var copySegment = data.Item2.Slot.Segments.ToArray()[2];
             if (destSlot.Id.Contains("SupplementalWithholdings"))
             {
-                _supWithHoldingNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy.Copy));
+                _supWithHoldingNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copySegment.Copy));
                 return null;
             }
             return slot;
@@ -35,14 +35,13 @@ namespace Sollavo.Etl.Processing.Custom
         {
             foreach (var node in _supWithHoldingNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
-                int originalIndex = node.Item1;
                 int copy = node.Item4;
                 // The row is the group itself. Example: group 4 in copy 1 gives index 4.
-                int index = originalIndex;
+                int index = node.Item1;
                 // Copy 1 takes rows 1 to 7, copy 2 from 8; with index 4 in copy 1 the row is 4.
                 int copyIndex = 7 * (copy - 1) + index;
                 var baseSlot = ReplaceCopyOnSegment(node.Item3, "SupplementalWithholding", copyIndex);
-                builder.Add(new DataElement(baseSlot, ((object)node.Item2.Value).ToString(), node.Item2, node.Item2.Order));
+                builder.Add(new DataElement(baseSlot, node.Item2.Value.ToString(), node.Item2, node.Item2.Order));
             }
             // Cleared so a later run does not write the same rows again.
             _supWithHoldingNodes.Clear();

@@ -33,8 +33,8 @@ namespace Sollavo.Etl.AgencyCT
             }
 
             // The third segment carries the form copy number; slots with fewer segments throw.
-            var copy = data.Item2.Slot.Segments.ToArray()[2];
-            _members.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy.Copy));
+            var copySegment = data.Item2.Slot.Segments.ToArray()[2];
+            _members.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copySegment.Copy));
             // Returning null defers output; the element is only written in DoPostProcessing.
             return null;
         }
@@ -48,7 +48,7 @@ namespace Sollavo.Etl.AgencyCT
             foreach (var member in orderedMembers)
             {
                 var baseSlot = ReplaceCopyOnSegment(member.Item3, "Member", rows.IndexOf(Tuple.Create(member.Item4, member.Item1)) + 1);
-                builder.Add(new DataElement(baseSlot, ((object)member.Item2.Value).ToString(), member.Item2, member.Item2.Order));
+                builder.Add(new DataElement(baseSlot, member.Item2.Value.ToString(), member.Item2, member.Item2.Order));
             }
             // Cleared so a later run does not write the same members again.
             _members.Clear();

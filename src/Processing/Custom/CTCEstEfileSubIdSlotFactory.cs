@@ -27,11 +27,11 @@ namespace Sollavo.Etl.Processing.Custom
             // No null check: a null parent factory throws here.
             slot = parentFactory.CreateSlot(destSlot, data, sequence, null);
             var slotOriginal = data.Item2.Slot;
-            var copy = slotOriginal.Segments.ToArray()[2];
+            var copySegment = slotOriginal.Segments.ToArray()[2];
             // Only ids under a CTES parent are deferred; others get their slot straight away.
             if (slotOriginal.Parent.LastSegment.Id.ContainsIgnoreCase("CTES"))
             {
-                _submissionIdNodes.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy.Copy));
+                _submissionIdNodes.Add(Tuple.Create(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copySegment.Copy));
                 return null;
             }
             return slot;
@@ -77,7 +77,7 @@ namespace Sollavo.Etl.Processing.Custom
                 // single element.
                 foreach (var node in _submissionIdNodes.Where(node => node.Item2.Slot.Parent.LastSegment.Id.EqualsIgnoreCase(formValueSource)))
                 {
-                    builder.Add(new DataElement(node.Item3, ((object)node.Item2.Value).ToString(), node.Item2, node.Item2.Order));
+                    builder.Add(new DataElement(node.Item3, node.Item2.Value.ToString(), node.Item2, node.Item2.Order));
                     break;
                 }
             }
