@@ -33,17 +33,17 @@ namespace Sollavo.Etl.AgencyGA
 
         public override void DoPostProcessing(DataSlotMappingNodeBuilder builder)
         {
-            foreach (var partnerNode
+            foreach (var creditNode
                 in _sch2CreditNodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))
             {
                 var passThru = 0;
                 // Groups 1–3 map to pass-through entry 1 and groups 4–6 to entry 2. Every other
                 // group, including zero or negative ones, maps to entry 3.
-                if (partnerNode.Item1 == 1 || partnerNode.Item1 == 2 || partnerNode.Item1 == 3)
+                if (creditNode.Item1 == 1 || creditNode.Item1 == 2 || creditNode.Item1 == 3)
                 {
                     passThru = 1;
                 }
-                else if (partnerNode.Item1 == 4 || partnerNode.Item1 == 5 || partnerNode.Item1 == 6)
+                else if (creditNode.Item1 == 4 || creditNode.Item1 == 5 || creditNode.Item1 == 6)
                 {
                     passThru = 2;
                 }
@@ -52,11 +52,11 @@ namespace Sollavo.Etl.AgencyGA
                     passThru = 3;
                 }
 
-                var newSlot = ReplaceCopyOnSegment(partnerNode.Item3, "PassThruCreditInfo", passThru);
+                var newSlot = ReplaceCopyOnSegment(creditNode.Item3, "PassThruCreditInfo", passThru);
                 // The origination index is counted within its entry, so group 5 becomes
                 // PassThruCreditInfo[2]:CreditOriginationInfo[2].
-                newSlot = ReplaceCopyOnSegment(newSlot, "CreditOriginationInfo", partnerNode.Item1 - 3 * (passThru - 1));
-                builder.Add(new DataElement(newSlot, partnerNode.Item2.Value, partnerNode.Item2, partnerNode.Item2.Order));
+                newSlot = ReplaceCopyOnSegment(newSlot, "CreditOriginationInfo", creditNode.Item1 - 3 * (passThru - 1));
+                builder.Add(new DataElement(newSlot, creditNode.Item2.Value, creditNode.Item2, creditNode.Item2.Order));
             }
 
             // Clearing the list stops these rows from being added again on a later pass.
