@@ -33,19 +33,19 @@ namespace Sollavo.Etl.AgencyIA
         private const string primaryClaimedSchIA8827Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/SchIA8827";
         private const string primaryClaimedFormIA8827Path = "ReturnState/ReturnDataState/FormIA1040/Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/FormIA8827";
 
-        private const string spouseClaimedFormIA133PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA128";
-        private const string spouseClaimedFormIA134PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA128S";
-        private const string spouseClaimedFormIA147PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA135";
-        private const string spouseClaimedFormIA8801PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA137";
-        private const string spouseClaimedSchIA8827PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA138";
+        private const string spouseClaimedFormIA128PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA128";
+        private const string spouseClaimedFormIA128SPathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA128S";
+        private const string spouseClaimedFormIA135PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA135";
+        private const string spouseClaimedFormIA137PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA137";
+        private const string spouseClaimedFormIA138PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA138";
         private const string spouseClaimedFormIA8864PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA8864";
         private const string spouseClaimedFormIA177PathPartII = "ReturnState/ReturnDataState/FormIA1040/Spouse/RefundableCredits/FormIA148PartII/Claimed/FormIA177";
 
-        private const string primaryClaimedFormIA133PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA128";
-        private const string primaryClaimedFormIA134PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA128S";
-        private const string primaryClaimedFormIA147PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA135";
-        private const string primaryClaimedFormIA8801PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA137";
-        private const string primaryClaimedSchIA8827PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA138";
+        private const string primaryClaimedFormIA128PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA128";
+        private const string primaryClaimedFormIA128SPathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA128S";
+        private const string primaryClaimedFormIA135PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA135";
+        private const string primaryClaimedFormIA137PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA137";
+        private const string primaryClaimedFormIA138PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA138";
         private const string primaryClaimedFormIA8864PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA8864";
         private const string primaryClaimedFormIA177PathPartII = "ReturnState/ReturnDataState/FormIA1040/Primary/RefundableCredits/FormIA148PartII/Claimed/FormIA177";
 
@@ -83,19 +83,19 @@ namespace Sollavo.Etl.AgencyIA
             var primaryClaimedSchIA8827 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedSchIA8827Path));
             var primaryClaimedFormIA8827 = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8827Path));
 
-            var spouseClaimedFormIA133PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA133PathPartII));
-            var spouseClaimedFormIA134PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA134PathPartII));
-            var spouseClaimedFormIA147PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA147PathPartII));
-            var spouseClaimedFormIA8801PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA8801PathPartII));
-            var spouseClaimedSchIA8827PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedSchIA8827PathPartII));
+            var spouseClaimedFormIA128PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA128PathPartII));
+            var spouseClaimedFormIA128SPartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA128SPathPartII));
+            var spouseClaimedFormIA135PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA135PathPartII));
+            var spouseClaimedFormIA137PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA137PathPartII));
+            var spouseClaimedFormIA138PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA138PathPartII));
             var spouseClaimedFormIA8864PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA8864PathPartII));
             var spouseClaimedFormIA177PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(spouseClaimedFormIA177PathPartII));
 
-            var primaryClaimedFormIA133PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA133PathPartII));
-            var primaryClaimedFormIA134PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA134PathPartII));
-            var primaryClaimedFormIA147PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA147PathPartII));
-            var primaryClaimedFormIA8801PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8801PathPartII));
-            var primaryClaimedSchIA8827PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedSchIA8827PathPartII));
+            var primaryClaimedFormIA128PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA128PathPartII));
+            var primaryClaimedFormIA128SPartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA128SPathPartII));
+            var primaryClaimedFormIA135PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA135PathPartII));
+            var primaryClaimedFormIA137PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA137PathPartII));
+            var primaryClaimedFormIA138PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA138PathPartII));
             var primaryClaimedFormIA8864PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA8864PathPartII));
             var primaryClaimedFormIA177PartII = ValueNodeResolver.Resolve<MefValueNode>(node, DataSlot.Parse(primaryClaimedFormIA177PathPartII));
 
@@ -216,46 +216,45 @@ namespace Sollavo.Etl.AgencyIA
 
             // From here the refundable credits in FormIA148PartII are handled. The variable names
             // follow the constant names, and each constant ends in the element shown in its own
-            // string. For example, spouseClaimedFormIA133PathPartII addresses FormIA128 and
-            // spouseClaimedSchIA8827PathPartII addresses FormIA138.
-            for (int i = spouseClaimedFormIA133PartII.Count() - 1; i >= 0; i--)
+            // string.
+            for (int i = spouseClaimedFormIA128PartII.Count() - 1; i >= 0; i--)
             {
-                if (spouseClaimedFormIA133PartII.ElementAt(i).Value != null && spouseClaimedFormIA133PartII.ElementAt(i).Value.ToString() == "")
+                if (spouseClaimedFormIA128PartII.ElementAt(i).Value != null && spouseClaimedFormIA128PartII.ElementAt(i).Value.ToString() == "")
                 {
                     // Part II entries, too, are removed from their own Claimed container.
-                    spouseClaimedFormIA133PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA133PartII.ElementAt(i));
+                    spouseClaimedFormIA128PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA128PartII.ElementAt(i));
                 }
             }
 
-            for (int i = spouseClaimedFormIA134PartII.Count() - 1; i >= 0; i--)
+            for (int i = spouseClaimedFormIA128SPartII.Count() - 1; i >= 0; i--)
             {
-                if (spouseClaimedFormIA134PartII.ElementAt(i).Value != null && spouseClaimedFormIA134PartII.ElementAt(i).Value.ToString() == "")
+                if (spouseClaimedFormIA128SPartII.ElementAt(i).Value != null && spouseClaimedFormIA128SPartII.ElementAt(i).Value.ToString() == "")
                 {
-                    spouseClaimedFormIA134PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA134PartII.ElementAt(i));
+                    spouseClaimedFormIA128SPartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA128SPartII.ElementAt(i));
                 }
             }
 
-            for (int i = spouseClaimedFormIA147PartII.Count() - 1; i >= 0; i--)
+            for (int i = spouseClaimedFormIA135PartII.Count() - 1; i >= 0; i--)
             {
-                if (spouseClaimedFormIA147PartII.ElementAt(i).Value != null && spouseClaimedFormIA147PartII.ElementAt(i).Value.ToString() == "")
+                if (spouseClaimedFormIA135PartII.ElementAt(i).Value != null && spouseClaimedFormIA135PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    spouseClaimedFormIA147PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA147PartII.ElementAt(i));
+                    spouseClaimedFormIA135PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA135PartII.ElementAt(i));
                 }
             }
 
-            for (int i = spouseClaimedFormIA8801PartII.Count() - 1; i >= 0; i--)
+            for (int i = spouseClaimedFormIA137PartII.Count() - 1; i >= 0; i--)
             {
-                if (spouseClaimedFormIA8801PartII.ElementAt(i).Value != null && spouseClaimedFormIA8801PartII.ElementAt(i).Value.ToString() == "")
+                if (spouseClaimedFormIA137PartII.ElementAt(i).Value != null && spouseClaimedFormIA137PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    spouseClaimedFormIA8801PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA8801PartII.ElementAt(i));
+                    spouseClaimedFormIA137PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA137PartII.ElementAt(i));
                 }
             }
 
-            for (int i = spouseClaimedSchIA8827PartII.Count() - 1; i >= 0; i--)
+            for (int i = spouseClaimedFormIA138PartII.Count() - 1; i >= 0; i--)
             {
-                if (spouseClaimedSchIA8827PartII.ElementAt(i).Value != null && spouseClaimedSchIA8827PartII.ElementAt(i).Value.ToString() == "")
+                if (spouseClaimedFormIA138PartII.ElementAt(i).Value != null && spouseClaimedFormIA138PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    spouseClaimedSchIA8827PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedSchIA8827PartII.ElementAt(i));
+                    spouseClaimedFormIA138PartII.ElementAt(i).Parent.RemoveChild(spouseClaimedFormIA138PartII.ElementAt(i));
                 }
             }
 
@@ -276,43 +275,43 @@ namespace Sollavo.Etl.AgencyIA
             }
 
             // The primary filer's Part II entries are removed in the same way.
-            for (int i = primaryClaimedFormIA133PartII.Count() - 1; i >= 0; i--)
+            for (int i = primaryClaimedFormIA128PartII.Count() - 1; i >= 0; i--)
             {
-                if (primaryClaimedFormIA133PartII.ElementAt(i).Value != null && primaryClaimedFormIA133PartII.ElementAt(i).Value.ToString() == "")
+                if (primaryClaimedFormIA128PartII.ElementAt(i).Value != null && primaryClaimedFormIA128PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    primaryClaimedFormIA133PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA133PartII.ElementAt(i));
+                    primaryClaimedFormIA128PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA128PartII.ElementAt(i));
                 }
             }
 
-            for (int i = primaryClaimedFormIA134PartII.Count() - 1; i >= 0; i--)
+            for (int i = primaryClaimedFormIA128SPartII.Count() - 1; i >= 0; i--)
             {
-                if (primaryClaimedFormIA134PartII.ElementAt(i).Value != null && primaryClaimedFormIA134PartII.ElementAt(i).Value.ToString() == "")
+                if (primaryClaimedFormIA128SPartII.ElementAt(i).Value != null && primaryClaimedFormIA128SPartII.ElementAt(i).Value.ToString() == "")
                 {
-                    primaryClaimedFormIA134PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA134PartII.ElementAt(i));
+                    primaryClaimedFormIA128SPartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA128SPartII.ElementAt(i));
                 }
             }
 
-            for (int i = primaryClaimedFormIA147PartII.Count() - 1; i >= 0; i--)
+            for (int i = primaryClaimedFormIA135PartII.Count() - 1; i >= 0; i--)
             {
-                if (primaryClaimedFormIA147PartII.ElementAt(i).Value != null && primaryClaimedFormIA147PartII.ElementAt(i).Value.ToString() == "")
+                if (primaryClaimedFormIA135PartII.ElementAt(i).Value != null && primaryClaimedFormIA135PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    primaryClaimedFormIA147PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA147PartII.ElementAt(i));
+                    primaryClaimedFormIA135PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA135PartII.ElementAt(i));
                 }
             }
 
-            for (int i = primaryClaimedFormIA8801PartII.Count() - 1; i >= 0; i--)
+            for (int i = primaryClaimedFormIA137PartII.Count() - 1; i >= 0; i--)
             {
-                if (primaryClaimedFormIA8801PartII.ElementAt(i).Value != null && primaryClaimedFormIA8801PartII.ElementAt(i).Value.ToString() == "")
+                if (primaryClaimedFormIA137PartII.ElementAt(i).Value != null && primaryClaimedFormIA137PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    primaryClaimedFormIA8801PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA8801PartII.ElementAt(i));
+                    primaryClaimedFormIA137PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA137PartII.ElementAt(i));
                 }
             }
 
-            for (int i = primaryClaimedSchIA8827PartII.Count() - 1; i >= 0; i--)
+            for (int i = primaryClaimedFormIA138PartII.Count() - 1; i >= 0; i--)
             {
-                if (primaryClaimedSchIA8827PartII.ElementAt(i).Value != null && primaryClaimedSchIA8827PartII.ElementAt(i).Value.ToString() == "")
+                if (primaryClaimedFormIA138PartII.ElementAt(i).Value != null && primaryClaimedFormIA138PartII.ElementAt(i).Value.ToString() == "")
                 {
-                    primaryClaimedSchIA8827PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedSchIA8827PartII.ElementAt(i));
+                    primaryClaimedFormIA138PartII.ElementAt(i).Parent.RemoveChild(primaryClaimedFormIA138PartII.ElementAt(i));
                 }
             }
 
