@@ -33,26 +33,26 @@ namespace Sollavo.Etl.AgencyIA
             // Each candidate list is fully materialised before removal begins, so removing from
             // the tree cannot change what the query yields.
             var removeFormIA4562PrimaryANodeList = ValueNodeResolver.Resolve<MefValueNode>(node, FormIA4562PrimaryALookup).Where(CanRemoveNode).ToList();
-            var removeFormIA4561PrimaryBList = ValueNodeResolver.Resolve<MefValueNode>(node, FormIA4562PrimaryBLookup).Where(CanRemoveNode).ToList();
-            var removeFormIA4561SpouseAList = ValueNodeResolver.Resolve<MefValueNode>(node, FormIA4562SpouseALookup).Where(CanRemoveNode).ToList();
-            var removeFormIA4561SpouseBList = ValueNodeResolver.Resolve<MefValueNode>(node, FormIA4562SpouseBLookup).Where(CanRemoveNode).ToList();
+            var removeFormIA4562PrimaryBList = ValueNodeResolver.Resolve<MefValueNode>(node, FormIA4562PrimaryBLookup).Where(CanRemoveNode).ToList();
+            var removeFormIA4562SpouseAList = ValueNodeResolver.Resolve<MefValueNode>(node, FormIA4562SpouseALookup).Where(CanRemoveNode).ToList();
+            var removeFormIA4562SpouseBList = ValueNodeResolver.Resolve<MefValueNode>(node, FormIA4562SpouseBLookup).Where(CanRemoveNode).ToList();
 
             // Returns early when no schedule of either kind, for either filer, qualifies for
             // removal.
             if (!removeFormIA4562PrimaryANodeList.Any() &&
-                !removeFormIA4561PrimaryBList.Any() &&
-                !removeFormIA4561SpouseAList.Any() &&
-                !removeFormIA4561SpouseBList.Any())
+                !removeFormIA4562PrimaryBList.Any() &&
+                !removeFormIA4562SpouseAList.Any() &&
+                !removeFormIA4562SpouseBList.Any())
                 return;
 
             removeFormIA4562PrimaryANodeList.ForEach(n => { n.Parent.RemoveChild(n); });
-            removeFormIA4561PrimaryBList.ForEach(n => { n.Parent.RemoveChild(n); });
-            removeFormIA4561SpouseAList.ForEach(n => { n.Parent.RemoveChild(n); });
-            removeFormIA4561SpouseBList.ForEach(n => { n.Parent.RemoveChild(n); });
+            removeFormIA4562PrimaryBList.ForEach(n => { n.Parent.RemoveChild(n); });
+            removeFormIA4562SpouseAList.ForEach(n => { n.Parent.RemoveChild(n); });
+            removeFormIA4562SpouseBList.ForEach(n => { n.Parent.RemoveChild(n); });
             removeFormIA4562PrimaryANodeList.Clear();
-            removeFormIA4561PrimaryBList.Clear();
-            removeFormIA4561SpouseAList.Clear();
-            removeFormIA4561SpouseBList.Clear();
+            removeFormIA4562PrimaryBList.Clear();
+            removeFormIA4562SpouseAList.Clear();
+            removeFormIA4562SpouseBList.Clear();
         }
 
         /// <summary>
