@@ -26,19 +26,19 @@ namespace Sollavo.Etl.AgencyIA
         {
             // Gathers Other and Specify entries for both filers into one list, so one pass removes
             // the empty ones whichever filer they belong to.
-            var otherFuelPrimaryNodes = ValueNodeResolver.Resolve<MefValueNode>(node, OtherFuelPrimaryLookup).ToList();
-            otherFuelPrimaryNodes.AddRange(ValueNodeResolver.Resolve<MefValueNode>(node, OtherFuelSpouseLookup).ToList());
-            otherFuelPrimaryNodes.AddRange(ValueNodeResolver.Resolve<MefValueNode>(node, SpecifyFuelPrimaryLookup).ToList());
-            otherFuelPrimaryNodes.AddRange(ValueNodeResolver.Resolve<MefValueNode>(node, SpecifyFuelSpouseLookup).ToList());
+            var otherAndSpecifyNodes = ValueNodeResolver.Resolve<MefValueNode>(node, OtherFuelPrimaryLookup).ToList();
+            otherAndSpecifyNodes.AddRange(ValueNodeResolver.Resolve<MefValueNode>(node, OtherFuelSpouseLookup).ToList());
+            otherAndSpecifyNodes.AddRange(ValueNodeResolver.Resolve<MefValueNode>(node, SpecifyFuelPrimaryLookup).ToList());
+            otherAndSpecifyNodes.AddRange(ValueNodeResolver.Resolve<MefValueNode>(node, SpecifyFuelSpouseLookup).ToList());
 
             // With no Other or Specify entries there is nothing to filter, so the tree is left as
             // is.
-            if (!otherFuelPrimaryNodes.Any())
+            if (!otherAndSpecifyNodes.Any())
                 return;
 
             // The list is materialised before any removal, so taking children out of their parents
             // does not disturb the enumeration.
-            var nodesToRemove = otherFuelPrimaryNodes.Where(NodeValueIsEmpty).ToList();
+            var nodesToRemove = otherAndSpecifyNodes.Where(NodeValueIsEmpty).ToList();
 
             DoRemoveEmptyNodes(nodesToRemove);
         }
