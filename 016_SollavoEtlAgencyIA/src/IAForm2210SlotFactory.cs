@@ -22,8 +22,7 @@ namespace Sollavo.Etl.AgencyIA
         {
             // The parent factory must be supplied; this method has no fallback when it is null.
             var primitiveSlot = parentFactory.CreateSlot(destSlot, data, sequence);
-            var currentSlot = data.Item2.Slot;
-            var dataElementSequenceID = currentSlot.Segments.ToArray()[2].Copy;
+            var dataElementSequenceID = data.Item2.Slot.Segments.ToArray()[2].Copy;
             var groupId = data.Item2.Slot.LastSegment.OriginalElementGroup;
             
             // Every installment is held back and null is returned, so nothing reaches the output
