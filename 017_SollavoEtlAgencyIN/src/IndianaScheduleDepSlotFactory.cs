@@ -16,15 +16,15 @@ namespace Sollavo.Etl.AgencyIN
         {
             // The parent factory builds the slot first; a null parentFactory throws here.
             var slot       = parentFactory.CreateSlot(destSlot, data, sequence);
-            var sofName    = slot.LastSegment.Id;
+            var fieldName  = slot.LastSegment.Id;
             // The source element group becomes the copy number, tying every field to one
             // dependent.
             var copy       = data.Item2.Slot.LastSegment.ElementGroup;
             // Number and SSN fields are renumbered on their own segment; any other field is
             // renumbered on ChildName.
-            if (sofName.Equals("ChildNumber") || sofName.Equals("ChildSSN"))
+            if (fieldName.Equals("ChildNumber") || fieldName.Equals("ChildSSN"))
             {
-                slot = ReplaceCopyOnSegment(slot, sofName, copy);
+                slot = ReplaceCopyOnSegment(slot, fieldName, copy);
             }
             else
             {
