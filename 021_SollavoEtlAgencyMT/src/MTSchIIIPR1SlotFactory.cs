@@ -31,13 +31,13 @@ namespace Sollavo.Etl.AgencyMT
             Tuple<Binding, IDataElement> data, int sequence,
             ISlotFactory parentFactory = null)
         {
-            var pNode = parentFactory.CreateSlot(destSlot, data, sequence);
+            var slot = parentFactory.CreateSlot(destSlot, data, sequence);
             var segments = data.Item2.Slot.Segments.ToArray();
             // Assumes the slot path has at least three segments; the third segment's copy number
             // is the row's sequence used for ordering.
             var seq = segments[2].Copy;
             partnerNodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup,
-                data.Item2, pNode, seq));
+                data.Item2, slot, seq));
 
             // Returning null defers output; the slot is added later in DoPostProcessing.
             return null;
@@ -51,7 +51,7 @@ namespace Sollavo.Etl.AgencyMT
             var newSegId = "Partners";
             // Only the first row is checked, so all collected rows share one segment name.
             if (orderedNodes.First().Item2.Slot.Segments
-                .Any(slot => slot.Id.EqualsIgnoreCase("MTS")))
+                .Any(segment => segment.Id.EqualsIgnoreCase("MTS")))
             {
                 newSegId = "Shareholders"; //in case we handle MTS
             }
