@@ -24,17 +24,17 @@ namespace Sollavo.Etl.PeldaNex
             var slot = parentFactory.CreateSlot(destSlot, data, sequence);
             // Takes the third segment of the source path, so the path must have at least three
             // segments or ToArray()[2] throws.
-            var lastSegment = data.Item2.Slot.Segments.ToArray()[2];
-            var lastSegmentCopy = lastSegment.Copy;
+            var source = data.Item2.Slot.Segments.ToArray()[2];
+            var copy = source.Copy;
             // Every segment except NE1040-3 has its copy raised by one, so those copies start one
             // higher than NE1040-3 copies.
-            if (lastSegment.ToString() != "NE1040-3")
+            if (source.ToString() != "NE1040-3")
             {
-                lastSegmentCopy = lastSegmentCopy + 1;
+                copy = copy + 1;
             }
             if (destSlot.Id.Contains("SchII"))
             {
-                _schIINodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, lastSegmentCopy));
+                _schIINodes.Add(new Tuple<int, IDataElement, DataSlot, int>(data.Item2.Slot.LastSegment.OriginalElementGroup, data.Item2, slot, copy));
                 // Returning null holds the field back, and DoPostProcessing adds it later.
                 return null;
             }
