@@ -43,24 +43,24 @@ namespace Sollavo.Etl.AgencyNM
 
             // An empty result means the return has no child-care attachment entries, and nothing
             // is changed.
-            var dataElements = node.Resolve<MefValueNode>(ElementLookup);
+            var entries = node.Resolve<MefValueNode>(ElementLookup);
 
-            if (!dataElements.Any())
+            if (!entries.Any())
             {
                 return;
             }
 
             var entryIndex = -1;
-            foreach (var e in dataElements)
+            foreach (var entry in entries)
             {
                 entryIndex++;
                 // Only binary attachments whose element value starts with "PITCG" are linked;
                 // others are left alone.
-                var attachmentNs = node.Resolve<MefValueNode>(LookupAttachment)
+                var attachments = node.Resolve<MefValueNode>(LookupAttachment)
                     .Where(binaryAttachment => binaryAttachment.Element.Value.ToString().StartsWith(PitcgAttachmentName))
                     .ToList();
 
-                foreach (var attachment in attachmentNs)
+                foreach (var attachment in attachments)
                 {
                     // The final false reads the child without creating it, so an attachment with
                     // no documentId is skipped.
@@ -75,22 +75,22 @@ namespace Sollavo.Etl.AgencyNM
                         {
                             Name = RefDocIdAttrName,
                             FixedValue = id.Value.ToString().StartsWith(PitcgAttachmentName) ? id.Value.ToString() : PitcgAttachmentName + id.Value.ToString(),
-                            Namespace = e.NodeInfo.Root.Namespace,
+                            Namespace = entry.NodeInfo.Root.Namespace,
                             DefaultValue = string.Empty,
-                            FullName = e.NodeInfo.Root.FullName,
-                            IsQualified = e.NodeInfo.Root.IsQualified,
-                            Root = e.NodeInfo.Root,
-                            LineNumber = e.NodeInfo.Root.LineNumber,
-                            LinePosition = e.NodeInfo.Root.LinePosition
+                            FullName = entry.NodeInfo.Root.FullName,
+                            IsQualified = entry.NodeInfo.Root.IsQualified,
+                            Root = entry.NodeInfo.Root,
+                            LineNumber = entry.NodeInfo.Root.LineNumber,
+                            LinePosition = entry.NodeInfo.Root.LinePosition
                         };
 
                         // Entries and PITCG attachments pair up in document order, so the entry
                         // refers to the attachment at its own position, or to the last one when
                         // there are fewer attachments than entries. Passing true creates the
                         // referenceDocumentId child if the entry lacks it.
-                        if (attachmentNs.IndexOf(attachment) == Math.Min(entryIndex, attachmentNs.Count - 1))
+                        if (attachments.IndexOf(attachment) == Math.Min(entryIndex, attachments.Count - 1))
                         {
-                            var refDocIdReplacement = (MefValueNode)e.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), true);
+                            var refDocIdReplacement = (MefValueNode)entry.GetChild(DataSlotSegment.Parse(RefDocIdAttrName), true);
                             refDocIdReplacement.NodeInfo = refDocAttributeInfo;
 
                             refDocIdReplacement.IsAttribute = true;
