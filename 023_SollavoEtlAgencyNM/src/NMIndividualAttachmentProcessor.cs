@@ -96,12 +96,12 @@ namespace Sollavo.Etl.AgencyNM
                 // Each group must hold at least three elements in Type, Description, Location
                 // order; fewer throws an index error and a wrong order is rejected by the
                 // AttachmentDataItem constructor.
-                var item1 = eList[0];
-                var item2 = eList[1];
-                var item3 = eList[2];
+                var typeElement = eList[0];
+                var descriptionElement = eList[1];
+                var locationElement = eList[2];
 
                 // Group keys are distinct, so Add never meets a duplicate key here.
-                allElements.Add(key, System.Tuple.Create(item1, item2, item3));
+                allElements.Add(key, System.Tuple.Create(typeElement, descriptionElement, locationElement));
             }
 
             return allElements.Select(attachment => new AttachmentDataItem(attachment.Value.Item1,
