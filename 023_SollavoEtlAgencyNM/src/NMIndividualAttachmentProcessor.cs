@@ -44,10 +44,9 @@ namespace Sollavo.Etl.AgencyNM
                 originedDictionarySet.Add(item);
             }
 
-            var existingAttachments = new List<AttachmentDataItem>();
             // Each attachment comes out as a Type, Description and Location triple; throws if any
             // group is out of that shape.
-            existingAttachments = AttachmentsToList(originedDictionarySet);
+            var existingAttachments = AttachmentsToList(originedDictionarySet);
 
             // With no system attachments, the data is returned unchanged and the state mapping is
             // never run.
