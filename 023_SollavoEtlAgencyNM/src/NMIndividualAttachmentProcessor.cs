@@ -36,17 +36,17 @@ namespace Sollavo.Etl.AgencyNM
         {
             // Only system attachment elements from the original data set are gathered here; the
             // incoming data set is not searched.
-            IDataElementSet originedDictionarySet = new DictionaryDataElementSet();
+            IDataElementSet systemAttachmentSet = new DictionaryDataElementSet();
 
             foreach (var item in context.OriginalDataSet.Elements
                 .Where(e => e.Slot.Id.StartsWith("ETL/System/Attachment")))
             {
-                originedDictionarySet.Add(item);
+                systemAttachmentSet.Add(item);
             }
 
             // Each attachment comes out as a Type, Description and Location triple; throws if any
             // group is out of that shape.
-            var existingAttachments = AttachmentsToList(originedDictionarySet);
+            var existingAttachments = AttachmentsToList(systemAttachmentSet);
 
             // With no system attachments, the data is returned unchanged and the state mapping is
             // never run.
