@@ -69,12 +69,12 @@ namespace Sollavo.Etl.AgencyNY
             {
                 // Every household row is moved under IT214 copy 1, so all rows end up on a single
                 // IT214.
-                var rahsMoniter = ReplaceCopyOnSegment(item.Item3, "IT214", 1);
+                var houseHoldSlot = ReplaceCopyOnSegment(item.Item3, "IT214", 1);
                 // Each row takes its place in that order as its copy under IT214HSHLD, so two rows
                 // from different copies with the same group stay apart.
-                rahsMoniter = ReplaceCopyOnSegment(rahsMoniter, "IT214HSHLD", houseHoldRows.IndexOf(Tuple.Create(item.Item4, item.Item1)) + 1);
+                houseHoldSlot = ReplaceCopyOnSegment(houseHoldSlot, "IT214HSHLD", houseHoldRows.IndexOf(Tuple.Create(item.Item4, item.Item1)) + 1);
 
-                builder.Add(new DataElement(rahsMoniter, item.Item2.Value, item.Item2, item.Item2.Order));
+                builder.Add(new DataElement(houseHoldSlot, item.Item2.Value, item.Item2, item.Item2.Order));
             }
 
             _dependentNodes.Clear();
