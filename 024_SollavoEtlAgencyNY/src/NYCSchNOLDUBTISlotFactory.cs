@@ -24,9 +24,9 @@ namespace Sollavo.Etl.AgencyNY
             // parentFactory is not checked for null here.
             var slot = parentFactory.CreateSlot(destSlot, data, sequence);
 
-            var elements = data.Item2.Slot.Segments.ToArray();
+            var segments = data.Item2.Slot.Segments.ToArray();
             // The copy number of the form, taken from the third segment of the source slot.
-            var itemCopy = elements[2].Copy;
+            var itemCopy = segments[2].Copy;
 
             _childItems.Add(new Tuple<int, IDataElement, DataSlot, int>(sequence, data.Item2, slot, itemCopy));
             // Returning null defers the element to post-processing.

@@ -22,10 +22,10 @@ namespace Sollavo.Etl.AgencyNY
         {
             var slot = parentFactory.CreateSlot(destSlot, data, sequence);
 
-            var elements = data.Item2.Slot.Segments.ToArray();
+            var segments = data.Item2.Slot.Segments.ToArray();
             // Copy number from the third source segment. It must be 1 or more for the block offset
             // below to be non-negative.
-            var itemCopy = elements[2].Copy;
+            var itemCopy = segments[2].Copy;
 
             _SchNOLDUBTPItems.Add(new Tuple<int, IDataElement, DataSlot, int>(sequence, data.Item2, slot, itemCopy));
 

@@ -36,9 +36,9 @@ namespace Sollavo.Etl.AgencyNY
         {
             var slot = parentFactory.CreateSlot(destSlot, data, sequence);
 
-            var elements = data.Item2.Slot.Segments.ToArray();
+            var segments = data.Item2.Slot.Segments.ToArray();
             // Copy number of the owning form, taken from the third source segment.
-            var itemCopy = elements[2].Copy;
+            var itemCopy = segments[2].Copy;
 
             if (destSlot.Id.Contains("dependent"))
             {

@@ -46,12 +46,12 @@ namespace Sollavo.Etl.AgencyNY
 
             var slot = parentFactory.CreateSlot(destSlot, data, sequence);
 
-            var elements = data.Item2.Slot.Segments.ToList();
+            var segments = data.Item2.Slot.Segments.ToList();
             if (destSlot.Id.Contains(NY_RESIDENT_AMENDED_FORM_ID) || destSlot.Id.Contains(NY_NONRESIDENT_AMENDED_FORM_ID))
             {
                 // Requires the source slot to have at least three segments; with fewer, ElementAt
                 // throws.
-                var copyNumber = elements.ElementAt(FormCopyIdentifierIndex).Copy;
+                var copyNumber = segments.ElementAt(FormCopyIdentifierIndex).Copy;
                 _forms.Add(new Tuple<int, DataSlot, IDataElement>(copyNumber, slot, data.Item2));
 
                 // When returning null, we're telling the Mapper to ignore slot processing
