@@ -40,14 +40,14 @@ namespace Sollavo.Etl.AgencyNY
             foreach (var item in orderedSchNolDubtChildren)
             {
                 const string schNolDubtTRoot = "SchNOLDUBTI";
-                var identifier = item.Item2;
+                var element = item.Item2;
                 var slot = item.Item3;
                 // Each form copy takes a block of 5 groups. For example, copy 3 with group 2
                 // becomes 5*(3-1)+2 = 12, and copy 1 keeps its own group numbers.
-                var updatedElementGroup = (5 *(item.Item4 - 1)) + identifier.Slot.LastSegment.ElementGroup;
+                var updatedElementGroup = (5 *(item.Item4 - 1)) + element.Slot.LastSegment.ElementGroup;
                 var updatedSlot = ReplaceCopyOnSegment(slot, schNolDubtTRoot, updatedElementGroup);
 
-                builder.Add(new DataElement(updatedSlot, identifier.Value, identifier, identifier.Order));
+                builder.Add(new DataElement(updatedSlot, element.Value, element, element.Order));
             }
 
             // Clearing the list keeps each pass independent.

@@ -38,15 +38,15 @@ namespace Sollavo.Etl.AgencyNY
             foreach (var item in orderedSchNolDubtpChildren)
             {
                 const string schNolDubtPRoot = "SchNOLDUBTP";
-                var identifier = item.Item2;
+                var element = item.Item2;
                 var slot = item.Item3;
 
                 // Puts 5 groups per form copy. For example, copy 2 with group 4 becomes 5*(2-1)+4
                 // = 9.
-                var updatedElementGroup = (5 * (item.Item4 - 1)) + identifier.Slot.LastSegment.ElementGroup;
+                var updatedElementGroup = (5 * (item.Item4 - 1)) + element.Slot.LastSegment.ElementGroup;
                 var updatedSlot = ReplaceCopyOnSegment(slot, schNolDubtPRoot, updatedElementGroup);
 
-                builder.Add(new DataElement(updatedSlot, identifier.Value, identifier, identifier.Order));
+                builder.Add(new DataElement(updatedSlot, element.Value, element, element.Order));
             }
 
             // Clearing the list keeps each pass independent.
