@@ -24,10 +24,10 @@ namespace Sollavo.Etl.AgencyNY
             var outSlot = parentFactory.CreateSlot(destSlot, data, sequence, null);
             // Uses the copy number of the third source segment. For example, with copies 1, 2 and
             // 3 of the same data, only copy 1 survives for NoUBADisbursementCdSubmit.
-            var calcSequence = data.Item2.Slot.Segments.ToArray()[2].Copy;
+            var itemCopy = data.Item2.Slot.Segments.ToArray()[2].Copy;
             // Only NoUBADisbursementCdSubmit slots are deduplicated. Returning null suppresses the
             // slot, and all other ids pass through unchanged.
-            if (destSlot.Id.Contains("NoUBADisbursementCdSubmit") && calcSequence > 1)
+            if (destSlot.Id.Contains("NoUBADisbursementCdSubmit") && itemCopy > 1)
                 return null;
             return outSlot;
         }
