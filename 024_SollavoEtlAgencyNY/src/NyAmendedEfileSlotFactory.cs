@@ -76,12 +76,12 @@ namespace Sollavo.Etl.AgencyNY
             // Keeps only the copy with the highest copy number. For example, with held copies 1, 2
             // and 2, only the elements of copy 2 are added, sorted by element Order. Nothing is
             // added when the list is empty.
-            foreach (var kvp in sortedForms.Where(f => f.Item1 == sortedForms.FirstOrDefault().Item1).OrderBy(o => o.Item3.Order))
+            foreach (var form in sortedForms.Where(f => f.Item1 == sortedForms.FirstOrDefault().Item1).OrderBy(o => o.Item3.Order))
             {
-                var slot = kvp.Item2;
-                var value = kvp.Item3.Value;
-                var element = kvp.Item3;
-                var elementOrder = kvp.Item3.Order;
+                var slot = form.Item2;
+                var value = form.Item3.Value;
+                var element = form.Item3;
+                var elementOrder = form.Item3.Order;
 
                 builder.Add(new DataElement(slot, value, element, elementOrder));
             }
