@@ -64,10 +64,10 @@ namespace Sollavo.Etl.AgencyNY
         #region Methods
         public void Visit(MefValueNode node)
         {
-            // Returns early when the return has no forms node, so root[0] below always exists.
+            // Returns early when the return has no forms node, so forms[0] below always exists.
             if (!node.Resolve<MefValueNode>(FormsLookup).Any()) return;
 
-            var root = node.Resolve<MefValueNode>(FormsLookup).ToList();
+            var forms = node.Resolve<MefValueNode>(FormsLookup).ToList();
             var formTypeValue = node.Resolve<MefValueNode>(FormTypeLookup).ToList();
 
             DoRemoveExcludedForms doRemoveExcludedForms = DoRemoveForm;
@@ -79,7 +79,7 @@ namespace Sollavo.Etl.AgencyNY
                 var formExclusions = _formExclusionSet.FirstOrDefault(fes => fes.Key.Equals(formTypeNode.Value));
                 foreach (var formToRemove in formExclusions.Value ?? new List<String>())
                 {
-                    doRemoveExcludedForms(root[0], formToRemove);
+                    doRemoveExcludedForms(forms[0], formToRemove);
                 }
             }
         }
