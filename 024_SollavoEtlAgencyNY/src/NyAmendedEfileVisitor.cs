@@ -92,13 +92,13 @@ namespace Sollavo.Etl.AgencyNY
         private static void DoRemoveForm(MefValueNode root, string formName)
         {
             // Works on a copy of the children so that removing a child does not disturb the scan.
-            List<ValueNode> childrenToRemove = root.Children.ToList();
+            List<ValueNode> children = root.Children.ToList();
 
-            for (int i = (childrenToRemove.Count - 1); i >= 0; i--)
+            for (int i = (children.Count - 1); i >= 0; i--)
             {
-                if (childrenToRemove[i].Slot.LastSegment.Id.Equals(formName, StringComparison.CurrentCultureIgnoreCase))
+                if (children[i].Slot.LastSegment.Id.Equals(formName, StringComparison.CurrentCultureIgnoreCase))
                 {
-                    if (root.RemoveChild(childrenToRemove[i])) break;
+                    if (root.RemoveChild(children[i])) break;
                     throw new Exception("Error removing child form: " + formName);
                 }
             }
