@@ -36,18 +36,17 @@ namespace Sollavo.Etl.AgencyNM
         {
             // Only system attachment elements from the original data set are gathered here; the
             // incoming data set is not searched.
-            IDataElementSet originedDictionarySet = new DictionaryDataElementSet();
+            IDataElementSet systemAttachmentSet = new DictionaryDataElementSet();
 
             foreach (var item in context.OriginalDataSet.Elements
                 .Where(e => e.Slot.Id.StartsWith("ETL/System/Attachment")))
             {
-                originedDictionarySet.Add(item);
+                systemAttachmentSet.Add(item);
             }
 
-            var existingAttachments = new List<AttachmentDataItem>();
             // Each attachment comes out as a Type, Description and Location triple; throws if any
             // group is out of that shape.
-            existingAttachments = AttachmentsToList(originedDictionarySet);
+            var existingAttachments = AttachmentsToList(systemAttachmentSet);
 
             // With no system attachments, the data is returned unchanged and the state mapping is
             // never run.
@@ -96,12 +95,12 @@ namespace Sollavo.Etl.AgencyNM
                 // Each group must hold at least three elements in Type, Description, Location
                 // order; fewer throws an index error and a wrong order is rejected by the
                 // AttachmentDataItem constructor.
-                var item1 = eList[0];
-                var item2 = eList[1];
-                var item3 = eList[2];
+                var typeElement = eList[0];
+                var descriptionElement = eList[1];
+                var locationElement = eList[2];
 
                 // Group keys are distinct, so Add never meets a duplicate key here.
-                allElements.Add(key, System.Tuple.Create(item1, item2, item3));
+                allElements.Add(key, System.Tuple.Create(typeElement, descriptionElement, locationElement));
             }
 
             return allElements.Select(attachment => new AttachmentDataItem(attachment.Value.Item1,
