@@ -13,7 +13,7 @@ namespace Sollavo.Etl.AgencyWV
     {
         public string Name { get { return "_990EZ_ChoiceNodeFixup"; } }
 
-        private static readonly DataSlot Org4847Lookup = DataSlot.Parse("Return/ReturnData/IRS990EZ/Organization4947a1NotPFInd");
+        private static readonly DataSlot Org4947Lookup = DataSlot.Parse("Return/ReturnData/IRS990EZ/Organization4947a1NotPFInd");
         private static readonly DataSlot Org501cIndLookup = DataSlot.Parse("Return/ReturnData/IRS990EZ/Organization501cInd");
         private static readonly DataSlot Org501c3Lookup = DataSlot.Parse("Return/ReturnData/IRS990EZ/Organization501c3Ind");
         private static readonly DataSlot Org527Lookup = DataSlot.Parse("Return/ReturnData/IRS990EZ/Organization527Ind");
@@ -25,17 +25,17 @@ namespace Sollavo.Etl.AgencyWV
         {
             // Each lookup is materialized with ToList so removing a node does not alter a sequence
             // still being enumerated.
-            var org4847Node = ValueNodeResolver.Resolve<MefValueNode>(node, Org4847Lookup).ToList();
+            var org4947Node = ValueNodeResolver.Resolve<MefValueNode>(node, Org4947Lookup).ToList();
             var org501cIndNode = ValueNodeResolver.Resolve<MefValueNode>(node, Org501cIndLookup).ToList();
             var org501c3Node = ValueNodeResolver.Resolve<MefValueNode>(node, Org501c3Lookup).ToList();
             var org527Node = ValueNodeResolver.Resolve<MefValueNode>(node, Org527Lookup).ToList();
 
             // Organization4947a1notPFInd
-            if (org4847Node.Any())
+            if (org4947Node.Any())
             {
                 // ForEach comes from Interactive Extensions; every empty match is detached from
                 // its parent, and non-empty ones stay.
-                org4847Node.Where(n => n.ValueIsEmpty).ForEach(n => n.Parent.RemoveChild(n));
+                org4947Node.Where(n => n.ValueIsEmpty).ForEach(n => n.Parent.RemoveChild(n));
             }
             if (org501cIndNode.Any())
             {
