@@ -29,20 +29,20 @@ namespace Sollavo.Etl.AgencyXX
                 throw new Exception("Parent Factory cannot be null!");
             }
             //Get the original DataSlot from the parent factory first
-            var c = parentFactory.CreateSlot(destSlot, data, sequence);
+            var slot = parentFactory.CreateSlot(destSlot, data, sequence);
             // Takes the third segment of the source slot; throws if the slot has fewer than three
             // segments.
             var segment = data.Item2.Slot.Segments.ToArray()[2];
             if (!segment.Id.Equals(SchOPg2))
             {
-                return c;
+                return slot;
             }
             var copy = segment.Copy;
             if (destSlot.Id.Contains(SupplInfoDetailSegmentId) &&
                 (data.Item2.Slot.LastSegment.Id.Contains(xTextEntryId) ||
                 data.Item2.Slot.LastSegment.Id.Contains(refTextEntryId)))
             {
-                nodes.Add(new Tuple<int, IDataElement, DataSlot>(copy, data.Item2, c));
+                nodes.Add(new Tuple<int, IDataElement, DataSlot>(copy, data.Item2, slot));
             }
             // Page-two entries are withheld here, whether or not they were buffered, so they are
             // only written by DoPostProcessing with renumbered copies.
