@@ -56,9 +56,9 @@ namespace Sollavo.Etl.AgencyXX
                 // Each source copy is given a block of four slots. For example, copy 1 with group
                 // 3 maps to 3, and copy 2 with group 1 maps to 4 × 1 + 1 = 5. Two entries collide
                 // if a group falls outside 1 to 4.
-                var aggregateScheduleKCopySlot = 4 * (t.Item4 - 1) + t.Item1;
+                var aggregateScheduleKCopy = 4 * (t.Item4 - 1) + t.Item1;
                 var aggregateShcKPartIvCopySlot = ReplaceCopyOnSegment(t.Item3, "Form990ScheduleKPartIV",
-                    aggregateScheduleKCopySlot);
+                    aggregateScheduleKCopy);
                 builder.Add(new DataElement(aggregateShcKPartIvCopySlot, t.Item2.Value.ToString(), t.Item2,
                     t.Item2.Order));
             }
