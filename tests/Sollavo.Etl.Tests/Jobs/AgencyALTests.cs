@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder009Tests
+    public class AgencyALTests
     {
         private const string R = "ReturnState/ReturnDataState/";
 
@@ -27,7 +27,7 @@ namespace Sollavo.Etl.Tests.Jobs
         public void ABusinessShareholderNameIsCopiedIntoBusinessDataWithItsSchemaInfo()
         {
             XNamespace al = "urn:al";
-            var k1s = Pipeline.XmlWithSchema("MEF.AL", "009-k1.xsd",
+            var k1s = Pipeline.XmlWithSchema("MEF.AL", "al-k1.xsd",
                 "map A/L/K/Biz " + R + "ScheduleK1/PartII/ShareholderName/BusinessNameLine1",
                 "map A/L/K/Amt " + R + "ScheduleK1/Amount",
                 "A/L/K[1]/Biz = Acme",

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder010Tests
+    public class AgencyARTests
     {
         [Fact]
         public void ARSchARRetDropsARetirementAmt2OnlyWhereBothAmountsAreExactlyZero()

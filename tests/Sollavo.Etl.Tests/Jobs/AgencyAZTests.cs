@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder004Tests
+    public class AgencyAZTests
     {
         [Fact]
         public void AnEmptyAmountOwedGoesOnlyWhenTheRefundIsEmptyToo()

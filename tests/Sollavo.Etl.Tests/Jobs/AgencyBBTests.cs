@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder011Tests
+    public class AgencyBBTests
     {
         [Fact]
         public void BinaryAttachmentDropsEmptyChildrenOfEveryAttachmentOnBothForms()

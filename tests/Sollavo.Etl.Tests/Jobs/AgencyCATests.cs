@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder012Tests
+    public class AgencyCATests
     {
         private const string Data = "CA-Return/CA-ReturnData/";
 
@@ -39,8 +39,8 @@ namespace Sollavo.Etl.Tests.Jobs
         {
             var lines = new[] { "map C/R/D/Cnt " + Data + "documentCnt", "map C/R/H/Id CA-Return/CA-ReturnHeader/documentId", "C/R/D/Cnt = 5", "C/R/H/Id = H1" };
 
-            Assert.Equal("4", Pipeline.XmlWithSchema("MEF.CAC", "012-ca.xsd", lines).Element("CA-ReturnData").Attribute("documentCnt").Value);
-            Assert.Equal("5", Pipeline.XmlWithSchema("MEF.CAC", "012-ca.xsd", lines.Take(3).ToArray()).Element("CA-ReturnData").Attribute("documentCnt").Value);
+            Assert.Equal("4", Pipeline.XmlWithSchema("MEF.CAC", "ca.xsd", lines).Element("CA-ReturnData").Attribute("documentCnt").Value);
+            Assert.Equal("5", Pipeline.XmlWithSchema("MEF.CAC", "ca.xsd", lines.Take(3).ToArray()).Element("CA-ReturnData").Attribute("documentCnt").Value);
         }
 
         [Fact]
@@ -61,7 +61,7 @@ namespace Sollavo.Etl.Tests.Jobs
         public void CASchDChoiceDropsEmptyCasesOfEachCapitalAsset()
         {
             const string asset = Data + "CAForm540ScheduleD/CapitalAsset/";
-            var xml = Pipeline.XmlWithSchema("MEF.CA", "012-ca.xsd",
+            var xml = Pipeline.XmlWithSchema("MEF.CA", "ca.xsd",
                 "map C/R/D/A " + asset + "AcqDate", "map C/R/D/V " + asset + "Various",
                 "map C/R/D/G " + asset + "Gain", "map C/R/D/L " + asset + "Loss",
                 "C/R/D[1]/A =", "C/R/D[1]/V = X", "C/R/D[1]/G = 100", "C/R/D[1]/L = 0",

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder003Tests
+    public class AgencyCOTests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

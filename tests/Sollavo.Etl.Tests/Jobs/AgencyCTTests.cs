@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder013Tests
+    public class AgencyCTTests
     {
         private const string Pay = "ReturnState/FinancialTransaction/EstimatedPayments/Amount";
         private const string SubId = "ReturnState/AuthenticationHeader/FilingHistory/StateSubmissionIdCurrent";

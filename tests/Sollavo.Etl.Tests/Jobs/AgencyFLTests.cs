@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder014Tests
+    public class AgencyFLTests
     {
         private const string Pay = "ReturnDataState/FinancialTransaction/StatePayment";
 

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder015Tests
+    public class AgencyGATests
     {
         [Fact]
         public void GAForm700Sch3NumbersPartnerRowsInBlocksOfSeventeenPerCopy()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder016Tests
+    public class AgencyIATests
     {
         private const string F = "ReturnState/ReturnDataState/FormIA1040/";
         private const string Claimed = F + "Primary/TaxAndNonrefundableCredits/FormIA148PartI/Claimed/";

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder017Tests
+    public class AgencyINTests
     {
         private static readonly string[] Input =
         {

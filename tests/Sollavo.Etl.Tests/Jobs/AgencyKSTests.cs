@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder018Tests
+    public class AgencyKSTests
     {
         [Fact]
         public void K120EXMergesCopiesIntoOneScheduleWithAssetsByOriginalRow()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder019Tests
+    public class AgencyLATests
     {
         [Fact]
         public void FederalAGIResidentLeavesEveryScheduleE()

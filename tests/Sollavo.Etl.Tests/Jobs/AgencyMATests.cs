@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder001Tests
+    public class AgencyMATests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder008Tests
+    public class AgencyMDTests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

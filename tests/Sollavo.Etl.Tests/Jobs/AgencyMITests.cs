@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder002Tests
+    public class AgencyMITests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder020Tests
+    public class AgencyMNTests
     {
         private static object V(MefValueNode tree, string path)
         {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder007Tests
+    public class AgencyMSTests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

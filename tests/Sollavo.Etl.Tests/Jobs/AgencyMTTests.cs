@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder021Tests
+    public class AgencyMTTests
     {
         [Fact]
         public void PartnerAndShareholderRowsTakeTheirRowAsCopy()

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder006Tests
+    public class AgencyNJTests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

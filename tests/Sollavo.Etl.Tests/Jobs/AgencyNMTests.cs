@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder023Tests
+    public class AgencyNMTests
     {
         private static readonly string[] Attachments =
         {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder024Tests
+    public class AgencyNYTests
     {
         private const string F = " ReturnState/ReturnDataState/processBO/composition/forms/";
 
@@ -129,7 +129,7 @@ namespace Sollavo.Etl.Tests.Jobs
         [Fact]
         public void BusinessRootGetsTheSchemaLocationOfItsNamespace()
         {
-            var xml = Pipeline.XmlWithSchema("MEF.NYP.LLC", "024-root.xsd", "map N/Y/R/A ReturnState/A", "N/Y/R/A = 1");
+            var xml = Pipeline.XmlWithSchema("MEF.NYP.LLC", "ny-root.xsd", "map N/Y/R/A ReturnState/A", "N/Y/R/A = 1");
             XNamespace xsi = "http://www.w3.org/2001/XMLSchema-instance";
             Assert.Equal("urn:ny NYS_MefCorp_Schema\\NYS_Mef_CT_Schema_Library_Ver2.1\\NysReturnState.xsd", (string)xml.Attribute(xsi + "schemaLocation"));
         }

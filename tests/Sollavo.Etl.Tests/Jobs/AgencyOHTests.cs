@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder025Tests
+    public class AgencyOHTests
     {
         private static readonly string[] SD100 =
         {

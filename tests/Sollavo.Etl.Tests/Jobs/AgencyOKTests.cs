@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder026Tests
+    public class AgencyOKTests
     {
         // Rows are re-added by form copy, then row, on schedule copy 1, so the last row of a form copy wins.
         private static string[] Rows(string target, string schedule)

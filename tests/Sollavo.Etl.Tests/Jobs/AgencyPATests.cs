@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder005Tests
+    public class AgencyPATests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder027Tests
+    public class AgencyTXTests
     {
         // Copy = 3 * (level - 1) + original row, the level being the source form copy.
         private static string Copies(string target, string form)

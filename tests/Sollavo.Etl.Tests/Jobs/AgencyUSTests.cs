@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder028Tests
+    public class AgencyUSTests
     {
         private const string R = "Return/ReturnData/";
 
@@ -96,7 +96,7 @@ namespace Sollavo.Etl.Tests.Jobs
         [Fact]
         public void Form1125ARefersToTheSection263AStatementAfterItsOwnIds()
         {
-            var xml = Pipeline.XmlWithSchema("MEF.CC", "028-1125a.xsd",
+            var xml = Pipeline.XmlWithSchema("MEF.CC", "us-1125a.xsd",
                 "map B/F/A/ADD " + R + "IRS1125A/AdditionalSection263ACostsAmt",
                 "map B/F/S/DOC " + R + "ItemizedSection263ACostsSch/documentId",
                 "B/F/A/ADD = 300", "B/F/S[1]/DOC = IS263A-1");

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder029Tests
+    public class AgencyUTTests
     {
         [Fact]
         public void TC40WFormsTakeFourCopiesPerSourceCopy()

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder030Tests
+    public class AgencyVATests
     {
         [Fact]
         public void CredLinesWithAReferenceTakeTheCredLineAttachmentIds()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder031Tests
+    public class AgencyVTTests
     {
         [Fact]
         public void SectionsThreeAndFourTakeTheNextCreditsCopy()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder032Tests
+    public class AgencyWITests
     {
         private const string R = "ReturnState/ReturnDataState/";
 

@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder033Tests
+    public class AgencyWVTests
     {
         private static string[] Input(string factor)
         {

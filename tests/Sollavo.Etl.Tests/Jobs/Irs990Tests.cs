@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder034Tests
+    public class Irs990Tests
     {
         private const string R = "Return/ReturnData/";
 

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Sollavo.Etl.Tests.Jobs
 {
-    public class Folder022Tests
+    public class PeldaNexTests
     {
         [Fact]
         public void SchIICopiesOfOtherFormsFollowTheNE1040Copies()
