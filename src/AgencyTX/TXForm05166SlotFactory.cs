@@ -76,11 +76,11 @@ namespace Sollavo.Etl.AgencyTX
             foreach (var dataElement in _Form05166Nodes.OrderBy(t => t.Item4).ThenBy(t => t.Item1))//Width of the alternate form
             {
                 // The group is the row within its level.
-                int mod = dataElement.Item1;
+                int group = dataElement.Item1;
                 // Each level gets a block of three copies starting at 3 * (level - 1), and the
                 // group offsets within it. For example, group 3 at level 2 gives 3 * 1 + 3 = 6,
                 // and group 2 at level 1 gives 0 + 2 = 2.
-                int modifiedCopy = 3 * (dataElement.Item4 - 1) + mod;
+                int modifiedCopy = 3 * (dataElement.Item4 - 1) + group;
                 // Only the copy on the Form05-166 segment of the stashed slot is replaced.
                 var newSlot = base.ReplaceCopyOnSegment(dataElement.Item3, "Form05-166", modifiedCopy);
                 builder.Add(new DataElement(newSlot, dataElement.Item2.Value, dataElement.Item2, dataElement.Item2.Order));
