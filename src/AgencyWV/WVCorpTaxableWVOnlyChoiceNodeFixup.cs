@@ -27,11 +27,11 @@ namespace Sollavo.Etl.AgencyWV
         public string Name => nameof(WVCorpTaxableWVOnlyChoiceNodeFixup);
 
         public void Visit(MefValueNode node) {
-          var setSlots = ValueNodeResolver.Resolve<MefValueNode>(node, Lookup);
-          if (!setSlots.Any()) {
+          var taxableWvOnlyNodes = ValueNodeResolver.Resolve<MefValueNode>(node, Lookup);
+          if (!taxableWvOnlyNodes.Any()) {
             return;
           }
-          var taxableWvOnlyElement = setSlots.First();
+          var taxableWvOnlyElement = taxableWvOnlyNodes.First();
           ValueNode valueNode;
           // ToDictionary throws if two non-attribute children share a last segment id, so a
           // repeated Yes or No element stops the visit.
