@@ -59,13 +59,13 @@ namespace Sollavo.Etl.AgencyVA
             // Pairing is positional: the n-th Cred that has a referenceDocumentId gets the n-th
             // CREDLINE attachment id; Cred entries without that child are skipped and do not
             // consume an id.
-            foreach (var crN in crMefValueNodes.Select(cn => cn.GetChild(DataSlotSegment.Parse(RefDocIdAttrName))).Where(crN => crN != null)) {
+            foreach (var refDocIdNode in crMefValueNodes.Select(cn => cn.GetChild(DataSlotSegment.Parse(RefDocIdAttrName))).Where(refDocIdNode => refDocIdNode != null)) {
                 // When there are fewer CREDLINE attachments than Cred lines, the remaining Cred
                 // lines keep their existing referenceDocumentId.
                 if (i >= attachmentDocIdentifiers.Count) {
                     break;
                 }
-                crN.Value = attachmentDocIdentifiers[i];
+                refDocIdNode.Value = attachmentDocIdentifiers[i];
                 i++;
             }
         }
