@@ -123,7 +123,7 @@ namespace Sollavo.Etl.AgencyPA
             //modify and clone the parent slot. ie. construct a slot from the modified parent slot for addition to the first element
 
             var replacementSegments = new List<DataSlotSegment>(
-                new List<DataSlotSegment>(element.Slot.Parent.Segments)   //Parent slot
+                element.Slot.Parent.Segments   //Parent slot
                     .Where(segment => segment.Copy == 0)
                     .Select(segment => new DataSlotSegment(segment.Id, 1, element.Slot.LastSegment.HasMetadata ? element.Slot.LastSegment.Metadata : null)));     //Segment with copy value of 1
 
