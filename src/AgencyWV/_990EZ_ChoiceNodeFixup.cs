@@ -2,7 +2,6 @@ using System.Linq;
 using System.ComponentModel.Composition;
 using Sollavo.Etl.Model;
 using Sollavo.Etl.Taxes.Efiling.MeF.Model;
-using System.Linq;
 
 namespace Sollavo.Etl.AgencyWV
 {
