@@ -31,11 +31,11 @@ namespace Sollavo.Etl.AgencyCT
             {
                 // Contains matching means any slot id holding the text counts, not only an exact
                 // id.
-                var schKNodeList = nodeResolved.Children.Where(c => c.Slot.Id.Contains("FromCTSchK1")).Cast<MefValueNode>(); ;
+                var schKNodeList = nodeResolved.Children.Where(c => c.Slot.Id.Contains("FromCTSchK1")).Cast<MefValueNode>();
                 // A row needs both entries; with either missing it is left unchanged.
                 if (!schKNodeList.Any())
                     continue;
-                var wagesNodeList = nodeResolved.Children.Where(c => c.Slot.Id.Contains("WagesSalariesTips")).Cast<MefValueNode>(); ;
+                var wagesNodeList = nodeResolved.Children.Where(c => c.Slot.Id.Contains("WagesSalariesTips")).Cast<MefValueNode>();
                 if (!wagesNodeList.Any())
                     continue;
                 var wageNode = wagesNodeList.First();
