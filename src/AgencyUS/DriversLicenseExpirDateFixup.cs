@@ -35,13 +35,11 @@ namespace Sollavo.Etl.AgencyUS
             // Edit to ilnode and change date format
             foreach (MefValueNode eachNode in nodes)
             {
-                var resultNode = (ValueNode)eachNode;
-
                 DateTime expiryDate;
                 // An unparsable or null value is kept. Parsing follows the current culture.
-                if (DateTime.TryParse((string)resultNode.Value, out expiryDate))
+                if (DateTime.TryParse((string)eachNode.Value, out expiryDate))
                 {
-                    resultNode.Value = expiryDate.ToString("yyyy-MM-dd");
+                    eachNode.Value = expiryDate.ToString("yyyy-MM-dd");
                 }
             }
 
